@@ -1,0 +1,5 @@
+namespace App.Events;
+
+public class ReservedEventTwo : ni.events.AbstractEvent
+{
+}

@@ -1,0 +1,101 @@
+namespace Game {
+    public enum WindowKind {
+        Main = 0,
+        Popup = 1,
+        Dialog = 2,
+        Overlay = 3
+    }
+
+    public interface GateSource {
+
+        bool IsOpen();
+
+    }
+
+    public interface ISpotEvents {
+        bool IsLoaded();
+
+        void SetLocaleByKey(
+          ni.utils.str.Str key);
+
+        ResourceCache CurrentLocale();
+
+        string Lookup(
+          ni.utils.str.Str key);
+
+        string Translate(
+          string text);
+
+        void ExportLocale();
+    }
+
+    public interface ISpotGrid {
+        global::App.Trees.IndexedList<ni.game.based.Spot> GetSpotPool();
+
+        void ClearSelectedDot();
+
+        void RemoveSpot(
+          ni.game.spots.Dot dot);
+
+        ni.game.based.Spot FindSpotForDot(
+          ni.game.spots.Dot dot);
+
+        void updateSpotForDotColor(ni.game.spots.Dot dot);
+
+        int GetSpotFrameForDot(
+          ni.game.spots.Dot dot);
+
+        void AddDot(
+          EntityHandle entity,
+          ni.game.spots.Dot dot);
+
+        void RemoveDot(
+          EntityHandle entity,
+          ni.game.spots.Dot dot);
+
+        void PlaceDot(
+          EntityHandle entity,
+          ni.game.based.Spot spot,
+          ni.game.spots.Dot dot);
+
+        void SelectDot(
+          ni.game.spots.Dot dot);
+
+        global::Callbacks.Callback CreateMoveCallback(
+          EntityHandle entity,
+          ni.game.spots.Dot dot,
+          ni.game.based.Spot spot);
+    }
+
+    public interface ISpotListener {
+        void entityAdded(
+          EntityHandle entity);
+
+        void entityRemoved(
+          EntityHandle entity);
+    }
+
+    public interface ISpotDotHandler {
+        void AttachDot(
+          SpotDot dot);
+
+        void DetachDot(
+          SpotDot dot);
+    }
+
+    public interface ISpotUpdater {
+        void update(
+          float deltaTime,
+          float gameplayDeltaTime);
+
+        bool _sys_stopFinalization(
+          global::Callbacks.Callback endOfAnimation,
+          ni.animation.mesh.SequenceSwitchType sequenceSwitchType = ni.animation.mesh.SequenceSwitchType.Normal);
+
+        global::Gameplay.AnimationComponent Animation { get; }
+
+        bool isActive();
+
+        bool isActiveDeeply();
+    }
+}

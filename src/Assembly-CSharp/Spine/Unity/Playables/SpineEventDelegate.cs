@@ -1,0 +1,3 @@
+namespace Spine.Unity.Playables {
+    public delegate void SpineEventDelegate(Event e);
+}

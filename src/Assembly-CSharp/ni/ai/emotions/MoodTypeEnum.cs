@@ -1,0 +1,13 @@
+namespace ni.ai.emotions {
+  public enum MoodTypeEnum {
+    Neutral,
+    Exuberant,
+    Dependent,
+    Relaxed,
+    Docile,
+    Hostile,
+    Anxious,
+    Disdainful,
+    Bored,
+  }
+}

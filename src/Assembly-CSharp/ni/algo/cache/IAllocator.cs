@@ -1,0 +1,6 @@
+namespace ni.algo.cache {
+  public interface IAllocator {
+    
+    void allocate(object element);
+  }
+}

@@ -1,0 +1,5 @@
+namespace ni.algo.cache {
+
+  public delegate void ObjectCacheEventHandler(object sender, ObjectCacheEventArgs e);
+  
+}

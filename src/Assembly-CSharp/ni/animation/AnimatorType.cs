@@ -1,0 +1,9 @@
+namespace ni.animation {
+
+  public enum AnimatorType {
+
+    meshAnimator,
+    splineAnimator,
+    spineAnimator
+  }
+}

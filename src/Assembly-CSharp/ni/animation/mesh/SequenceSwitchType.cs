@@ -1,0 +1,13 @@
+namespace ni.animation.mesh {
+
+  public enum SequenceSwitchType {
+
+    Normal,
+
+    Force,
+
+    New,
+
+    Del
+  }
+}

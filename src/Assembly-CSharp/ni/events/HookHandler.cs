@@ -1,0 +1,4 @@
+namespace ni.events {
+
+  public delegate void HookHandler();
+}

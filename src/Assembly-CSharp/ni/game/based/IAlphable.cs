@@ -1,0 +1,9 @@
+namespace ni.game.based {
+
+  public interface IAlphable {
+
+    void setAlpha(float value);
+
+    float getAlpha();
+  }
+}

@@ -1,0 +1,14 @@
+namespace ni.game.based {
+
+  public enum PartTypeEnum {
+
+    normal,
+    shadow,
+    hotzone,
+    particle,
+    indicator,
+    bounds,
+    up,
+    fup
+  }
+}

@@ -1,0 +1,6 @@
+namespace taltedex {
+  public struct BoosterTimePair {
+    public ni.utils.str.Str boosterName;
+    public float timeToEnable;
+  }
+}

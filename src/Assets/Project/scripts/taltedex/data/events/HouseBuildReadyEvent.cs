@@ -1,0 +1,8 @@
+using ni.events;
+
+namespace taltedex
+{
+	public class HouseBuildReadyEvent : AbstractEvent
+	{
+	}
+}

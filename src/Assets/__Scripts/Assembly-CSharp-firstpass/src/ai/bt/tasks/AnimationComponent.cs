@@ -1,0 +1,19 @@
+using Behaviours;
+using ni.ai.b3;
+
+namespace EditorEvents
+{
+    public class AnimationComponent : Node
+    {
+        public AnimationComponent() : base("IfWorkCancelled") {}
+
+        public override NodeResult doJob(GameEntity unit, Blackboard bb, NodeResult resultCode = NodeResult.Running)
+        {
+            if (unit.get<WorkQueueComponent>(WorkQueueComponent.WorkQueueComponentTypeId).IsQueued)
+            {
+                return NodeResult.Success;
+            }
+            return NodeResult.Failure;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Game
+{
+    public abstract class EntityEffect
+    {
+        public abstract void apply(EditorEvents.GameEntity entity);
+    }
+}

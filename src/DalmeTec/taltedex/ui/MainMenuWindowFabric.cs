@@ -1,0 +1,9 @@
+namespace taltedex.ui
+{
+	public class MainMenuWindowFabric : ni.game.based.BaseObjectFabric<MainMenuWindow>
+	{
+		public MainMenuWindowFabric() : base(false, true)
+		{
+		}
+	}
+}

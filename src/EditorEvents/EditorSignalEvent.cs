@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace EditorEvents
+{
+    public class EditorSignalEvent : ni.events.AbstractEvent
+    {
+        public EditorSignalEvent() : base() { }
+    }
+}

@@ -1,0 +1,16 @@
+using ni.events;
+using ni.utils.str;
+
+namespace EditorEvents
+{
+    public class TagEvent : AbstractEvent
+    {
+        public Str Tag;
+
+        public TagEvent(Str tag)
+        {
+            Tag = tag;
+        }
+    }
+
+}

@@ -1,0 +1,8 @@
+using ni.ui;
+
+namespace ni.game.based.ui
+{
+    public class ControlTemplate: UIWindowBaseObject
+    {
+    }
+}

@@ -1,0 +1,56 @@
+using Application;
+using ni.utils.str;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace ni.ui.std
+{
+public class ImageStd : Image, IControlStd
+{
+    public void _init()
+    {
+        setPivot(new Vector2(0, 1));
+    }
+
+    RectTransform myRectTransform;
+    public RectTransform getRectTransform()
+    {
+        if (myRectTransform == null)
+        {
+            myRectTransform = GetComponent<RectTransform>();
+        }
+
+        return myRectTransform;
+    }
+
+    public void setRectTransform(Vector2 position, Vector2 size)
+    {
+        UIHelper.setRectTransform(getRectTransform(), position, size);
+    }
+
+    public void setRectTransformOffsets(Vector2 offsetMin, Vector2 offsetMax)
+    {
+        UIHelper.setRectTransformOffsets(getRectTransform(), offsetMin, offsetMax);
+    }
+
+    public void setAlignment(AlignmentStd alignment)
+    {
+        UIHelper.setAlignment(getRectTransform(), alignment);
+    }
+
+    public void setPivot(Vector2 pivot)
+    {
+        UIHelper.setPivot(getRectTransform(), pivot);
+    }
+
+    public void addChild(IControlStd control)
+    {
+        TransformUtils.addChild(gameObject, control.getGameObject());
+    }
+
+    public GameObject getGameObject()
+    {
+        return gameObject;
+    }
+}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Database
+{
+	public class CorruptFileException : Exception
+	{
+		public CorruptFileException(String message) : base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Database
+{
+    public class EmptyDatabaseException : Exception
+    {
+        public EmptyDatabaseException()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Database
+{
+	public class IndexException : Exception
+	{
+		public IndexException(String message) : base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Database
+{
+    public class KeyLookupException : Exception
+    {
+        public KeyLookupException(String message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Database
+{
+    public class LoadException : Exception
+    {
+        public LoadException(String message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Database
+{
+    public class OperationException : Exception
+    {
+        public OperationException(String message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Database
+{
+	public class QueryException : Exception
+	{
+		public QueryException(String message) : base(message)
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Database
+{
+	[Serializable]
+	public class NullRecord
+	{
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Database
+{
+	[Serializable]
+	public class SentinelRecord
+	{
+		public SentinelRecord()
+		{
+		}
+	}
+}
