@@ -1,7 +1,9 @@
 using System;
 using App.Events;
 
-namespace Application;
+namespace Application
+
+{
 
 public static class GameTime
 {
@@ -230,4 +232,5 @@ public static class GameTime
 
         return ScaledTime();
     }
+}
 }

@@ -1,6 +1,8 @@
 using UnityEngine;
 
-namespace Game;
+namespace Game
+
+{
 
 public class PerfTimer
 {
@@ -42,4 +44,5 @@ public class PerfTimer
         startTime = endTime;
         return lastTimeEscape;
     }
+}
 }

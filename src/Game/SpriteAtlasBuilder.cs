@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Game;
+namespace Game
+
+{
 
 public class SpriteAtlasBuilder
 {
@@ -68,4 +70,5 @@ public class SpriteAtlasBuilder
         binaryWriter.Close();
         fileStream.Close();
     }
+}
 }

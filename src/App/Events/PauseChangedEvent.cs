@@ -1,4 +1,5 @@
-namespace App.Events;
+namespace App.Events
+{
 
 public class PauseChangedEvent : ni.events.AbstractEvent
 {
@@ -8,4 +9,5 @@ public class PauseChangedEvent : ni.events.AbstractEvent
     {
         global::Application.Game2.Events.fireEvent(Instance);
     }
+}
 }

@@ -1,5 +1,7 @@
-namespace App.Events;
+namespace App.Events
+{
 
 public class ReservedEventOne : ni.events.AbstractEvent
 {
+}
 }

@@ -862,7 +862,7 @@ namespace App.Trees
         /// <param name="action">
         /// The action to apply.
         /// </param>
-        public void Walk(D action)
+        public void Walk(ITreeNodeVisitor action)
         {
             if (this.root == nil || action == null)
             {
@@ -874,9 +874,9 @@ namespace App.Trees
         /// <summary>
         /// Recursive preorder traversal helper method
         /// </summary>
-        private void WalkFrom(D action, TreeNode node)
+        private void WalkFrom(ITreeNodeVisitor action, TreeNode node)
         {
-            action.A(node);
+            action.Visit(node);
             // visit left node subtree
             if (node.left != nil)
             {

@@ -1,7 +1,6 @@
 using ni.game.based;
 using ni.game.tutorial;
 using ni.ui;
-using ni.ut;
 using UnityEngine;
 
 namespace taltedex.ui {

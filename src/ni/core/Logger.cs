@@ -574,6 +574,26 @@ namespace Application
 		 public void Log ( string message, params object[] args ) {
 			NILogger.log ( null, category, null, severity, message, new object[] { message, args } );
 		 }
+		 [StackTraceIgnore]
+		 public void A ( string color, string message, params object[] args ) { Log ( color, message, args ); }
+		 [StackTraceIgnore]
+		 public void append ( string color, string message ) { Log ( color, message ); }
+		 [StackTraceIgnore]
+		 public void p ( string message ) { Log ( message ); }
+		 [StackTraceIgnore]
+		 public void p ( string color, string message ) { Log ( color, message ); }
+		 [StackTraceIgnore]
+		 public void log ( string message ) { Log ( message ); }
+		 [StackTraceIgnore]
+		 public void log ( string color, string message ) { Log ( color, message ); }
+		 [StackTraceIgnore]
+		 public void print ( string color, string message ) { Log ( color, message ); }
+		 [StackTraceIgnore]
+		 public void self_it ( string color, string message ) { Log ( color, message ); }
+		 [StackTraceIgnore]
+		 public void logError ( string color, string message, params object[] args ) { Log ( color, message, args ); }
+		 [StackTraceIgnore]
+		 public void error_and_stacktrace ( string color, string message ) { Log ( color, message + "\n" + Environment.StackTrace ); }
 	}
 
 	 public class LoggerSet {

@@ -36,5 +36,23 @@ namespace App.Trees {
         T this[int index] { get; }
 
         List<T> CopyTo(List<T> target);
+
+        // Other names callers use for Count() and GetAt(int).
+
+        int A() { return Count(); }
+
+        int count() { return Count(); }
+
+        int size() { return Count(); }
+
+        int GetCount() { return Count(); }
+
+        T b(int index) { return GetAt(index); }
+
+        T at(int index) { return GetAt(index); }
+
+        T get(int index) { return GetAt(index); }
+
+        T Get(int index) { return GetAt(index); }
     }
 }

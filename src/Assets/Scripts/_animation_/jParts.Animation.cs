@@ -3,7 +3,6 @@ using Behaviours;
 using Gameplay;
 using ni.animation.mesh;
 using ni.game.based;
-using ni.game.based.component;
 using ni.utils.str;
 using UnityEngine;
 

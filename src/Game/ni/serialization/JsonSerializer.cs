@@ -9,7 +9,9 @@ using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
 
-namespace ni.serialization;
+namespace ni.serialization
+
+{
 
 public class JsonSerializer : ISerializer
 {
@@ -490,7 +492,7 @@ public class JsonSerializer : ISerializer
             return jsonSerializer;
         }
 
-        var textAsset = Resources.Load<TextAsset>(text);
+        var textAsset = UnityEngine.Resources.Load<TextAsset>(text);
         if ((UnityEngine.Object)textAsset == (UnityEngine.Object)null)
         {
             if (mustExist)
@@ -552,4 +554,5 @@ public class JsonSerializer : ISerializer
             return myArray.Count;
         }
     }
+}
 }

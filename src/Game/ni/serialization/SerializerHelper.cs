@@ -5,7 +5,9 @@ using ni.utils.math;
 using ni.utils.str;
 using UnityEngine;
 
-namespace ni.serialization;
+namespace ni.serialization
+
+{
 
 public static class SerializerHelper
 {
@@ -238,4 +240,5 @@ public static class SerializerHelper
         expressions.b(new CalcVarOperation.Set(manager.getVariable(Str.create(temp[0])), expressionOP));
         variables.Add(dest);
     }
+}
 }

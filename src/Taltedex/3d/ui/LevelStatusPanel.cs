@@ -7,7 +7,6 @@ namespace taltedex.ui {
     using System.Collections.Generic;
     using ni.events;
     using ni.camera;
-    using ni.debug;
     using ni.game.based;
     using ni.game.based.text;
     using ni.game.based.ui;

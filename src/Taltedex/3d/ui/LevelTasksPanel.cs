@@ -1,4 +1,3 @@
-using taltedex.ui.bosterswindow;
 using ni.utils;
 
 namespace taltedex.ui {

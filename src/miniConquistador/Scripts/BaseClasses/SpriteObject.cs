@@ -1,7 +1,5 @@
 using Application;
-using ni.mesh;
 using ni.serialization;
-using ni.utils.intf;
 using ni.utils.debug;
 using ni.utils.material;
 using ni.utils.str;

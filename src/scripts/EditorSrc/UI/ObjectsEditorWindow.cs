@@ -9,7 +9,6 @@ using Game;
 using Gameplay;
 using ni.animation;
 using ni.camera;
-using ni.control;
 using ni.events;
 using ni.game.based;
 using ni.game.based.ui;

@@ -7,7 +7,6 @@ using ni.game.based.text;
 using ni.game.logic;
 using ni.ui;
 using ni.ui.alignment;
-using ni.ui.text;
 using ni.utils.calc;
 using ni.utils.math;
 using ni.utils.str;

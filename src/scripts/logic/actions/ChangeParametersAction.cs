@@ -10,7 +10,6 @@ using ni.animation.mesh;
 using ni.events;
 using ni.game.based;
 using ni.game.logic.features;
-using ni.game.render;
 using ni.utils;
 using UnityEngine;
 

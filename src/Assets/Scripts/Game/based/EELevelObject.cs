@@ -16,7 +16,6 @@ using ni.game;
 using ni.game.logic;
 using ni.game.logic.features;
 using ni.game.spots;
-using ni.io;
 using ni.serialization;
 using ni.ui;
 using ni.utils;

@@ -5,7 +5,6 @@ using Gameplay;
 using ni.events;
 using ni.game.based.ui;
 using ni.ui;
-using ni.ui.based;
 using UnityEngine;
 
 namespace EditorWindows

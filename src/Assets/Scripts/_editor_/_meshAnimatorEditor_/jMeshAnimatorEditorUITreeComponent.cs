@@ -6,7 +6,6 @@ using ni.events;
 using ni.game.based;
 using ni.game.based.ui;
 using ni.ui;
-using ni.ui.based;
 using ni.utils.str;
 using UnityEngine;
 

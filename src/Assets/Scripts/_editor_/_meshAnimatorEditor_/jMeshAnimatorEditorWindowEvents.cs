@@ -3,7 +3,6 @@ using ni.animation.mesh;
 using ni.events;
 using ni.game.based;
 using ni.ui;
-using ni.ui.based;
 using ni.utils.str;
 
 namespace EditorEvents

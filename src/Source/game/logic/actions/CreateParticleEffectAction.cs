@@ -1,12 +1,10 @@
 using ni.game.based;
-using ni.game.gameresources.component;
 using ni.game.logic.features;
 using ni.serialization;
 using ni.utils;
 using ni.utils.str;
 using System;
 using UnityEngine;
-using ni.debug;
 
 namespace ni.game.logic.actions
 {

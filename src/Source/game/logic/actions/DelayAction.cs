@@ -1,6 +1,4 @@
-using ni.debug;
 using ni.game.based;
-using ni.game.gameresources.component;
 using ni.game.logic.features;
 using ni.game.logic.workqueue;
 using ni.serialization;

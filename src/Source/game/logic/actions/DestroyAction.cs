@@ -1,8 +1,6 @@
 using ni.animation.mesh;
-using ni.debug;
 using ni.events;
 using ni.game.based;
-using ni.game.gameresources.component;
 using ni.game.gameresources.events;
 using ni.game.logic.features;
 using ni.game.logic.workqueue;

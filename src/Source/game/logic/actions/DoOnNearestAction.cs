@@ -1,8 +1,4 @@
-using ni.debug;
-using ni.eventchain;
 using ni.game.based;
-using ni.game.gameresources.component;
-using ni.game.logic.eventchain.characteractions;
 using ni.game.logic.features;
 using ni.serialization;
 using ni.utils;

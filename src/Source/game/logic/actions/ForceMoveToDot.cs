@@ -1,6 +1,3 @@
-using ni.debug;
-using ni.game.gameresources.component;
-using ni.game.logic.eventchain;
 using ni.game.logic.features;
 using ni.game.logic.workqueue;
 using ni.serialization;

@@ -1,6 +1,4 @@
 using ni.animation.mesh;
-using ni.debug;
-using ni.game.gameresources.component;
 using ni.game.logic.features;
 using ni.serialization;
 using ni.utils;

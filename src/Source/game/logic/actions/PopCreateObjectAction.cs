@@ -1,7 +1,5 @@
 using ni.animation.mesh;
-using ni.debug;
 using ni.game.based;
-using ni.game.gameresources.component;
 using ni.game.logic.features;
 using ni.game.logic.workqueue;
 using ni.serialization;

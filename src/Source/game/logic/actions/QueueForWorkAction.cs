@@ -1,14 +1,10 @@
 using ni.animation.mesh;
-using ni.controllers;
-using ni.debug;
 using ni.events;
 using ni.game.based;
-using ni.game.gameresources.component;
 using ni.game.gameresources.events;
 using ni.game.logic.features;
 using ni.game.logic.workqueue;
 using ni.serialization;
-using ni.sound;
 using ni.utils;
 using ni.utils.str;
 using System;

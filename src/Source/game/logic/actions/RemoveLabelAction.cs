@@ -1,5 +1,3 @@
-using ni.debug;
-using ni.game.gameresources.component;
 using ni.game.logic.features;
 using ni.serialization;
 using ni.utils;

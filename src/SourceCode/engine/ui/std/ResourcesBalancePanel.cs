@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Application;
 using EditorEvents;
 using Game;
-using ni.config;
 using ni.game.based;
 using ni.serialization;
 using ni.utils.calc;

@@ -2,7 +2,6 @@ using System;
 using Application;
 using Game;
 using Gameplay;
-using ni.frmSwitches;
 using ni.game.based;
 using ni.game.based.ui;
 using ni.game.spots;

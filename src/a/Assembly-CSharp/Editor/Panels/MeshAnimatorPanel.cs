@@ -1,7 +1,6 @@
 using EditorEvents;
 using Gameplay;
 using ni.animation.mesh;
-using ni.frmSwitches;
 using ni.game.based.ui;
 using ni.ui;
 using ni.utils;

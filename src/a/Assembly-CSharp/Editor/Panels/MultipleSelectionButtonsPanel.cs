@@ -1,5 +1,4 @@
 using Gameplay;
-using ni.frmSwitches;
 using ni.game.based.ui;
 using ni.ui;
 using ni.utils;

@@ -1,6 +1,5 @@
 using System;
 using Gameplay;
-using ni.frmSwitches;
 using ni.game.based.ui;
 using ni.ui;
 using ni.utils;

@@ -7,12 +7,10 @@ using ni.events;
 using ni.game.gameresources;
 using ni.game.logic.actions;
 using ni.game.logic.workqueue;
-using ni.gui.api;
 using ni.serialization;
 using ni.utils.calc;
 using ni.utils.math;
 using ni.utils.str;
-using ni.utils.time;
 
 using SystemStrings = ni.utils.str.SystemStrings;
 using Vector2 = UnityEngine.Vector2;

@@ -1,7 +1,6 @@
 using ni.events;
 using ni.game.based;
 using ni.game.logic;
-using ni.scene.camera.controllers;
 using ni.ui.controls;
 using ni.utils.debug;
 using ni.utils.str;

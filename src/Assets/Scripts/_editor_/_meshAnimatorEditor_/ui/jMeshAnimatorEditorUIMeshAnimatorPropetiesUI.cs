@@ -6,7 +6,6 @@ using ni.events;
 using ni.game.based.ui;
 using ni.ui;
 using ni.animation.mesh;
-using ni.game.based.component;
 using UnityEngine;
 
 namespace EditorWindows

@@ -1,7 +1,6 @@
 using Application;
 using Callbacks;
 using ni.game.gameresources;
-using ni.game.interfaces;
 using ni.utils.str;
 using b = System;
 using u = UnityEngine;

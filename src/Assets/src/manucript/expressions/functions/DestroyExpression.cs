@@ -1,5 +1,4 @@
 using ni.game.based;
-using ni.manuscript.program;
 using ni.utils;
 
 namespace ni.manuscript.expressions.functions {

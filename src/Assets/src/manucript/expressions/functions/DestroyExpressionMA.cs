@@ -2,7 +2,6 @@ using Application;
 using EditorEvents;
 using ni.animation.mesh;
 using ni.game.based;
-using ni.manuscript.program;
 using ni.utils;
 
 namespace ni.manuscript.expressions.functions {

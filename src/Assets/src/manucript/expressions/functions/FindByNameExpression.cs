@@ -1,5 +1,4 @@
 using ni.game.based;
-using ni.manuscript.program;
 using ni.serialization;
 using ni.utils;
 using ni.utils.math;

@@ -3,7 +3,6 @@ using Behaviours;
 using ni.game.based;
 using ni.game.briefings;
 using ni.game.tutorial;
-using ni.managers;
 using ni.ui;
 using ni.utils.math;
 using ni.serialization;

@@ -1,6 +1,5 @@
 using Application;
 using ni.game.tutorial;
-using ni.sound;
 using ni.utils.calc;
 
 namespace ni.manuscript.expressions.functions

@@ -1,5 +1,4 @@
 using Application;
-using ni.managers;
 using ni.ui;
 using ni.utils;
 using ni.utils.str;

@@ -1,6 +1,5 @@
 using Application;
 using ni.serialization;
-using ni.sound;
 using ni.utils.str;
 
 namespace ni.manuscript.expressions.functions {

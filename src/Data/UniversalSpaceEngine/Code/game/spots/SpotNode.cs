@@ -1,5 +1,4 @@
 using ni.algo.graph;
-using ni.components;
 using ni.game.based;
 using ni.game.gameresources;
 using ni.game.gameresources.events;

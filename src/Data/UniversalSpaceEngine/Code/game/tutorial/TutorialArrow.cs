@@ -1,8 +1,5 @@
 using ni.animation.mesh;
 using ni.game.based;
-using ni.television.bridges;
-using ni.television.tweens;
-using ni.television;
 using UnityEngine;
 using Application;
 using App.Events;

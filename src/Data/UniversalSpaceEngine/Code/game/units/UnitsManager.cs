@@ -1,17 +1,12 @@
 using ni.serialization;
-using ni.components;
 using ni.utils.math;
 using ni.utils.str;
 using ni.game.based;
 using ni.game.spots;
 using UnityEngine;
-using ni.television.bridges;
-using ni.game.events;
-using ni.game.units.brains;
 using System.Collections.Generic;
 using ni.ai.b3;
 using ni.algo.graph;
-using ni.television;
 using Application;
 using Behaviours;
 using EditorEvents;

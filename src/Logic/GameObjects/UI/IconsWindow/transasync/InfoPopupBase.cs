@@ -4,7 +4,6 @@ using ni.game.based.text;
 using ni.game.logic;
 using ni.ui.alignment;
 using ni.utils.math;
-using ni.utils.states;
 using ni.utils.str;
 using UnityEngine;
 

@@ -2,12 +2,13 @@ using Application;
 using Callbacks;
 using ni.events;
 using ni.game.based;
-using ni.math;
 using ni.ui;
 using ni.utils.str;
 using UnityEngine;
 
-namespace taltedex.ui;
+namespace taltedex.ui
+
+{
 
 public class ArtViewWindow : UIWindowBaseObject
 {
@@ -54,4 +55,5 @@ public class ArtViewWindow : UIWindowBaseObject
                 });
         }
     }
+}
 }

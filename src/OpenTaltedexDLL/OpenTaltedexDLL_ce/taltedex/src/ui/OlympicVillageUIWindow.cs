@@ -12,7 +12,9 @@ using ni.utils.calc;
 using ni.utils.str;
 using UnityEngine;
 
-namespace taltedex.ui;
+namespace taltedex.ui
+
+{
 
 public class OlympicVillageUIWindow : LevelUIBase
 {
@@ -182,4 +184,5 @@ public class OlympicVillageUIWindow : LevelUIBase
             }
         }
     }
+}
 }

@@ -4,12 +4,13 @@ using ni.animation;
 using ni.events;
 using ni.game.based;
 using ni.game.based.text;
-using ni.math;
 using ni.ui;
 using ni.utils.str;
 using UnityEngine;
 
-namespace taltedex.ui;
+namespace taltedex.ui
+
+{
 
 public class SpecialResourceComponent : UIWindowBase
 {
@@ -128,4 +129,5 @@ public class SpecialResourceComponent : UIWindowBase
             mySpecialResourceCount.setText(ni.utils.str.StringUtils.formatInt(value));
         }
     }
+}
 }

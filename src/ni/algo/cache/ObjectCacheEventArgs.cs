@@ -1,0 +1,11 @@
+using System;
+
+namespace ni.algo.cache
+{
+    /// <summary>
+    /// Arguments of ObjectCacheEventHandler.
+    /// </summary>
+    public class ObjectCacheEventArgs : EventArgs
+    {
+    }
+}

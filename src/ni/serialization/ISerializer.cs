@@ -1,0 +1,7 @@
+namespace ni.serialization
+{
+    /// <summary>Marker for serializer types (JsonSerializer).</summary>
+    public interface ISerializer
+    {
+    }
+}

@@ -1,0 +1,73 @@
+// Stand-in for the TMPro enums TextAlignmentOptions, TextOverflowModes and FontStyles (TMP names and values).
+namespace TMPro
+{
+    // Low bits: horizontal (1 left, 2 center, 4 right, 8 justified, 16 flush, 32 geometry center);
+    // high bits: vertical (256 top, 512 middle, 1024 bottom, 2048 baseline, 4096 midline, 8192 capline).
+    public enum TextAlignmentOptions
+    {
+        TopLeft = 257,
+        Top = 258,
+        TopRight = 260,
+        TopJustified = 264,
+        TopFlush = 272,
+        TopGeoAligned = 290,
+        Left = 513,
+        Center = 514,
+        Right = 516,
+        Justified = 520,
+        Flush = 528,
+        CenterGeoAligned = 546,
+        BottomLeft = 1025,
+        Bottom = 1026,
+        BottomRight = 1028,
+        BottomJustified = 1032,
+        BottomFlush = 1040,
+        BottomGeoAligned = 1058,
+        BaselineLeft = 2049,
+        Baseline = 2050,
+        BaselineRight = 2052,
+        BaselineJustified = 2056,
+        BaselineFlush = 2064,
+        BaselineGeoAligned = 2082,
+        MidlineLeft = 4097,
+        Midline = 4098,
+        MidlineRight = 4100,
+        MidlineJustified = 4104,
+        MidlineFlush = 4112,
+        MidlineGeoAligned = 4130,
+        CaplineLeft = 8193,
+        Capline = 8194,
+        CaplineRight = 8196,
+        CaplineJustified = 8200,
+        CaplineFlush = 8208,
+        CaplineGeoAligned = 8226,
+        Converted = 65535
+    }
+
+    public enum TextOverflowModes
+    {
+        Overflow = 0,
+        Ellipsis = 1,
+        Masking = 2,
+        Truncate = 3,
+        ScrollRect = 4,
+        Page = 5,
+        Linked = 6
+    }
+
+    [System.Flags]
+    public enum FontStyles
+    {
+        Normal = 0,
+        Bold = 1,
+        Italic = 2,
+        Underline = 4,
+        LowerCase = 8,
+        UpperCase = 16,
+        SmallCaps = 32,
+        Strikethrough = 64,
+        Superscript = 128,
+        Subscript = 256,
+        Highlight = 512
+    }
+}

@@ -1,0 +1,82 @@
+// Stand-in for UnityEngine.Application and RuntimePlatform: paths from PlayerHost.DataPath; Quit sets a flag the host reads.
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        WebGLPlayer = 17
+    }
+
+    public static class Application
+    {
+        internal static bool s_QuitRequested;
+
+        public static string dataPath
+        {
+            get { return PlayerHost.DataPath; }
+        }
+
+        public static string persistentDataPath
+        {
+            get { return PlayerHost.DataPath; }
+        }
+
+        public static string streamingAssetsPath
+        {
+            get { return PlayerHost.DataPath == null ? null : System.IO.Path.Combine(PlayerHost.DataPath, "StreamingAssets"); }
+        }
+
+        public static bool isEditor
+        {
+            get { return false; }
+        }
+
+        public static bool isPlaying
+        {
+            get { return true; }
+        }
+
+        public static RuntimePlatform platform
+        {
+            get
+            {
+                if (System.OperatingSystem.IsWindows())
+                {
+                    return RuntimePlatform.WindowsPlayer;
+                }
+                return System.OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+            }
+        }
+
+        public static string productName
+        {
+            get { return "Taltedex"; }
+        }
+
+        public static string version
+        {
+            get { return "1.0"; }
+        }
+
+        // kept only: the host sets the pace of frames
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static void Quit()
+        {
+            s_QuitRequested = true;
+        }
+
+        internal static void Reset()
+        {
+            s_QuitRequested = false;
+            targetFrameRate = -1;
+        }
+    }
+}

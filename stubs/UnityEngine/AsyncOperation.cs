@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.AsyncOperation: an operation that is already complete (loads and unloads here are synchronous).
+namespace UnityEngine
+{
+    public class AsyncOperation
+    {
+        public bool isDone
+        {
+            get { return true; }
+        }
+
+        public float progress
+        {
+            get { return 1f; }
+        }
+    }
+}

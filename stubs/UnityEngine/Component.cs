@@ -1,0 +1,161 @@
+// Stand-in for UnityEngine.Component and Behaviour: parts attached to a GameObject; a Behaviour can be enabled or disabled.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject m_GameObject;
+
+        public GameObject gameObject
+        {
+            get { return m_GameObject; }
+        }
+
+        public Transform transform
+        {
+            get { return m_GameObject == null ? null : m_GameObject.transform; }
+        }
+
+        public string tag
+        {
+            get { return m_GameObject.tag; }
+            set { m_GameObject.tag = value; }
+        }
+
+        internal override string GetNameInternal()
+        {
+            return m_GameObject == null ? base.GetNameInternal() : m_GameObject.name;
+        }
+
+        internal override void SetNameInternal(string value)
+        {
+            if (m_GameObject == null)
+            {
+                base.SetNameInternal(value);
+            }
+            else
+            {
+                m_GameObject.name = value;
+            }
+        }
+
+        public bool CompareTag(string tag)
+        {
+            return m_GameObject.CompareTag(tag);
+        }
+
+        public T GetComponent<T>()
+        {
+            return m_GameObject.GetComponent<T>();
+        }
+
+        public Component GetComponent(Type type)
+        {
+            return m_GameObject.GetComponent(type);
+        }
+
+        public T[] GetComponents<T>()
+        {
+            return m_GameObject.GetComponents<T>();
+        }
+
+        public Component[] GetComponents(Type type)
+        {
+            return m_GameObject.GetComponents(type);
+        }
+
+        public void GetComponents<T>(List<T> results)
+        {
+            m_GameObject.GetComponents(results);
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            return m_GameObject.GetComponentInChildren<T>();
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentInChildren<T>(includeInactive);
+        }
+
+        public Component GetComponentInChildren(Type type)
+        {
+            return m_GameObject.GetComponentInChildren(type);
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            return m_GameObject.GetComponentsInChildren<T>();
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            return m_GameObject.GetComponentsInChildren<T>(includeInactive);
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            return m_GameObject.GetComponentInParent<T>();
+        }
+
+        public Component GetComponentInParent(Type type)
+        {
+            return m_GameObject.GetComponentInParent(type);
+        }
+
+        public T[] GetComponentsInParent<T>()
+        {
+            return m_GameObject.GetComponentsInParent<T>();
+        }
+
+        // just added to its GameObject (before Awake)
+        internal virtual void OnAddedInternal()
+        {
+        }
+
+        // the owner's active state in the hierarchy changed, or the component was just added or is being destroyed
+        internal virtual void OnActivationChanged()
+        {
+        }
+
+        // the component is being destroyed (after OnDisable, before it is marked destroyed)
+        internal virtual void OnDestroyingInternal()
+        {
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        private bool m_Enabled = true;
+
+        public bool enabled
+        {
+            get { return m_Enabled; }
+            set
+            {
+                if (m_Enabled == value)
+                {
+                    return;
+                }
+                m_Enabled = value;
+                if (m_GameObject != null && !m_Destroyed && !m_GameObject.m_Building)
+                {
+                    OnActivationChanged();
+                }
+            }
+        }
+
+        internal void SetEnabledQuiet(bool value)
+        {
+            m_Enabled = value;
+        }
+
+        public bool isActiveAndEnabled
+        {
+            get { return m_Enabled && !m_Destroyed && m_GameObject != null && m_GameObject.activeInHierarchy; }
+        }
+    }
+}

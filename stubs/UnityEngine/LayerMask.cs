@@ -1,0 +1,41 @@
+// Stand-in for UnityEngine.LayerMask: layer names (Unity's built-in layers; the game's own layers are unknown here) and masks.
+namespace UnityEngine
+{
+    public struct LayerMask
+    {
+        private static readonly string[] s_BuiltinLayers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
+
+        private int m_Mask;
+
+        public int value
+        {
+            get { return m_Mask; }
+            set { m_Mask = value; }
+        }
+
+        public static implicit operator int(LayerMask mask)
+        {
+            return mask.m_Mask;
+        }
+
+        public static implicit operator LayerMask(int intVal)
+        {
+            LayerMask mask;
+            mask.m_Mask = intVal;
+            return mask;
+        }
+
+        // -1 for a name no layer has, as in Unity
+        public static int NameToLayer(string layerName)
+        {
+            for (int i = 0; i < s_BuiltinLayers.Length; i++)
+            {
+                if (s_BuiltinLayers[i] != null && s_BuiltinLayers[i] == layerName)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+    }
+}

@@ -1,0 +1,188 @@
+// Stand-in for UnityEngine.Material: keeps its shader, properties and keywords in dictionaries.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Material : Object
+    {
+        private static readonly int s_ColorId = Shader.PropertyToID("_Color");
+        private static readonly int s_MainTexId = Shader.PropertyToID("_MainTex");
+
+        private readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+        private readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
+        private readonly Dictionary<int, Color> m_Colors = new Dictionary<int, Color>();
+        private readonly Dictionary<int, Vector4> m_Vectors = new Dictionary<int, Vector4>();
+        private readonly Dictionary<int, Texture> m_Textures = new Dictionary<int, Texture>();
+        private readonly Dictionary<int, Vector2> m_TextureOffsets = new Dictionary<int, Vector2>();
+        private readonly Dictionary<int, Vector2> m_TextureScales = new Dictionary<int, Vector2>();
+        private readonly Dictionary<int, Vector4[]> m_VectorArrays = new Dictionary<int, Vector4[]>();
+        private readonly HashSet<string> m_Keywords = new HashSet<string>();
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = string.Empty;
+        }
+
+        public Material(Material source)
+        {
+            name = source.name;
+            shader = source.shader;
+            renderQueue = source.renderQueue;
+            CopyPropertiesFromMaterial(source);
+        }
+
+        public Shader shader { get; set; }
+
+        public int renderQueue { get; set; } = -1;
+
+        public Color color
+        {
+            get => GetColor(s_ColorId);
+            set => SetColor(s_ColorId, value);
+        }
+
+        public Texture mainTexture
+        {
+            get => GetTexture(s_MainTexId);
+            set => SetTexture(s_MainTexId, value);
+        }
+
+        public Vector2 mainTextureOffset
+        {
+            get => GetTextureOffset(s_MainTexId);
+            set => SetTextureOffset(s_MainTexId, value);
+        }
+
+        public Vector2 mainTextureScale
+        {
+            get => GetTextureScale(s_MainTexId);
+            set => SetTextureScale(s_MainTexId, value);
+        }
+
+        // No shader source is known here: a property exists once a value was set for it.
+        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
+
+        public bool HasProperty(int nameID)
+        {
+            return m_Floats.ContainsKey(nameID) || m_Ints.ContainsKey(nameID) || m_Colors.ContainsKey(nameID)
+                || m_Vectors.ContainsKey(nameID) || m_Textures.ContainsKey(nameID) || m_VectorArrays.ContainsKey(nameID);
+        }
+
+        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
+        public void SetFloat(int nameID, float value) => m_Floats[nameID] = value;
+        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
+
+        public float GetFloat(int nameID)
+        {
+            if (m_Floats.TryGetValue(nameID, out float value))
+            {
+                return value;
+            }
+            return m_Ints.TryGetValue(nameID, out int intValue) ? intValue : 0f;
+        }
+
+        public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
+        public void SetInt(int nameID, int value) => m_Ints[nameID] = value;
+        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
+
+        public int GetInt(int nameID)
+        {
+            if (m_Ints.TryGetValue(nameID, out int value))
+            {
+                return value;
+            }
+            return m_Floats.TryGetValue(nameID, out float floatValue) ? (int)floatValue : 0;
+        }
+
+        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
+        public void SetColor(int nameID, Color value) => m_Colors[nameID] = value;
+        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
+
+        public Color GetColor(int nameID)
+        {
+            if (m_Colors.TryGetValue(nameID, out Color value))
+            {
+                return value;
+            }
+            if (m_Vectors.TryGetValue(nameID, out Vector4 v))
+            {
+                return new Color(v.x, v.y, v.z, v.w);
+            }
+            // Shaders give their main colour a white default; other unset colours read as clear.
+            return nameID == s_ColorId ? new Color(1f, 1f, 1f, 1f) : new Color(0f, 0f, 0f, 0f);
+        }
+
+        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
+        public void SetVector(int nameID, Vector4 value) => m_Vectors[nameID] = value;
+        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
+
+        public Vector4 GetVector(int nameID)
+        {
+            if (m_Vectors.TryGetValue(nameID, out Vector4 value))
+            {
+                return value;
+            }
+            if (m_Colors.TryGetValue(nameID, out Color c))
+            {
+                return new Vector4(c.r, c.g, c.b, c.a);
+            }
+            return new Vector4(0f, 0f, 0f, 0f);
+        }
+
+        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
+        public void SetTexture(int nameID, Texture value) => m_Textures[nameID] = value;
+        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
+        public Texture GetTexture(int nameID) => m_Textures.TryGetValue(nameID, out Texture value) ? value : null;
+
+        public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
+        public void SetTextureOffset(int nameID, Vector2 value) => m_TextureOffsets[nameID] = value;
+        public Vector2 GetTextureOffset(string name) => GetTextureOffset(Shader.PropertyToID(name));
+        public Vector2 GetTextureOffset(int nameID) => m_TextureOffsets.TryGetValue(nameID, out Vector2 value) ? value : new Vector2(0f, 0f);
+
+        public void SetTextureScale(string name, Vector2 value) => SetTextureScale(Shader.PropertyToID(name), value);
+        public void SetTextureScale(int nameID, Vector2 value) => m_TextureScales[nameID] = value;
+        public Vector2 GetTextureScale(string name) => GetTextureScale(Shader.PropertyToID(name));
+        public Vector2 GetTextureScale(int nameID) => m_TextureScales.TryGetValue(nameID, out Vector2 value) ? value : new Vector2(1f, 1f);
+
+        public void SetVectorArray(string name, Vector4[] values) => SetVectorArray(Shader.PropertyToID(name), values);
+        public void SetVectorArray(int nameID, Vector4[] values) => m_VectorArrays[nameID] = values == null ? null : (Vector4[])values.Clone();
+        public void SetVectorArray(string name, List<Vector4> values) => SetVectorArray(Shader.PropertyToID(name), values);
+        public void SetVectorArray(int nameID, List<Vector4> values) => m_VectorArrays[nameID] = values?.ToArray();
+        public Vector4[] GetVectorArray(string name) => GetVectorArray(Shader.PropertyToID(name));
+
+        public Vector4[] GetVectorArray(int nameID)
+        {
+            return m_VectorArrays.TryGetValue(nameID, out Vector4[] values) && values != null ? (Vector4[])values.Clone() : null;
+        }
+
+        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
+
+        public void CopyPropertiesFromMaterial(Material mat)
+        {
+            CopyInto(mat.m_Floats, m_Floats);
+            CopyInto(mat.m_Ints, m_Ints);
+            CopyInto(mat.m_Colors, m_Colors);
+            CopyInto(mat.m_Vectors, m_Vectors);
+            CopyInto(mat.m_Textures, m_Textures);
+            CopyInto(mat.m_TextureOffsets, m_TextureOffsets);
+            CopyInto(mat.m_TextureScales, m_TextureScales);
+            foreach (KeyValuePair<int, Vector4[]> pair in mat.m_VectorArrays)
+            {
+                m_VectorArrays[pair.Key] = pair.Value == null ? null : (Vector4[])pair.Value.Clone();
+            }
+            m_Keywords.Clear();
+            m_Keywords.UnionWith(mat.m_Keywords);
+        }
+
+        private static void CopyInto<T>(Dictionary<int, T> from, Dictionary<int, T> to)
+        {
+            foreach (KeyValuePair<int, T> pair in from)
+            {
+                to[pair.Key] = pair.Value;
+            }
+        }
+    }
+}
