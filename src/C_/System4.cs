@@ -128,6 +128,10 @@ namespace EditorEvents {
 			return names;
 		}
 
+		public FontStyleData getColorPreset(ni.utils.str.Str name) { return FindStyle(name); }
+
+		public FontStyleData GetFontStyleByName(ni.utils.str.Str name) { return FindStyle(name); }
+
 		public FontStyleData FindStyle(ni.utils.str.Str name) {
 			FontStyleData style;
 			this.styles.TryGetValue(name, out style);

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using Application;
 using Game;
+using Gameplay;
 
 namespace EditorEvents
 {
     /// <summary>
     /// The entity store behind Game2.Tweener: the entities in the world and the families kept up to date.
-    /// The constructor takes the expected numbers of entities and of families' members, used as initial
-    /// capacities.
+    /// The constructor takes the expected numbers of entities and of components; the first sizes the entity
+    /// store (components live on their entities).
     /// </summary>
     public class EntityTweenSystem : TweenSystem
     {
@@ -30,10 +31,16 @@ namespace EditorEvents
             myEntityIndexes = new Dictionary<GameEntity, int>(Math.Max(0, entityCapacity));
         }
 
+        /// <summary>
+        /// A new entity, not yet in the world, with its NameComponent: every entity has a name (views set it
+        /// as they are built, ApplyTransform and the logs read it).
+        /// </summary>
         public override GameEntity createEntity()
         {
             myLastEntityId++;
-            return new GameEntity(this, myLastEntityId);
+            GameEntity entity = new GameEntity(this, myLastEntityId);
+            entity.addComponent(createComponent<NameComponent>());
+            return entity;
         }
 
         public override void registerEntity(GameEntity entity)

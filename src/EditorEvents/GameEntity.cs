@@ -37,14 +37,6 @@ namespace EditorEvents
             myComponentsByType = new ComponentKey[Math.Max(16, TypeRegistry.Count)];
         }
 
-        /// <summary>
-        /// The world-unique id of the entity.
-        /// </summary>
-        public int Id
-        {
-            get { return myId; }
-        }
-
         internal TweenSystem World
         {
             get { return myWorld; }
@@ -58,14 +50,6 @@ namespace EditorEvents
         public override bool isAlive()
         {
             return state == State.Created || state == State.Registered;
-        }
-
-        /// <summary>
-        /// True while the entity is in the world.
-        /// </summary>
-        internal bool IsRegistered
-        {
-            get { return state == State.Registered; }
         }
 
         protected override ComponentKey findComponent(int typeId)
@@ -93,54 +77,7 @@ namespace EditorEvents
             return findComponent(typeId) != null;
         }
 
-        // ---- adding ----
-
-        /// <summary>
-        /// Attaches the component; a component of the same type already on the entity is released first.
-        /// Returns the component.
-        /// </summary>
-        public T addComponent<T>(T component) where T : ComponentKey
-        {
-            attach(component);
-            return component;
-        }
-
-        public void addComponent(ComponentKey component)
-        {
-            attach(component);
-        }
-
-        /// <summary>
-        /// Short name of addComponent.
-        /// </summary>
-        public void A(ComponentKey component)
-        {
-            attach(component);
-        }
-
-        public void add(ComponentKey component)
-        {
-            attach(component);
-        }
-
-        public void AddComponent(ComponentKey component)
-        {
-            attach(component);
-        }
-
-        public ComponentKey addAndGet(ComponentKey component)
-        {
-            attach(component);
-            return component;
-        }
-
-        public T set<T>(T component) where T : ComponentKey
-        {
-            attach(component);
-            return component;
-        }
-
-        private void attach(ComponentKey component)
+        protected override void attach(ComponentKey component)
         {
             if (component == null)
             {
@@ -155,7 +92,7 @@ namespace EditorEvents
             {
                 throw new InvalidOperationException(component.GetType().Name + " is already attached to " + owner);
             }
-            if (state == State.Removing || state == State.Removed)
+            if (state == State.Removed)
             {
                 throw new InvalidOperationException("Cannot add " + component.GetType().Name + " to the removed " + this);
             }
@@ -181,23 +118,7 @@ namespace EditorEvents
 
         // ---- removing ----
 
-        /// <summary>
-        /// Removes and resets the entity's component of the type, if any.
-        /// </summary>
-        public void RemoveComponent(Type componentType)
-        {
-            removeComponent(TypeRegistry.Get(componentType).GetId());
-        }
-
-        /// <summary>
-        /// Short name of RemoveComponent(Type).
-        /// </summary>
-        public void A(Type componentType)
-        {
-            RemoveComponent(componentType);
-        }
-
-        private void removeComponent(int typeId)
+        protected override void removeComponent(int typeId)
         {
             ComponentKey component = findComponent(typeId);
             if (component == null)

@@ -1,6 +1,13 @@
 using System;
-using App.Trees;
+using Behaviours;
 using EditorEvents;
+using Gameplay;
+using ni.game.based;
+using ni.game.logic;
+using ni.game.logic.features;
+using ni.utils;
+using ni.utils.str;
+using UnityEngine;
 
 namespace Game
 {
@@ -33,6 +40,16 @@ namespace Game
         /// The entity's component of the key's type; when there is none the key itself is attached and returned.
         /// </summary>
         protected abstract ComponentKey findOrAttach(ComponentKey key);
+
+        /// <summary>
+        /// Attaches the component; a component of the same type already there is released first.
+        /// </summary>
+        protected abstract void attach(ComponentKey component);
+
+        /// <summary>
+        /// Releases (resets and detaches) the component of the type id, if any.
+        /// </summary>
+        protected abstract void removeComponent(int typeId);
 
         // ---- component by type id, or null ----
 
@@ -136,6 +153,68 @@ namespace Game
             findOrAttach(key);
         }
 
+        // ---- adding and removing ----
+
+        /// <summary>
+        /// Attaches the component (a component of the same type already there is released first) and returns it.
+        /// </summary>
+        public T addComponent<T>(T component) where T : ComponentKey
+        {
+            attach(component);
+            return component;
+        }
+
+        public void addComponent(ComponentKey component)
+        {
+            attach(component);
+        }
+
+        /// <summary>
+        /// Short name of addComponent.
+        /// </summary>
+        public void A(ComponentKey component)
+        {
+            attach(component);
+        }
+
+        public void add(ComponentKey component)
+        {
+            attach(component);
+        }
+
+        public void AddComponent(ComponentKey component)
+        {
+            attach(component);
+        }
+
+        public ComponentKey addAndGet(ComponentKey component)
+        {
+            attach(component);
+            return component;
+        }
+
+        public T set<T>(T component) where T : ComponentKey
+        {
+            attach(component);
+            return component;
+        }
+
+        /// <summary>
+        /// Removes and resets the entity's component of the type, if any.
+        /// </summary>
+        public void RemoveComponent(Type componentType)
+        {
+            removeComponent(TypeRegistry.Get(componentType).GetId());
+        }
+
+        /// <summary>
+        /// Short name of RemoveComponent(Type).
+        /// </summary>
+        public void A(Type componentType)
+        {
+            removeComponent(TypeRegistry.Get(componentType).GetId());
+        }
+
         // ---- has component ----
 
         public bool HasComponent(int typeId)
@@ -182,6 +261,115 @@ namespace Game
         public GameEntity toWeakRef()
         {
             return E();
+        }
+
+        // ---- world ----
+
+        /// <summary>
+        /// Adds the entity to its world (the deferred "primary" call of DeferredCallQueue).
+        /// </summary>
+        public void F()
+        {
+            GameEntity entity = E();
+            entity.World.registerEntity(entity);
+        }
+
+        /// <summary>
+        /// Removes the entity from its world (the deferred "secondary" call of DeferredCallQueue).
+        /// </summary>
+        public void f()
+        {
+            GameEntity entity = E();
+            entity.World.unregisterEntity(entity);
+        }
+
+        // ---- the level object ----
+
+        /// <summary>
+        /// The view (BaseObject) of the entity, or null.
+        /// </summary>
+        public BaseObject getBaseObject()
+        {
+            TransformComponent transform = findComponent(TransformComponent.TransformComponentTypeId) as TransformComponent;
+            if (transform != null && transform.Target != null)
+            {
+                return transform.Target;
+            }
+            ObjectReferenceComponent reference = findComponent(ObjectReferenceComponent.ObjectReferenceTypeId) as ObjectReferenceComponent;
+            return reference != null ? reference.Reference : null;
+        }
+
+        /// <summary>
+        /// The entity of the object this one is a part of (through composite parts), or this entity.
+        /// </summary>
+        public GameEntity getRootEntity()
+        {
+            BaseObject view = getBaseObject();
+            if (view == null)
+            {
+                return E();
+            }
+            BaseObject root = view;
+            while (root.myIsPart && root.getParent() != null)
+            {
+                root = root.getParent();
+            }
+            GameEntity rootEntity = root != view ? root.getEntity() : null;
+            return rootEntity ?? E();
+        }
+
+        /// <summary>
+        /// The text key of the entity's name: its own locale name, else its descriptor's, else its name.
+        /// </summary>
+        public string getLocalizedName()
+        {
+            NameComponent name = findComponent(NameComponent.TypeId) as NameComponent;
+            if (name != null && !Str.isNullOrEmpty(name.Locale))
+            {
+                return name.Locale.String;
+            }
+            GameObjectDescriptor descriptor = EntityUtils.getGameObjectDescriptor(this);
+            if (descriptor != null)
+            {
+                return descriptor.getLocalizedName();
+            }
+            return name != null ? "%" + name.DisplayName + "%" : string.Empty;
+        }
+
+        /// <summary>
+        /// The time in seconds of the running timer of the entity's feature of the name, or 0.
+        /// </summary>
+        public float getTimerTweenTimeInSeconds(Str featureName)
+        {
+            GameObjectDescriptor descriptor = EntityUtils.getGameObjectDescriptor(this);
+            FeatureBase feature = descriptor != null ? descriptor.getFeature(featureName) : null;
+            if (feature == null || !feature.hasTimerTween(E()))
+            {
+                return 0f;
+            }
+            return feature.getTime() / 1000f * feature.timerCoeff;
+        }
+
+        /// <summary>
+        /// Turns the entity towards the point.
+        /// </summary>
+        public void rotateEntityToPoint(Vector2 point)
+        {
+            TransformComponent transform = findComponent(TransformComponent.TransformComponentTypeId) as TransformComponent;
+            if (transform != null)
+            {
+                EntityUtils.setOrientation(this, point - transform.GetPosition2D());
+            }
+        }
+
+        public object getObjectFromBlackboard(Str key)
+        {
+            return EntityUtils.getObjectFromBlackboard(this, key);
+        }
+
+        public bool isUnderConstruction()
+        {
+            return EntityUtils.isUnderConstruction(this);
         }
     }
 }

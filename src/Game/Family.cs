@@ -34,7 +34,7 @@ namespace Game
         /// <summary>
         /// The entities of the family, in the order they entered it.
         /// </summary>
-        public ReadOnlyList<EntityHandle> getEntities()
+        internal ReadOnlyList<EntityHandle> getEntities()
         {
             return myEntities;
         }

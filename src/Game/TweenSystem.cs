@@ -18,7 +18,7 @@ namespace Game
         // ---- the store (EntityTweenSystem) ----
 
         /// <summary>
-        /// A new entity, not yet in the world.
+        /// A new entity, not yet in the world (it already has its NameComponent).
         /// </summary>
         public abstract GameEntity createEntity();
 

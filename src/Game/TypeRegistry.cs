@@ -5,8 +5,8 @@ namespace Game
 {
     /// <summary>
     /// Gives every component type a sequential id (0, 1, 2...) the first time the type is asked for.
-    /// Components keep their id in a static field (TypeRegistry.A(typeof(X)).A()), and entities index
-    /// their components by it. The world (Game2.Tweener) hands out the same ids.
+    /// Components keep their id in a static field (TypeRegistry.A(typeof(X)).A()); entities index their
+    /// components by it, and families and the world's component keys resolve their types through it.
     /// </summary>
     public static class TypeRegistry
     {
@@ -36,12 +36,6 @@ namespace Game
                 return myId;
             }
 
-            /// <summary>The registered type.</summary>
-            public Type GetRegisteredType()
-            {
-                return myType;
-            }
-
             public override string ToString()
             {
                 return myType.Name + "#" + myId;
@@ -50,7 +44,6 @@ namespace Game
 
         private static readonly object myLock = new object();
         private static readonly Dictionary<Type, Entry> myEntries = new Dictionary<Type, Entry>();
-        private static readonly List<Entry> myEntriesById = new List<Entry>();
 
         /// <summary>
         /// The entry of the type, registering it with the next id when it is new.
@@ -66,9 +59,8 @@ namespace Game
                 Entry entry;
                 if (!myEntries.TryGetValue(type, out entry))
                 {
-                    entry = new Entry(type, myEntriesById.Count);
+                    entry = new Entry(type, myEntries.Count);
                     myEntries.Add(type, entry);
-                    myEntriesById.Add(entry);
                 }
                 return entry;
             }
@@ -83,25 +75,6 @@ namespace Game
         }
 
         /// <summary>
-        /// The id of the type (registering it when it is new).
-        /// </summary>
-        public static int GetId(Type type)
-        {
-            return Get(type).GetId();
-        }
-
-        /// <summary>
-        /// The type registered under the id, or null.
-        /// </summary>
-        public static Type GetType(int id)
-        {
-            lock (myLock)
-            {
-                return id >= 0 && id < myEntriesById.Count ? myEntriesById[id].GetRegisteredType() : null;
-            }
-        }
-
-        /// <summary>
         /// How many types have an id so far.
         /// </summary>
         public static int Count
@@ -110,7 +83,7 @@ namespace Game
             {
                 lock (myLock)
                 {
-                    return myEntriesById.Count;
+                    return myEntries.Count;
                 }
             }
         }

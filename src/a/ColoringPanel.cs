@@ -6,6 +6,7 @@ using ni.utils.str;
 using UnityEngine;
 using Application;
 using Gameplay;
+using Behaviours;
 namespace Editor.Panels
 {
     public class HueChangePanel : FoldablePanel

@@ -3,12 +3,13 @@ namespace ni.game.based
     using System;
     using System.Collections.Generic;
     using tutorial;
-    using ui;
-    using ui.alignment;
-    using ui.dragdrop;
+    using global::ni.ui;
+    using global::ni.ui.alignment;
+    using global::ni.ui.dragdrop;
     using UnityEngine;
     using utils.debug;
     using utils.str;
+    using global::ni.utils.math;
     using animation;
     using animation.mesh;
     using based.text;
@@ -23,8 +24,6 @@ namespace ni.game.based
     using global::Game;
     using global::Gameplay;
     using global::Resources;
-
-    public delegate void PartDelegate(RendererHolder rendererHolder);
 
     /// <summary>
     /// The base class for all game elements.
@@ -115,7 +114,7 @@ namespace ni.game.based
             myEntity = (GameEntity)Game2.Tweener.createEntity();
             myTransformDataComponent = myEntity.addComponent<TransformComponent>(Game2.Tweener.createComponent<TransformComponent>());
             myEntity.addComponent(Game2.Tweener.createComponent<RendererColorSettings>());
-            myEntity.addComponent(Game2.Tweener.createComponent<TweenManager>());
+            myEntity.addComponent(Game2.Tweener.createComponent<global::Behaviours.TweenManager>());
             myEntity.addComponent(Game2.Tweener.createComponent<ParticlesCache>());
             myTransformDataComponent.Target(this);
             myTransformDataComponent.IsEnabled = false;

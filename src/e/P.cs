@@ -210,7 +210,7 @@ namespace Behaviours
             for (int i = 0; i < ((ICollection)newResources).Count; i++)
             {
                 int newID = newResources[i].GetPropertyInt(idProperty);
-                if (fromID == -1 || resMan.GetResourceTypeID(newID) == fromID)
+                if ((fromID == -1 || resMan.GetResourceTypeID(newID) == fromID) && !ContainsResourceId(newID))
                 {
                     InsertResourceId(newID);
                 }

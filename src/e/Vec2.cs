@@ -213,7 +213,7 @@ namespace ni.utils.math
             return mySqrLength;
         }
 
-        public Object Clone()
+        public object Clone()
         {
             return new Vec3(myX, myY, myZ);
         }

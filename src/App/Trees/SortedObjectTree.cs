@@ -920,4 +920,15 @@ namespace App.Trees
             return ((System.IComparable)key).CompareTo(other);
         }
     }
+
+    /// <summary>
+    /// The method form in which callers (the job queues, UnitWorkQueue) also read SortedObjectTree.Count.
+    /// </summary>
+    public static class SortedObjectTreeExtensions
+    {
+        public static int Count(this SortedObjectTree tree)
+        {
+            return tree.Count;
+        }
+    }
 }

@@ -114,4 +114,15 @@ namespace App.Trees
             }
         }
     }
+
+    /// <summary>
+    /// The method form in which callers (the job queues, UnitWorkQueue) also read TreeNode.Value.
+    /// </summary>
+    public static class TreeNodeExtensions
+    {
+        public static object Value(this TreeNode node)
+        {
+            return node.Value;
+        }
+    }
 }

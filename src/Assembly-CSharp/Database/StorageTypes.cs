@@ -1,7 +1,8 @@
 namespace Database {
     public enum SyncMode {
         Immediate = 0,
-        Deferred = 1
+        Deferred = 1,
+        Normal = 1
     }
 
     public enum QueryMode {
@@ -55,6 +56,8 @@ namespace Database {
 
     public interface IStorageCollection : System.Collections.ICollection, System.Collections.IEnumerable, System.IDisposable {
         IPropertyRow this[int index] { get; }
+
+        IPropertyRow GetRow(int index);
     }
 
     internal interface FieldFactory {
@@ -69,7 +72,8 @@ namespace Database {
         Indexed = 2,
         Unique = 4,
         Required = 8,
-        Transient = 16
+        Transient = 16,
+        CascadeDelete = 32
     }
 
     public interface IStorageSettings {
@@ -307,41 +311,45 @@ namespace Database {
 
         global::Resources.Value GetUpperValue();
 
-        void CollectRange(global::App.Trees.KeyCollector collector, global::Resources.Value from, global::Resources.Value to);
+        void CollectRange(global::App.Trees.IdCollection collector, global::Resources.Value from, global::Resources.Value to);
 
-        void CollectEqual(global::App.Trees.KeyCollector collector, global::Resources.Value key, System.Collections.IComparer comparer);
+        void CollectEqual(global::App.Trees.IdCollection collector, global::Resources.Value key, System.Collections.IComparer comparer);
 
-        void CollectAll(global::App.Trees.KeyCollector collector);
+        void CollectAll(global::App.Trees.IdCollection collector);
 
         global::Resources.Value Find(global::Resources.Value key);
 
-        int RowCount { get; }
+        int GetRowCount();
 
-        int Count { get; }
+        int GetCount();
 
         int AddRow(object value, int rowId);
 
         void RemoveRow(global::Resources.Value key, int rowId);
 
-        void Clear();
+        void Reset();
 
-        string FileName { get; }
+        string GetFileName();
 
-        string TableName { get; }
+        string GetTableName();
 
-        string ColumnName { get; }
+        string GetColumnName();
 
         void Compact();
 
-        int Version { get; }
+        int GetVersion();
     }
 
     public enum ColumnKind {
         Int32 = 0,
+        Integer = 0,
         Int64 = 1,
         Double = 2,
         String = 3,
-        DateTime = 4
+        Text = 3,
+        DateTime = 4,
+        a = 4,
+        Blob = 5
     }
 
     public enum SortOrder {
@@ -375,13 +383,15 @@ namespace Database {
 
         System.Collections.ArrayList GetFields();
 
-        string Name { get; }
+        string GetTableName();
 
         IDatabase Owner { get; }
 
-        int Version { get; }
+        int GetVersion();
 
-        SyncMode SyncMode { get; }
+        SyncMode GetMode();
+
+        DataStore GetStore();
     }
 
     public interface IPropertyRow {
@@ -392,6 +402,8 @@ namespace Database {
         string GetString(string column);
 
         int GetInt(string column);
+
+        int GetPropertyInt(string column);
 
         System.IO.Stream GetStream(string column);
 
@@ -406,12 +418,21 @@ namespace Database {
 
     public enum PropertyType {
         Int = 0,
+        Integer = 0,
+        INT = 0,
         String = 1,
+        String2 = 1,
+        STRING = 1,
         DateTime = 2,
-        Double = 3,
+        DateTime2 = 2,
+        DATE_TIME = 2,
+        Double = 5,
         Stream = 4,
-        Link = 5,
+        Blob = 4,
+        Link = 3,
+        REFERENCE = 3,
         LongString = 6,
+        Text2 = 6,
         Bool = 7
     }
 
@@ -437,23 +458,23 @@ namespace Database {
     public interface ILinkQuery : System.IDisposable, System.Collections.IEnumerable {
         void UnsubscribeStoreEvents(bool dispose);
 
-        int ResourceCount { get; }
+        int GetResourceCount();
 
         IStorageRecord this[int index] { get; }
 
-        System.Collections.ICollection IdCollection { get; }
+        System.Collections.ICollection GetIdCollection();
 
         int IndexOf(IStorageRecord record);
 
         int IndexOfId(int id);
 
-        string SortDescription { get; }
+        string GetSortDescription();
 
-        int[] SortPropertyIds { get; }
+        int[] GetSortPropertyIds();
 
-        int[] SortDirections { get; }
+        int[] GetSortDirections();
 
-        bool IsSortAscending { get; }
+        bool IsSortAscending();
 
         ILinkQuery UnionWith(ILinkQuery other);
 
@@ -489,10 +510,16 @@ namespace Database {
 
         void DeleteResources();
 
-        event global::Callbacks.ResourceItemHandler ItemAdded;
+        void AddItemAddedHandler(global::Callbacks.ResourceItemHandler handler);
 
-        event global::Callbacks.ResourceItemHandler ItemRemoved;
+        void RemoveItemAddedHandler(global::Callbacks.ResourceItemHandler handler);
 
-        event global::Callbacks.ResourceMovedHandler ItemMoved;
+        void AddItemRemovedHandler(global::Callbacks.ResourceItemHandler handler);
+
+        void RemoveItemRemovedHandler(global::Callbacks.ResourceItemHandler handler);
+
+        void AddItemMovedHandler(global::Callbacks.ResourceMovedHandler handler);
+
+        void RemoveItemMovedHandler(global::Callbacks.ResourceMovedHandler handler);
     }
 }

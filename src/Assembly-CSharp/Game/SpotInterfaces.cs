@@ -10,6 +10,8 @@ namespace Game {
 
         bool IsOpen();
 
+        bool A() { return IsOpen(); }
+
     }
 
     public interface ISpotEvents {
@@ -27,6 +29,24 @@ namespace Game {
           string text);
 
         void ExportLocale();
+
+        // The other names callers use: a key (Str) is looked up, a text (string) is translated.
+        ResourceCache GetLocaleCache() { return CurrentLocale(); }
+        ResourceCache a() { return CurrentLocale(); }
+        void setLocale(ni.utils.str.Str key) { SetLocaleByKey(key); }
+        void A(ni.utils.str.Str key) { SetLocaleByKey(key); }
+        string A(string text) { return Translate(text); }
+        string localize(ni.utils.str.Str key) { return Lookup(key); }
+        string Localize(ni.utils.str.Str key) { return Lookup(key); }
+        string translate(ni.utils.str.Str key) { return Lookup(key); }
+        string getText(ni.utils.str.Str key) { return Lookup(key); }
+        string GetTextByKey(ni.utils.str.Str key) { return Lookup(key); }
+        string getValue(ni.utils.str.Str key) { return Lookup(key); }
+        string getValue(string text) { return Translate(text); }
+        string getString(ni.utils.str.Str key) { return Lookup(key); }
+        string getString(string text) { return Translate(text); }
+        string GetText(string text) { return Translate(text); }
+        string get(string text) { return Translate(text); }
     }
 
     public interface ISpotGrid {
@@ -93,6 +113,8 @@ namespace Game {
           ni.animation.mesh.SequenceSwitchType sequenceSwitchType = ni.animation.mesh.SequenceSwitchType.Normal);
 
         global::Gameplay.AnimationComponent Animation { get; }
+
+        global::Gameplay.AnimationComponent B() { return Animation; }
 
         bool isActive();
 

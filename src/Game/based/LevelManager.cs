@@ -12,6 +12,7 @@ using Callbacks;
 using App.Trees;
 using App.Events;
 using Behaviours;
+using TweenManager = Application.TweenManager;
 namespace ni.game.based
 {
     public class LevelPreLoadEvent : AbstractEvent { }

@@ -1,8 +1,10 @@
 using Application;
 using App.Events;
 using Behaviours;
+using TweenManager = Application.TweenManager;
 using EditorEvents;
 using Gameplay;
+using AnimationComponent = Gameplay.AnimationComponent;
 using taltedex.logic;
 using taltedex.ui.extra;
 using ni.animation.mesh;

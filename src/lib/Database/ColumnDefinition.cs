@@ -35,6 +35,11 @@ namespace Database
             return name;
         }
 
+        public ColumnKind GetKind()
+        {
+            return kind;
+        }
+
         public bool IsIndexed()
         {
             return indexed;

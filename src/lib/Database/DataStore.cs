@@ -211,12 +211,12 @@ namespace Database
 
         public String GetFolder()
         {
-            return baseName;
+            return directory;
         }
 
         public String GetName()
         {
-            return directory;
+            return baseName;
         }
 
         public IStorage GetPageSource()

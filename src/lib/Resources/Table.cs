@@ -161,7 +161,7 @@ namespace Resources
             {
                 OpenStreams(host, FileMode.Truncate);
                 writer.Write(rowCount);
-                writer.Write(tree.Count());
+                writer.Write(tree.Count);
                 tree.Walk(this);
             }
             catch (Exception ex)
@@ -228,7 +228,7 @@ namespace Resources
 
         public int GetCount()
         {
-            return tree.Count();
+            return tree.Count;
         }
 
         public Value Find(Value probe)
@@ -236,7 +236,7 @@ namespace Resources
             RankNode node = tree.FindNode(probe);
             if (node != null)
             {
-                return (Value)node.Key();
+                return (Value)node.Key;
             }
             return null;
         }
@@ -337,7 +337,7 @@ namespace Resources
             RankNode node = tree.FindNode(key);
             if (node != null)
             {
-                Value entry = ((Value)node.Key());
+                Value entry = ((Value)node.Key);
                 entry.RemoveRowId(rowId);
                 if (entry.GetRowCount() <= 0)
                 {
@@ -354,18 +354,18 @@ namespace Resources
             RankNode node;
             if (tree.TryFind(keyProbe, out node))
             {
-                ((Value)node.Key()).AddRowId(rowId);
+                ((Value)node.Key).AddRowId(rowId);
                 return 0;
             }
             Value entry = factory.CreateFrom(value);
             entry.AddRowId(rowId);
-            node.Key(entry);
+            node.Key = entry;
             return 0;
         }
 
         public void WriteNode(RankNode node)
         {
-            Value entry = (Value)node.Key();
+            Value entry = (Value)node.Key;
             serializer.Write(writer, entry.GetValue());
             ICollection ids = entry.GetRowIds();
             writer.Write(ids.Count);

@@ -213,10 +213,6 @@ namespace Application
 	    Mode = p;
 	 }
 	}
-	public class PauseChangedEvent:AbstractEvent {
-	 public PauseChangedEvent():base() {
-	 }
-	}
 }namespace Application
 {
     using App.Trees;
@@ -234,6 +230,8 @@ namespace Application
 		 public static Logger GetDebugLogger ( Str category = null) { return null; }
 		 public static Logger GetWindowLogger ( Str category = null) { return null; }
 		 public static Logger GetErrorLogger ( Str category = null) { return null; }
+		 public static Logger GetInfoLog ( Str category = null) { return GetDebugLogger(category); }
+		 public static Logger GetErrorLog ( Str category = null) { return GetErrorLogger(category); }
 	
 		 public static readonly string BuildVersion = ReadBuildVersion();
 		 
@@ -257,6 +255,7 @@ namespace Application
 		 public static readonly Game.ResourceManager Profile = new Game.ResourceManager();
 		 public static readonly LevelManager Levels = new LevelManager();
 		 public static readonly Game.ISpotEvents Platform = CreateLocaleSource();
+		 public static Game.ISpotEvents LocaleSource { get { return Platform; } }
 		 public static readonly LogicManager MainLogic = new LogicManager();
 		 public static readonly LogicManager GameplayLogic = new LogicManager();
 		 public static readonly ni.ui.WindowManager Windows = new ni.ui.WindowManager();
@@ -304,7 +303,7 @@ namespace Application
 
 		 public static void DestroyCameraComponent () {
 			running = false;
-			HsbaEffect effect = GameCamera.GetComponent<HsbaEffect>();
+			HsbaEffect effect = GameCamera().GetComponent<HsbaEffect>();
 			if (effect != null) {
 				BaseObject.destroy(effect, 0f);
 			}
@@ -317,16 +316,14 @@ namespace Application
 			} else { return "no info"; } 
 		}
 
-		 public static string DataPath {
-			get {
+		 public static string DataPath () {
 				if (dataPath == null) {
 					dataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData).Replace("\\", "/");
 					dataPath = dataPath + (Configuration.GetCollectorsEdition() ? Configuration.GetSavesPathCEWindows() : Configuration.GetSavesPathSEWindows());
 				}
 				return dataPath;
-			}
-			set { dataPath = value; }
 		 }
+		 public static void DataPath (string p) { dataPath = p; }
 
         static EntityTweenSystem CreateTweener ()
         {
@@ -355,23 +352,19 @@ namespace Application
 			return tweener;
         }
 
-		 public static Camera GameCamera {
-			get {
+		 public static Camera GameCamera () {
 				if (gameCamera == null) {
 					gameCamera = Camera.main;
 					gameCamera.backgroundColor = StringUtils.fromHex("314D79");
 					gameCamera.clearFlags = CameraClearFlags.SolidColor;
 				}
 				return gameCamera;
-			}
 		 }
 
-		 public static bool IsPaused {
-			get { return paused; }
-			set {
+		 public static bool IsPaused () { return paused; }
+		 public static void IsPaused (bool value) {
 				var tmp = paused;
-				paused = value; if (value != tmp) { Events.fireEvent(new PauseChangedEvent()); }
-			}
+				paused = value; if (value != tmp) { App.Events.PauseChangedEvent.Raise(); }
 		 }
 
 		 public static void AddListEntry ( string p, string p1) {
@@ -523,7 +516,7 @@ namespace Application
 		 public void FadeVerticesUnderMouse () {
 			float t = 1;
 			RaycastHit hit;
-			if (Physics.Raycast(Game2.GameCamera.ScreenPointToRay(ni.ui.WindowManager.getMousePoint()), out hit, Mathf.Infinity)) {
+			if (Physics.Raycast(Game2.GameCamera().ScreenPointToRay(ni.ui.WindowManager.getMousePoint()), out hit, Mathf.Infinity)) {
 				for (int ht=0; ht<vertices.Length; ht++){
 					float jf = Vector3.SqrMagnitude(transform.TransformPoint(vertices[ht])-hit.point);
 					if ( jf<t*t ) {

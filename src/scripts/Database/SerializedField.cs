@@ -16,13 +16,15 @@ namespace Database
 
 		public abstract FieldFactory CreateFactory();
 
-		public abstract object Value { get; set; }
+		public abstract object Value();
+
+		public abstract void Value(object value);
 
 		public abstract object Write(BinaryWriter writer);
 
 		public abstract void Read(BinaryReader reader);
 
-		public abstract ColumnKind Kind { get; }
+		public abstract ColumnKind Kind();
 
 		internal SerializedField(StorageEngine engine, string name, int order)
 		{
@@ -40,7 +42,7 @@ namespace Database
 
 		public void AddValueTo(KeyValueMap<string, object> values)
 		{
-			values.a(fieldName, Value);
+			values.a(fieldName, Value());
 		}
 
 		public ITable Metadata

@@ -68,7 +68,7 @@ namespace App.Events
             string text;
             var file = new TextFile("Assets/DontCommit/Resources/Common/Config/Localization.txt");
             if (file.Exists()) { text = file.ReadAllWithEncoding(Encoding.UTF8); }
-            else { text = ((TextAsset)Resources.Load("Common/Config/Localization")).text; }
+            else { text = ((TextAsset)UnityEngine.Resources.Load("Common/Config/Localization")).text; }
             return text;
         }
 

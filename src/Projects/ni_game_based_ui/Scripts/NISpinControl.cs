@@ -211,7 +211,7 @@ namespace ni.game.based.ui
                 }
                 else
                 {
-                    NIMathUtils.TryParse(mySpinInputField.getText().Replace(",", "."), out var n);
+                    NIMathUtils.TryParse(mySpinInputField.getText().Replace(",", "."), out float n);
                     setValue(n);
                 }
 
@@ -308,11 +308,11 @@ namespace ni.game.based.ui
             return myStep;
         }
 
-        public void setValue(float value, bool callUpdateValue = true)
+        public void setValue(float value, bool animate = true)
         {
             myValue = value;
             myValueText.setTextAsIs(myValue.roundXdigits(myRoundValue).ToString());
-            if (callUpdateValue)
+            if (animate)
             {
                 updateValue();
             }
@@ -500,7 +500,7 @@ namespace ni.game.based.ui
                 }
                 else
                 {
-                    NIMathUtils.TryParse(mySpinInputField.getText().Replace(",", "."), out var n);
+                    NIMathUtils.TryParse(mySpinInputField.getText().Replace(",", "."), out float n);
                     setValue(n);
                 }
 
@@ -604,11 +604,11 @@ namespace ni.game.based.ui
             return myStep;
         }
 
-        public void setValue(float value, bool callUpdateValue = true)
+        public void setValue(float value, bool animate = true)
         {
             myValue = value;
             myValueText.setTextAsIs(myValue.roundXdigits(myRoundValue).ToString());
-            if (callUpdateValue)
+            if (animate)
             {
                 updateValue();
             }

@@ -15,6 +15,7 @@ namespace taltedex.ui {
     using ni.ui;
     using UnityEngine;
     using ni.utils.math;
+    using ni.utils.str;
     using ni.game.gameresources.events;
     using Application;
     using App.Events;

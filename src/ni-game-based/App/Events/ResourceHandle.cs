@@ -24,6 +24,14 @@ namespace App.Events {
             return asset;
         }
 
+        public T B() {
+            return asset;
+        }
+
+        public T getValue() {
+            return asset;
+        }
+
         public Str Key() {
             return name;
         }

@@ -20,6 +20,10 @@ namespace Game {
             return locale;
         }
 
+        public Str A() {
+            return locale;
+        }
+
         public void Clear() {
             for (int i = 0; i < loadedAssets.Count; i++) {
                 UnityEngine.Resources.UnloadAsset(loadedAssets[i]);

@@ -158,6 +158,44 @@ namespace Game {
             return handle;
         }
 
+        /// <summary>
+        ///     Drops the resource from the caches and unloads its asset (ResourceHandle.Release)
+        /// </summary>
+        public void Release<T>(Str name) where T : Object {
+            ResourceCache localeCache = Application.Game2.Platform.GetLocaleCache();
+            App.Events.ResourceHandle<T> handle = localeCache != null ? Lookup<T>(localeCache, name) : null;
+            ResourceCache owner = localeCache;
+            if (handle == null) {
+                handle = Lookup<T>(commonCache, name);
+                owner = commonCache;
+            }
+
+            if (handle == null) {
+                return;
+            }
+
+            owner.cache.Remove(lookupKey);
+            owner.loadedAssets.Remove(handle.Asset());
+            if (!(handle.Asset() is GameObject)) {
+                UnityEngine.Resources.UnloadAsset(handle.Asset());
+            }
+        }
+
+        // The other names callers use for Load, LoadCommon and UnloadAll.
+        public App.Events.ResourceHandle<T> get<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> b<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> B<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> loadResource<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> LoadResource<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> getResource<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> GetAsset<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> getBundle<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> loadSprite<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> loadLazy<T>(Str name) where T : Object { return Load<T>(name); }
+        public App.Events.ResourceHandle<T> getCommon<T>(Str name) where T : Object { return LoadCommon<T>(name); }
+        public App.Events.ResourceHandle<T> getSharedResource<T>(Str name) where T : Object { return LoadCommon<T>(name); }
+        public void cleanUp() { UnloadAll(); }
+
         public void SaveAsPng(Str name, string path) {
             Texture2D texture = CreateReadableTexture(name);
             byte[] data = texture.EncodeToPNG();

@@ -44,6 +44,10 @@ namespace Game {
         
         private static Display activeDisplay = Display.main;
 
+        public void updateScreenMode(bool fullScreen, bool notify) { ApplyDisplayMode(fullScreen, notify); }
+
+        public void SetFullscreen(bool fullScreen, bool notify) { ApplyDisplayMode(fullScreen, notify); }
+
         public void ApplyDisplayMode(bool fullScreen, bool notify = false) {
             int monitor = PlayerPrefs.GetInt("UnitySelectMonitor");
             if (monitor < 0 || monitor >= Display.displays.Length) {

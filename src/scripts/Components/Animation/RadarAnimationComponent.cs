@@ -12,6 +12,12 @@ namespace Gameplay
 	{
 		public static readonly int RendererColorSettingsTypeId = TypeRegistry.A(typeof(RendererColorSettings)).A();
 
+		// The other names callers use for the type id.
+		public static readonly int TypeId = RendererColorSettingsTypeId;
+		public static readonly int TypeKey = RendererColorSettingsTypeId;
+		public static readonly int ID = RendererColorSettingsTypeId;
+		public static readonly int dpi = RendererColorSettingsTypeId;
+
 		public RendererHolder Renderer;
 
 		public override void A()

@@ -181,6 +181,25 @@ namespace Behaviours
 			return scaleY;
 		}
 
+		// The other names callers use for the members above.
+		public float posY { get { return PosY; } set { PosY = value; } }
+		public float dqp { get { return PosY; } set { PosY = value; } }
+		public float z { get { return PosZ; } set { PosZ = value; } }
+		public void setPos(float x, float y) { SetPositionXY(x, y); }
+		public void setPos(float x, float y, float z) { SetPositionXYZ(x, y, z); }
+		public void setPosition(Vector3 position) { SetPosition(position); }
+		public void setPosition(float x, float y, float z) { SetPositionXYZ(x, y, z); }
+		public void setRotation(float value) { SetAngle(value); }
+		public void setScale(float x, float y) { SetScale(x, y); }
+		public void setScaleXY(float x, float y) { SetScale(x, y); }
+		public void setObjectScaleX(float value) { SetScaleX(value); }
+		public void B(float value) { SetScaleX(value); }
+		public void b(float value) { SetScaleY(value); }
+		public float getScaleX() { return GetScaleX(); }
+		public float getScaleY() { return GetScaleY(); }
+		public void update() { ApplyTransform(); }
+		public void J() { ApplyTransform(); }
+
 		public bool IsScaleDirty()
 		{
 			return scaleDirty;
@@ -436,6 +455,27 @@ namespace Behaviours
 				transformDataRegistry.Add(name, data);
 			}
 			return data;
+		}
+	}
+
+	/// <summary>
+	/// The method forms in which callers also use TransformComponent's properties: Target() reads, Target(obj) and SortOrder(i) set.
+	/// </summary>
+	public static class TransformComponentExtensions
+	{
+		public static ni.game.based.BaseObject Target(this TransformComponent component)
+		{
+			return component.Target;
+		}
+
+		public static void Target(this TransformComponent component, ni.game.based.BaseObject target)
+		{
+			component.Target = target;
+		}
+
+		public static void SortOrder(this TransformComponent component, int sortOrder)
+		{
+			component.SortOrder = sortOrder;
 		}
 	}
 }

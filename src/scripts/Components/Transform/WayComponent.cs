@@ -53,5 +53,29 @@ namespace Gameplay
 		public override void b()
 		{
 		}
+
+		/// <summary>
+		/// Clears the path before a new one is set (the same reset as A()).
+		/// </summary>
+		public void ResetSpotState()
+		{
+			A();
+		}
+	}
+
+	/// <summary>
+	/// The method forms in which callers also use SpotPath.CurrentSpotNode: no argument reads, one argument sets.
+	/// </summary>
+	public static class SpotPathExtensions
+	{
+		public static SpotNode CurrentSpotNode(this SpotPath path)
+		{
+			return path.CurrentSpotNode;
+		}
+
+		public static void CurrentSpotNode(this SpotPath path, SpotNode node)
+		{
+			path.CurrentSpotNode = node;
+		}
 	}
 }

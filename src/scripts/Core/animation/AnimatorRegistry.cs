@@ -206,7 +206,7 @@ namespace ni.animation
 		}
 
 		//<summary>Создает анимацию по объявленному имени ресурса</summary>
-		public static BaseObject createFromResource(Str objectName, bool gameplayTime, bool safe = false, bool asPart = false)
+		public static BaseObject createFromResource(Str objectName, bool gameplayTime = false, bool safe = false, bool asPart = false)
 		{
 			JsonSerializer json;
 			myObjects.TryGetValue(objectName, out json);
@@ -224,7 +224,7 @@ namespace ni.animation
 		}
 
 		//<summary>Создает анимацию по объявленному имени ресурса</summary>
-		public static TAnimator createFromResource<TAnimator>(Str objectName, bool gameplayTime, bool safe = false, Type type = null, bool asPart = false) where TAnimator : BaseObject, ISpotUpdater
+		public static TAnimator createFromResource<TAnimator>(Str objectName, bool gameplayTime = false, bool safe = false, Type type = null, bool asPart = false) where TAnimator : BaseObject, ISpotUpdater
 		{
 			JsonSerializer json;
 			myObjects.TryGetValue(objectName, out json);

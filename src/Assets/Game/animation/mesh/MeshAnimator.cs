@@ -7,6 +7,7 @@ using Callbacks;
 using EditorEvents;
 using Game;
 using Gameplay;
+using AnimationComponent = Gameplay.AnimationComponent;
 using ni.serialization;
 using ni.utils.str;
 using UnityEngine;
@@ -141,7 +142,7 @@ namespace ni.animation.mesh
 			animator.myName = Str.create(objectName.String);
 			ResourceHandle<Texture> texture = Game2.Profile.loadSprite<Texture>(str_Textures_temp_spots);
 			animator.rendererHolder.allocMaterial("Error - " + objectName.String, MaterialUtils.shaderHSBA);
-			animator.rendererHolder.setTexture(texture.Asset);
+			animator.rendererHolder.setTexture(texture.Asset());
 			animator.rendererHolder.updateShader();
 			animator.addComponent<MeshFilter>().mesh = animator.myMesh;
 			Sequence sequence = new Sequence();
@@ -219,7 +220,7 @@ namespace ni.animation.mesh
 					}
 				}
 
-				if (Game2.IsPaused)
+				if (Game2.IsPaused())
 				{
 					return true;
 				}
@@ -614,7 +615,7 @@ namespace ni.animation.mesh
 					SequenceFrameCount = frames.Length;
 				}
 
-				if (!Game2.IsPaused && mySequenceChangesCount == 1 && myIdleSequence == myCurrentSequence.myIndex && frames.Length > 1)
+				if (!Game2.IsPaused() && mySequenceChangesCount == 1 && myIdleSequence == myCurrentSequence.myIndex && frames.Length > 1)
 				{
 					int randSequenceFrame = NIMathUtils.randomNormal(0, frames.Length - 1);
 					for (int i = 0; i <= randSequenceFrame; i++)
@@ -636,7 +637,7 @@ namespace ni.animation.mesh
 				updateCollider();
 			}
 
-			this.setEnabled(frames != null && (Game2.IsPaused || DeltaTimeUpdaterComponent.EnableAtRuntime));
+			this.setEnabled(frames != null && (Game2.IsPaused() || DeltaTimeUpdaterComponent.EnableAtRuntime));
 
 			if(isComposite())
 			{
@@ -802,12 +803,12 @@ namespace ni.animation.mesh
 			return myCurrentSequence.myIndex;
 		}
 
-		public Str getCurrentSequenceName(bool getMainSequenceName = false)
+		public Str getCurrentSequenceName(bool shortString = false)
 		{
 			if (myCurrentSequence == null)
 				return mySequencesNames.get(getDefaultSequence());
 
-			if (getMainSequenceName && myCurrentSequence.mainSequenceName != null)
+			if (shortString && myCurrentSequence.mainSequenceName != null)
 			{
 				return myCurrentSequence.mainSequenceName;
 			}
@@ -1520,7 +1521,7 @@ namespace ni.animation.mesh
 				}
 			}
 
-			if (isComposite() || (!Game2.IsPaused && BaseObject.isTechPartType(myPartType)))
+			if (isComposite() || (!Game2.IsPaused() && BaseObject.isTechPartType(myPartType)))
 			{
 				rendererHolder.Enabled = false;
 			}
@@ -2035,8 +2036,8 @@ namespace ni.animation.mesh
 				ResourceHandle<Texture> texture = Game2.Profile.loadSprite<Texture>(atlas);
 				if (texture != null)
 				{
-					texture.Asset.name = atlas.String;
-					rendererHolder.setTexture(texture.Asset);
+					texture.Asset().name = atlas.String;
+					rendererHolder.setTexture(texture.Asset());
 				}
 			}
 

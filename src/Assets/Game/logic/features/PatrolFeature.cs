@@ -1,3 +1,4 @@
+using Callbacks;
 namespace ni.game.logic.features {
 	using System.Collections.Generic;
 	using ni.ai.b3;
@@ -12,7 +13,6 @@ namespace ni.game.logic.features {
 	using ni.game.logic.workqueue;
 	using Application;
 	using Behaviours;
-	using Callbacks;
 	using EditorEvents;
 	using Game;
 	using Gameplay;

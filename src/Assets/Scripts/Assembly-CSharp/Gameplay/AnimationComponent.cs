@@ -203,4 +203,48 @@ namespace Gameplay
 		
 		public static readonly int TypeId = TypeRegistry.A(typeof(AnimationComponent)).A();
 	}
+
+	/// <summary>
+	/// The method forms in which callers also use AnimationComponent's flags: no argument reads, one argument sets.
+	/// </summary>
+	public static class AnimationComponentExtensions
+	{
+		public static void IsPlaying(this AnimationComponent component, bool isPlaying)
+		{
+			component.IsPlaying = isPlaying;
+		}
+
+		public static bool IsSuspended(this AnimationComponent component)
+		{
+			return component.IsSuspended;
+		}
+
+		public static void IsSuspended(this AnimationComponent component, bool isSuspended)
+		{
+			component.IsSuspended = isSuspended;
+		}
+
+		public static void EnableAtRuntime(this AnimationComponent component, bool enableAtRuntime)
+		{
+			component.EnableAtRuntime = enableAtRuntime;
+		}
+
+		public static void StopAnimation(this AnimationComponent component, bool stopAnimation)
+		{
+			component.StopAnimation = stopAnimation;
+		}
+
+		public static void IsBusy(this AnimationComponent component, bool isBusy)
+		{
+			component.IsBusy = isBusy;
+		}
+
+		/// <summary>
+		/// Sets IsSuspended, i.e. whether the animation runs on gameplay time (AnimatorRegistry: B().B(gameplayTime)).
+		/// </summary>
+		public static void B(this AnimationComponent component, bool gameplayTime)
+		{
+			component.IsSuspended = gameplayTime;
+		}
+	}
 }

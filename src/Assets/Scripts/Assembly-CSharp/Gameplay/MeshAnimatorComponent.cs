@@ -82,4 +82,15 @@ namespace Gameplay
 		
 		public readonly static int TypeId = TypeRegistry.A(typeof(MeshAnimatorComponent)).A();
 	}
+
+	/// <summary>
+	/// The method form in which callers also read MeshAnimatorComponent.MeshAnimator.
+	/// </summary>
+	public static class MeshAnimatorComponentExtensions
+	{
+		public static MeshAnimator MeshAnimator(this MeshAnimatorComponent component)
+		{
+			return component.MeshAnimator;
+		}
+	}
 }

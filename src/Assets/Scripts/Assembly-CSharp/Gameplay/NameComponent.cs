@@ -196,4 +196,50 @@ namespace Gameplay
 			GetEntitiesByName(name).Remove(entity);
 		}
 	}
+
+	/// <summary>
+	/// The method forms in which callers also use NameComponent's properties: no argument reads, one argument sets.
+	/// </summary>
+	public static class NameComponentExtensions
+	{
+		public static bool IsDecor(this NameComponent component)
+		{
+			return component.IsDecor;
+		}
+
+		public static void IsDecor(this NameComponent component, bool isDecor)
+		{
+			component.IsDecor = isDecor;
+		}
+
+		public static Str NameKey(this NameComponent component)
+		{
+			return component.NameKey;
+		}
+
+		public static Str DisplayName(this NameComponent component)
+		{
+			return component.DisplayName;
+		}
+
+		public static void DisplayName(this NameComponent component, Str displayName)
+		{
+			component.DisplayName = displayName;
+		}
+
+		public static void Locale(this NameComponent component, Str locale)
+		{
+			component.Locale = locale;
+		}
+
+		public static Str TypeName(this NameComponent component)
+		{
+			return component.TypeName;
+		}
+
+		public static void TypeName(this NameComponent component, Str typeName)
+		{
+			component.TypeName = typeName;
+		}
+	}
 }

@@ -8,7 +8,7 @@ using Callbacks;
 using EditorEvents;
 using Game;
 using Gameplay;
-using ni.algo.graph;
+using AnimationComponent = Gameplay.AnimationComponent;
 using ni.animation;
 using ni.animation.mesh;
 using ni.events;
@@ -28,6 +28,7 @@ using UnityEngine.UI;
 
 namespace ni.game.based
 {
+    using ni.algo.graph;
     public class EELevelObject : LevelObject
     {
         public static bool myWaitForFirstClick = true;

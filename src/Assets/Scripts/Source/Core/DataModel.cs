@@ -16,6 +16,8 @@ using Game;
 
 namespace ni.core
 {
+	using Resources = UnityEngine.Resources;
+
 	public class DataModel
 	{
 		private readonly KeyValueMap<Str, GameResource>                      myResourcesMap                 = new KeyValueMap<Str, GameResource>();

@@ -66,4 +66,15 @@ namespace EditorWindows
             buttonUp.setEnabled(!locked);
         }
     }
+
+    /// <summary>
+    /// The method form in which callers also set SelectableItemRow.IsChecked.
+    /// </summary>
+    public static class SelectableItemRowExtensions
+    {
+        public static void IsChecked(this SelectableItemRow row, bool isChecked)
+        {
+            row.IsChecked = isChecked;
+        }
+    }
 }

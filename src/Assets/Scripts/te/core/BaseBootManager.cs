@@ -479,6 +479,7 @@ namespace ni.core
                 Game2.Tweener.addSystem(new PositionUpdateSystem());
                 Game2.Tweener.addSystem(new MovementSystem());
                 Game2.Tweener.addSystem(new PathFollowSystem());
+                Game2.Tweener.addSystem(new BlackboardSystem());
             });
 
             addLoadingJob(delegate ()

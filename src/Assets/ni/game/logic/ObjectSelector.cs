@@ -18,6 +18,7 @@ using Gameplay;
 using Game;
 using Callbacks;
 using Behaviours;
+using TweenManager = Application.TweenManager;
 using Object = System.Object;
 
 namespace ni.game.logic

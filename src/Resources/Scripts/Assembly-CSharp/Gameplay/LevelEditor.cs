@@ -905,9 +905,9 @@ namespace Gameplay
 		private static readonly List <int> undoHistory = new List <int> ();
 		private static readonly List <int> redoHistory = new List <int> ();
 
-		public void RebuildLevelGraph (bool l = true)
+		public void RebuildLevelGraph (bool skipFrameSwitching = true)
 		{
-			isLevelModified = l;
+			isLevelModified = skipFrameSwitching;
 			redoHistory.Clear();
 
 			EELevelObject levelObject = LevelObject.getLevelObject() as EELevelObject;

@@ -3,6 +3,7 @@ using ni.game.logic.features;
 using ni.serialization;
 using ni.utils;
 using ni.utils.str;
+using Gameplay;
 using UnityEngine;
 
 namespace ni.game.logic.actions

@@ -8,6 +8,7 @@ using ni.serialization;
 using ni.utils;
 using ni.utils.math;
 using ni.utils.str;
+using Gameplay;
 using UnityEngine;
 
 namespace ni.game.logic.actions

@@ -9,6 +9,7 @@ using ni.utils.math;
 using ni.utils.str;
 using System;
 using System.Collections.Generic;
+using Gameplay;
 using UnityEngine;
 
 namespace ni.game.logic.actions

@@ -5,6 +5,7 @@ using ni.game.logic.workqueue;
 using ni.serialization;
 using ni.utils;
 using ni.utils.str;
+using Gameplay;
 using UnityEngine;
 
 namespace ni.game.logic.actions

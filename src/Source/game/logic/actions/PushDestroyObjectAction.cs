@@ -2,6 +2,7 @@ using ni.game.based;
 using ni.game.logic.features;
 using ni.utils;
 using ni.utils.str;
+using Gameplay;
 using UnityEngine;
 
 namespace ni.game.logic.actions

@@ -9,6 +9,7 @@ using ni.utils;
 using ni.utils.str;
 using System;
 using System.Collections.Generic;
+using Behaviours;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -120,7 +120,7 @@ namespace Editor.Panels
 
         private void OnDotDataSelected()
         {
-            if (!string.IsNullOrEmpty(dotInputField.getValue()) && !DotManager.DotTypes.Contains(Str.create(dotInputField.getValue())))
+            if (!string.IsNullOrEmpty(dotInputField.getValue()) && !DotManager.DotTypes().Contains(Str.create(dotInputField.getValue())))
             {
                 ConfirmationWindowMesh confirmationWindow = Game2.Windows.openWindowWithFog<ConfirmationWindowMesh>(Configuration.GetConfirmationWindowPath(), WindowType.System);
                 confirmationWindow.setFirstText("%REPLACE_DOT_TYPE?%");

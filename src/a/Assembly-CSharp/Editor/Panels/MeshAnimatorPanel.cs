@@ -1,5 +1,6 @@
 using EditorEvents;
 using Gameplay;
+using AnimationComponent = Gameplay.AnimationComponent;
 using ni.animation.mesh;
 using ni.game.based.ui;
 using ni.ui;

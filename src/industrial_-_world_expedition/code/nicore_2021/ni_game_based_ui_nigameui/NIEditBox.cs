@@ -146,14 +146,14 @@ namespace ni.game.based.ui
             onCreated();
         }
 
-        public void setValue(string value, bool callUpdateValue = true)
+        public void setValue(string value, bool animate = true)
         {
             bool isValueChanged = myValue != value;
 
             myValue = value;
             myValueText.setTextAsIs(myValue);
 
-            if(callUpdateValue)
+            if(animate)
             {
                 if(myValueUpdateDelegate != null)
                     myValue = myValueUpdateDelegate(myValue);

@@ -8,7 +8,7 @@ using ni.events;
 using ni.serialization;
 using ni.utils.calc;
 using ni.utils.str;
-using SystemStrings = ni.utils.str.SystemStrings;
+using SystemStrings = ni.game.logic.SystemStrings;
 using Vector2 = UnityEngine.Vector2;
 
 namespace ni.game.logic.features {

@@ -12,7 +12,7 @@ using ni.utils.calc;
 using ni.utils.math;
 using ni.utils.str;
 
-using SystemStrings = ni.utils.str.SystemStrings;
+using SystemStrings = ni.game.logic.SystemStrings;
 using Vector2 = UnityEngine.Vector2;
 
 namespace ni.game.logic.features {

@@ -41,28 +41,23 @@ namespace EditorEvents
 			return new Behaviours.DateTimeValue();
 		}
 
-		public override object Value
+		public override object Value()
 		{
-			get
-			{
-				return dateTime;
-			}
-			set
-			{
-				if (value == null)
-				{
-					value = DateTime.MinValue;
-				}
-				dateTime = (DateTime)value;
-			}
+			return dateTime;
 		}
 
-		public override ColumnKind Kind
+		public override void Value(object value)
 		{
-			get
+			if (value == null)
 			{
-				return ColumnKind.a;
+				value = DateTime.MinValue;
 			}
+			dateTime = (DateTime)value;
+		}
+
+		public override ColumnKind Kind()
+		{
+			return ColumnKind.a;
 		}
 	}
 }

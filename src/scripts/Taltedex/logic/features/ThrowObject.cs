@@ -4,6 +4,7 @@ namespace taltedex.logic.features {
     using App.Trees;
     using Application;
     using Behaviours;
+    using TweenManager = Application.TweenManager;
     using Callbacks;
     using EditorEvents;
     using Game;

@@ -6,6 +6,7 @@ using ni.serialization;
 using ni.game.logic.features;
 using Application;
 using Behaviours;
+using TweenManager = Application.TweenManager;
 using Callbacks;
 using EditorEvents;
 

@@ -8,6 +8,7 @@ using Application;
 using Callbacks;
 using EditorEvents;
 using Gameplay;
+using AnimationComponent = Gameplay.AnimationComponent;
 
 namespace ni.game.logic.actions
 {

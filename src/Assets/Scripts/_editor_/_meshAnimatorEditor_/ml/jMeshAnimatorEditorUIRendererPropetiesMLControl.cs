@@ -2,6 +2,7 @@ using Application;
 using EditorEvents;
 using Game;
 using Gameplay;
+using AnimationComponent = Gameplay.AnimationComponent;
 using ni.events;
 using ni.game.based.ui;
 using ni.ui;

@@ -39,7 +39,7 @@ namespace Gameplay {
         }
 
         private void OnMouseClick(MouseClickEvent mouseAppearanceEvent) {
-            if(!Game2.IsPaused) {
+            if(!Game2.IsPaused()) {
                 return;
             }
             if(Game2.Windows.isAnyAltPressed() || Game2.Windows.isAnyControlPressed()) {
@@ -352,7 +352,7 @@ namespace Gameplay {
                 Vector3 newPartLocation = Vector3.zero;
                 if(useCurrentMouseLocation) {
                     Vector3 mousePoint = WindowManager.getMousePoint();
-                    mousePoint = Game2.GameCamera.ScreenToWorldPoint(mousePoint);
+                    mousePoint = Game2.GameCamera().ScreenToWorldPoint(mousePoint);
                     newPartLocation = new Vector3(mousePoint.x, mousePoint.y, GetNewPartDepth());
                 }
                 positionComponent.SetPosition(newPartLocation);
@@ -813,7 +813,7 @@ namespace Gameplay {
             ClearSelection(false);
             ClearEditor();
             DebugTools.ResetKeyboardEditor();
-            Game2.IsPaused = false;
+            Game2.IsPaused(false);
             Game2.Levels.loadLevelOrWindow(Game2.Levels.getPreviousStatePath(), 0);
             destroy();
         }

@@ -22,7 +22,7 @@ namespace ni.manuscript.expressions.functions
             var entities = EntityUtils.EntitiesWithRendererComponent;
             for (int i = 0; i < entities.Count; i++)
             {
-                TutorialManager.setDarkenHSBA(entities[i].getBaseObject());
+                TutorialManager.setDarkenHSBA(entities[i]);
             }
             
             TutorialManager.isDarkenMode = true;

@@ -8,7 +8,6 @@ using EditorEvents;
 using Game;
 using Gameplay;
 using ni.ai.b3;
-using ni.algo.graph;
 using ni.animation.mesh;
 using ni.game.based;
 using ni.game.logic.features;
@@ -22,6 +21,7 @@ using UnityEngine;
 
 namespace ni.game.logic.workqueue
 {
+    using ni.algo.graph;
 	public class WorkerBaseFeature : FeatureBase
 	{
 		private class InteractionDotsYComparer : IComparer<Dot>

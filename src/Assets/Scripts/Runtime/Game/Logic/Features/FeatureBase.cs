@@ -3,11 +3,11 @@ using App.Events;
 using App.Trees;
 using Application;
 using Behaviours;
+using TweenManager = Application.TweenManager;
 using Callbacks;
 using EditorEvents;
 using Game;
 using Gameplay;
-using ni.algo.graph;
 using ni.animation;
 using ni.animation.mesh;
 using ni.events;
@@ -26,6 +26,7 @@ using UnityEngine;
 
 namespace ni.game.logic.features
 {
+    using ni.algo.graph;
    public class FeatureBase
    {
       protected readonly int myId = _idGenerator++;

@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ni.ui.std.timeline
+{
+	/// <summary>
+	/// The frame strip of the key-frame timeline (TimelinePanel): one clickable cell per frame, FRAME_WIDTH
+	/// pixels wide, filling the grid's width (the cells are rebuilt when the size is set). A click makes the
+	/// frame the current one. Cell colours: frames up to the last frame light, frames after it dark,
+	/// key frames yellow, the current frame blue. Without a last frame (after reset) every frame counts as in range.
+	/// </summary>
+	public class TimelineGrid : PanelStd
+	{
+		public const int FRAME_WIDTH = 10;
+
+		private static readonly Color colorFrame = new Color(0.8f, 0.8f, 0.8f, 1.0f);
+		private static readonly Color colorAfterLastFrame = new Color(0.45f, 0.45f, 0.45f, 1.0f);
+		private static readonly Color colorKeyFrame = new Color(1.0f, 0.85f, 0.2f, 1.0f);
+		private static readonly Color colorCurrentFrame = new Color(0.3f, 0.5f, 1.0f, 1.0f);
+
+		private readonly List<ButtonStd> myCells = new List<ButtonStd>();
+		private readonly HashSet<int> myKeyFrames = new HashSet<int>();
+		private int myCurrentFrame;
+		private int myLastFrame = -1;
+
+		public static TimelineGrid create()
+		{
+			TimelineGrid grid = new TimelineGrid();
+			grid._init( "TimelineGrid", new Color( 0.25f, 0.25f, 0.25f, 1.0f ) );
+			return grid;
+		}
+
+		/// <summary>Position and size of the grid; the frame cells are rebuilt to fill the width.</summary>
+		public new void setRectTransform( Vector2 position, Vector2 size )
+		{
+			base.setRectTransform( position, size );
+			buildCells( Mathf.Max( 0, (int)( size.x / FRAME_WIDTH ) ), size.y );
+		}
+
+		public int getCurrentFrame()
+		{
+			return myCurrentFrame;
+		}
+
+		public void setKeyFrame( int frame, bool isKeyFrame )
+		{
+			if( isKeyFrame )
+			{
+				myKeyFrames.Add( frame );
+			}
+			else
+			{
+				myKeyFrames.Remove( frame );
+			}
+			refreshCell( frame );
+		}
+
+		/// <summary>The last frame of the animation (its length − 1).</summary>
+		public void setLastFrame( int frame )
+		{
+			myLastFrame = frame;
+			refreshCells();
+		}
+
+		/// <summary>No key frames, no last frame, frame 0 current.</summary>
+		public void reset()
+		{
+			myKeyFrames.Clear();
+			myLastFrame = -1;
+			myCurrentFrame = 0;
+			refreshCells();
+		}
+
+		private void setCurrentFrame( int frame )
+		{
+			int previous = myCurrentFrame;
+			myCurrentFrame = frame;
+			refreshCell( previous );
+			refreshCell( frame );
+		}
+
+		private void buildCells( int count, float height )
+		{
+			for( int i = 0; i < myCells.Count; i++ )
+			{
+				Object.Destroy( myCells[i].gameObject );
+			}
+			myCells.Clear();
+
+			for( int i = 0; i < count; i++ )
+			{
+				int frame = i;
+				ButtonStd cell = UIHelper.createSimpleButton( "frame" + i, colorFrame );
+				addChild( cell );
+				cell.setAlignment( AlignmentStd.TopLeft );
+				cell.setRectTransform( new Vector2( i * FRAME_WIDTH, 0 ), new Vector2( FRAME_WIDTH - 1, height ) );
+				cell.onClick.AddListener( delegate() { setCurrentFrame( frame ); } );
+				myCells.Add( cell );
+			}
+			refreshCells();
+		}
+
+		private void refreshCells()
+		{
+			for( int i = 0; i < myCells.Count; i++ )
+			{
+				refreshCell( i );
+			}
+		}
+
+		private void refreshCell( int frame )
+		{
+			if( frame < 0 || frame >= myCells.Count )
+			{
+				return;
+			}
+
+			Color color;
+			if( frame == myCurrentFrame )
+			{
+				color = colorCurrentFrame;
+			}
+			else if( myKeyFrames.Contains( frame ) )
+			{
+				color = colorKeyFrame;
+			}
+			else if( myLastFrame >= 0 && frame > myLastFrame )
+			{
+				color = colorAfterLastFrame;
+			}
+			else
+			{
+				color = colorFrame;
+			}
+
+			myCells[frame].targetGraphic.color = color;
+		}
+	}
+}
