@@ -87,6 +87,16 @@ namespace ni.game.logic {
             return coefficientsContainer;
         }
 
+        private static void serializeMapToArray(KeyValueMap<Str, float> map, JsonSerializer.Array array)
+        {
+            foreach (var pair in map)
+            {
+                JsonSerializer serializer = array.addItem();
+                serializer.add(str_key.String, pair.Key);
+                serializer.add(str_value.String, pair.Value);
+            }
+        }
+
         public static void unserialize(JsonSerializer coefficientsContainer)
         {
             JsonSerializer.Array characterSpeedCoefficientsContainer = coefficientsContainer.getArray("CharacterSpeedCoefficients");

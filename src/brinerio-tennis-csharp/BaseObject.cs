@@ -717,7 +717,7 @@ namespace ni.game.based
             myMouseEntered = false;
         }
 
-        public virtual void update(float deltaTime, float gameplayDeltaTime)
+        public virtual void update(float deltaTime = 0f, float gameplayDeltaTime = 0f)
         {
         }
 
@@ -2342,7 +2342,7 @@ namespace ni.game.based
             DDHelper.Enabled = enableDragDrop;
         }
 
-        public void setDDListeners(Callback startDD, DragDropHelper.DragDelegate dragDD, Callback stopDD)
+        public void setDDListeners(Callback startDD, DragDropHelper.DragDelegate dragDD, Callback stopDD = null)
         {
             DDHelper.myStartDragDelegate = startDD;
             DDHelper.myDragDelegate = dragDD;

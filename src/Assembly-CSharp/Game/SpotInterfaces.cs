@@ -3,7 +3,17 @@ namespace Game {
         Main = 0,
         Popup = 1,
         Dialog = 2,
-        Overlay = 3
+        Overlay = 3,
+        // The level editor's additional window (EditorMainWindow.SetAdditionalWindow); the other spellings are the same windows.
+        None = 4,
+        Properties = 5,
+        ObjectInfo = Properties,
+        PROPERTIES = Properties,
+        Layers = 6,
+        LAYERS = Layers,
+        B = Layers,
+        Globals = 7,
+        GLOBALS = Globals
     }
 
     public interface GateSource {
@@ -68,6 +78,8 @@ namespace Game {
         void AddDot(
           EntityHandle entity,
           ni.game.spots.Dot dot);
+
+        void a(EntityHandle entity, ni.game.spots.Dot dot) { AddDot(entity, dot); }
 
         void RemoveDot(
           EntityHandle entity,

@@ -312,7 +312,7 @@ namespace ni.game.based
 
       }
 
-      public void loadLevelAsync(Str levelPath, int timeoutInMilliSeconds, bool withShading = true, bool directFile = false)
+      public void loadLevelAsync(Str levelPath, int timeoutInMilliSeconds = 0, bool withShading = true, bool directFile = false)
       {
          Game2.Events.fireEvent(new BeforeLevelUnLoadedEvent());
          TweenManager.destroyGameplayTweens();

@@ -86,6 +86,7 @@ namespace ni.manuscript
             registerFunction(new OpenWindow());
             registerFunction(new PauseGameplayExpression());
             registerFunction(new PlayMusicExpression());
+            registerFunction(new WaitForClick());
         }
 
         /// <summary>Registers (or replaces) the prototype of the function named prototype.getName().</summary>

@@ -40,6 +40,35 @@ namespace ni.ui
             ProgressBarControl.growPool(10, SystemStrings.str_unitWorkProgressBarControl);
         }
 
+        /// <summary>
+        /// The level is gone: drops what initialize() set up for it (its listeners and tweens) and hides the
+        /// worker heads at the bases, which are placed again at the next level's bases.
+        /// </summary>
+        private void listenLevelUnLoadedEvent()
+        {
+            for (int i = 0; i < myGameplayListeners.Count; i++)
+            {
+                if (myGameplayListeners[i] != null)
+                {
+                    myGameplayListeners[i].unlisten();
+                }
+            }
+            myGameplayListeners.Clear();
+            for (int i = 0; i < myGameplayTweens.Count; i++)
+            {
+                if (myGameplayTweens[i] != null)
+                {
+                    Application.TweenManager.removeTween(myGameplayTweens[i]);
+                }
+            }
+            myGameplayTweens.Clear();
+            foreach (var pair in myActorHeadTooltipsMap)
+            {
+                pair.Value.transform.localPosition = Vector3.zero;
+                pair.Value.setActive(false);
+            }
+        }
+
         public virtual void initialize()
         {
             if (myShowWorkerHeadsAtBase)
@@ -161,7 +190,7 @@ namespace ni.ui
             showUI(!myShowUI);
         }
 
-        public virtual void showUI(bool isShow)
+        public virtual void showUI(bool isShow = true)
         {
             myShowUI = isShow;
             if (isShow)

@@ -309,7 +309,7 @@ namespace taltedex.ui
                 boosterEventListenerHolder.unlisten();
                 levelUnLoadedEventListenerHolder.unlisten();
                 this.reset();
-            }), (object)null);
+            }), null);
         }
 
         private void removeBoosterProgressComponent(Str boosterName)
@@ -348,7 +348,7 @@ namespace taltedex.ui
                         tweener.Start(false);
                         TweenManager.remove(tweener);
                         tweener.destroy(false);
-                    }), (object) null);
+                    }), null);
                     this.updateSpecialResourceComponentsPosition();
                 }
                 else
@@ -356,6 +356,19 @@ namespace taltedex.ui
             }
             else
                 progressComponent.addCurrentTime(15);
+        }
+
+        private void updateSpecialResourceComponentsPosition()
+        {
+            this.currentlyDisplayed = 0;
+            foreach (KeyValuePair<Str, BoosterProgressComponent> pair in this.myBoosterProgressComponentsMap)
+            {
+                if (this.currentlyDisplayed >= maxDisplayed)
+                    break;
+                pair.Value.setActive(true);
+                pair.Value.transform.localPosition = new Vector3(topX, this.getY(this.currentlyDisplayed), 0.0f);
+                ++this.currentlyDisplayed;
+            }
         }
 
         private float getY(int componentIndex)
@@ -395,7 +408,7 @@ namespace taltedex.ui
                 levelLoadedEventListenerHolder.unlisten();
                 levelUnLoadedEventListenerHolder.unlisten();
                 this.reset();
-            }), (object) null);
+            }), null);
         }
 
         public void setSpecialResourceComponentValue(Str varName, int varValue)
@@ -435,7 +448,7 @@ namespace taltedex.ui
                             tweener.Start(false);
                             TweenManager.remove(tweener);
                             tweener.destroy(false);
-                        }), (object) null);
+                        }), null);
                         this.updateSpecialResourceComponentsPosition();
                     }
                     else
@@ -500,7 +513,7 @@ namespace taltedex.ui
                 this.myPanel = panel;
                 this.myVarName = calcVar.getName();
                 ulong listenerId = calcVar.addValueListener(new CalcVarBase.SetValueListener(this.varListenerHolder));
-                this.addHandler((HookHandler) (() => calcVar.removeValueListener(listenerId)), (object) null);
+                this.addHandler((HookHandler) (() => calcVar.removeValueListener(listenerId)), null);
                 if (!NIMathUtils.zero(calcVar.getValue()))
                     this.varListenerHolder(calcVar, 0.0f, calcVar.getValue());
             }

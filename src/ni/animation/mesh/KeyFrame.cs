@@ -25,7 +25,10 @@ namespace ni.animation.mesh
         public IndexedList<KeyFrameCommand> myCommands;
 
         // tweens towards the part's next key frame, built on first use, dropped by _reset
+        // (and built again when the key frames of the sequence or this frame changed)
         private List<TweenParam> myTweens;
+        private int myTweensFrame;
+        private int myTweensKeyFramesCount;
 
         public void addTweenParameters(KeyParameter parameter)
         {
@@ -85,10 +88,12 @@ namespace ni.animation.mesh
         /// </summary>
         public List<TweenParam> process(MeshAnimator owner, IndexedList<KeyFrame> allKeyFrames, KeyFrame self, int index, bool gameplayTime)
         {
-            if (myTweens != null)
+            int keyFramesCount = allKeyFrames != null ? allKeyFrames.getSize() : 0;
+            if (myTweens != null && myTweensFrame == myFrame && myTweensKeyFramesCount == keyFramesCount)
             {
                 return myTweens;
             }
+            myTweens = null;
 
             BaseObject part = getPart(owner);
             if (part == null)
@@ -114,6 +119,8 @@ namespace ni.animation.mesh
             }
 
             myTweens = new List<TweenParam>();
+            myTweensFrame = myFrame;
+            myTweensKeyFramesCount = keyFramesCount;
             if (!Str.isNullOrEmpty(mySequence))
             {
                 myTweens.Add(new SequenceParam(part, mySequence, myFrame));

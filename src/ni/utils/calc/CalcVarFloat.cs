@@ -2,11 +2,14 @@ using ni.utils.str;
 
 namespace ni.utils.calc
 {
-    /// <summary>A variable that keeps a float value.</summary>
+    /// <summary>A variable that keeps a float value, or reads and writes it through RealValueGetter/RealValueSetter when they are set.</summary>
     public class CalcVarFloat : CalcVarBase
     {
         private float myValue;
         private readonly float myDefaultValue;
+
+        public System.Func<float> RealValueGetter;
+        public System.Action<float> RealValueSetter;
 
         public CalcVarFloat(Str name, float value) : this(name, value, value, string.Empty)
         {
@@ -25,7 +28,7 @@ namespace ni.utils.calc
 
         public override float getValue()
         {
-            return myValue;
+            return RealValueGetter != null ? RealValueGetter() : myValue;
         }
 
         public override float getDefaultValue()
@@ -35,13 +38,17 @@ namespace ni.utils.calc
 
         public override void setValue(float value)
         {
-            float oldValue = myValue;
+            float oldValue = getValue();
             if (oldValue == value)
             {
                 return;
             }
 
             myValue = value;
+            if (RealValueSetter != null)
+            {
+                RealValueSetter(value);
+            }
             notifyValueChanged(oldValue, value);
         }
 

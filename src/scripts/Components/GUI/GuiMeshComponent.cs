@@ -59,6 +59,14 @@ namespace Behaviours
 
 		private int sortOrder = -1;
 
+		private Vector3 positionOffset;
+
+		public bool dynamicPositionXY = true;
+
+		public bool addRotationDelta;
+
+		private float rotationDeltaZ;
+
 		public int SortOrder
 		{
 			get
@@ -120,6 +128,10 @@ namespace Behaviours
 			Target = null;
 			previousPosition = Vector3.zero;
 			SortOrder = -1;
+			positionOffset = Vector3.zero;
+			dynamicPositionXY = true;
+			addRotationDelta = false;
+			rotationDeltaZ = 0f;
 		}
 
 		public Vector3 PreviousPosition
@@ -199,6 +211,30 @@ namespace Behaviours
 		public float getScaleY() { return GetScaleY(); }
 		public void update() { ApplyTransform(); }
 		public void J() { ApplyTransform(); }
+		public void move(Vector3 position) { SetPosition(position); }
+		public void A(Vector3 position) { SetPosition(position); }
+		public void setLocalPosition(Vector3 position) { SetPosition(position); }
+		public void setLocalPosition(float x, float y, float z) { SetPositionXYZ(x, y, z); }
+		public float localX { get { return PosX; } set { PosX = value; } }
+		public float localY { get { return PosY; } set { PosY = value; } }
+		public float localZ { get { return PosZ; } set { PosZ = value; } }
+		public float localPositionX { get { return PosX; } set { PosX = value; } }
+		public void a(float x, float y) { SetScale(x, y); }
+		public void A(float value) { SetAngle(value); }
+		public void a(float value) { SetXzAngle(value); }
+		public void setTextureRotation(float value) { SetXzAngle(value); }
+		public bool dqu { get { return IsEnabled; } set { IsEnabled = value; } }
+		public bool updateable { get { return IsEnabled; } set { IsEnabled = value; } }
+		public bool hasLocalModifications { get { return UseLocalPosition; } set { UseLocalPosition = value; } }
+		public bool myAABBIsDirty { get { return scaleDirty; } set { scaleDirty = value; } }
+
+		// An offset added to the position when it is applied (also set as bottomOffset for X), and a Z angle
+		// added to the rotation while addRotationDelta is set.
+		public float localPositionOffsetX { get { return positionOffset.x; } set { positionOffset.x = value; } }
+		public float localPositionOffsetY { get { return positionOffset.y; } set { positionOffset.y = value; } }
+		public float bottomOffset { get { return positionOffset.x; } set { positionOffset.x = value; } }
+		public void setOffset(Vector3 offset) { positionOffset = offset; }
+		public void setLocalRotationDeltaZ(float value) { rotationDeltaZ = value; angleDirty = true; }
 
 		public bool IsScaleDirty()
 		{
@@ -246,6 +282,13 @@ namespace Behaviours
 			return GetPosition();
 		}
 
+		// The position to write: the output position plus the offset; X and Y stay as they are while dynamicPositionXY is off.
+		private Vector3 GetAppliedPosition(Vector3 current)
+		{
+			Vector3 position = GetOutputPosition() + positionOffset;
+			return dynamicPositionXY ? position : new Vector3(current.x, current.y, position.z);
+		}
+
 		public void ApplyTransform()
 		{
 			if (Target == null)
@@ -268,11 +311,11 @@ namespace Behaviours
 				{
 					PosZ = -PixelsPerUnit * (float)(layerComponent.GetLayerNumber() + 1) - (float)SortOrder * 0.0001f;
 				}
-				Target.transform.localPosition = GetOutputPosition();
+				Target.transform.localPosition = GetAppliedPosition(Target.transform.localPosition);
 			}
 			else
 			{
-				Target.transform.position = GetOutputPosition();
+				Target.transform.position = GetAppliedPosition(Target.transform.position);
 			}
 			previousPosition = new Vector3(lastX, lastY, lastZ);
 			lastX = PosX;
@@ -280,7 +323,7 @@ namespace Behaviours
 			lastZ = PosZ;
 			if (angleDirty || xzAngleDirty)
 			{
-				Target.transform.rotation = Quaternion.Euler(0f, xzAngle, angle);
+				Target.transform.rotation = Quaternion.Euler(0f, xzAngle, addRotationDelta ? angle + rotationDeltaZ : angle);
 				angleDirty = false;
 				xzAngleDirty = false;
 			}

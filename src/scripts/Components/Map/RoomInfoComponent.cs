@@ -33,5 +33,10 @@ namespace Behaviours
 			a();
 			ProgressCurve = () => 1f;
 		}
+
+		public void ClearWorkQueue()
+		{
+			a();
+		}
 	}
 }

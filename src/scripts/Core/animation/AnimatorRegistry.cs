@@ -43,6 +43,63 @@ namespace ni.animation
 			return myCategoriesMap.B(category);
 		}
 
+		/// <summary>The object's category: the one given in the registry, else the one in its data.</summary>
+		public static string getCategory(Str objectName)
+		{
+			string category = getObjectCategoryFromRegistry(objectName);
+			JsonSerializer json;
+			if (category.Length == 0 && myObjects.TryGetValue(objectName, out json))
+			{
+				category = json.getString("category", "");
+			}
+			return category;
+		}
+
+		/// <summary>Every category known (of the registry and of the objects), sorted.</summary>
+		public static List<string> getCategories()
+		{
+			List<string> result = new List<string>(CATEGORIES.Keys);
+			foreach (var category in myCategoriesMap)
+			{
+				if (!result.Contains(category.Key))
+				{
+					result.Add(category.Key);
+				}
+			}
+			result.Sort(StringComparer.Ordinal);
+			return result;
+		}
+
+		/// <summary>The categories that have objects, but for those the registry suppresses, sorted.</summary>
+		public static List<string> getNotEmptyCategories()
+		{
+			List<string> result = new List<string>();
+			foreach (var category in myCategoriesMap)
+			{
+				bool suppressed;
+				if (category.Value.Count > 0 && !(CATEGORIES.TryGetValue(category.Key, out suppressed) && suppressed))
+				{
+					result.Add(category.Key);
+				}
+			}
+			result.Sort(StringComparer.Ordinal);
+			return result;
+		}
+
+		/// <summary>The names of the objects whose name contains the text.</summary>
+		public static List<Str> getObjectsWithNameContains(string text)
+		{
+			List<Str> result = new List<Str>();
+			foreach (Str name in myObjects.Keys)
+			{
+				if (name.String.Contains(text))
+				{
+					result.Add(name);
+				}
+			}
+			return result;
+		}
+
 		//<summary>Создает анимацию определенного типа из json</summary>
 		public static TAnimator createFromJson<TAnimator>(JsonSerializer json, bool gameplayTime, Str name = null, Type type = null, bool asPart = false) where TAnimator : BaseObject, ISpotUpdater
 		{

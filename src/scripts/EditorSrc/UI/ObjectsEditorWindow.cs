@@ -473,7 +473,7 @@ namespace EditorWindows
 
             if (additionalWindow != null)
             {
-                additionalWindow.ResetPosition();
+                additionalWindow.ClearAll();
             }
         }
 

@@ -137,7 +137,7 @@ namespace ni.ui.alignment
 
     public class LeftTopLayout : Layout
     {
-        public LeftTopLayout(BaseObject what, BaseObject relative, Anchor basis, float offsetX = 0f, float offsetY = 0f)
+        public LeftTopLayout(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0f, float offsetY = 0f)
             : base(what, relative, basis, offsetX, offsetY)
         {
         }
@@ -217,7 +217,7 @@ namespace ni.ui.alignment
 
     public class RightBottomLayout : Layout
     {
-        public RightBottomLayout(BaseObject what, BaseObject relative, Anchor basis, float offsetX = 0f, float offsetY = 0f)
+        public RightBottomLayout(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0f, float offsetY = 0f)
             : base(what, relative, basis, offsetX, offsetY)
         {
         }
@@ -257,7 +257,7 @@ namespace ni.ui.alignment
 
     public class CenterTopLayout : Layout
     {
-        public CenterTopLayout(BaseObject what, BaseObject relative, Anchor basis, float offsetX = 0f, float offsetY = 0f)
+        public CenterTopLayout(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0f, float offsetY = 0f)
             : base(what, relative, basis, offsetX, offsetY)
         {
         }
@@ -277,7 +277,7 @@ namespace ni.ui.alignment
 
     public class CenterBottomLayout : Layout
     {
-        public CenterBottomLayout(BaseObject what, BaseObject relative, Anchor basis, float offsetX = 0f, float offsetY = 0f)
+        public CenterBottomLayout(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0f, float offsetY = 0f)
             : base(what, relative, basis, offsetX, offsetY)
         {
         }
@@ -318,7 +318,7 @@ namespace ni.ui.alignment
 
     public class SameSizeAs : Layout
     {
-        public SameSizeAs(BaseObject what, BaseObject relative, Anchor basis, float offsetX = 0f, float offsetY = 0f)
+        public SameSizeAs(BaseObject what, BaseObject relative, Anchor basis = null, float offsetX = 0f, float offsetY = 0f)
             : base(what, relative, basis, offsetX, offsetY)
         {
         }

@@ -118,6 +118,8 @@ namespace ni.animation.mesh
 			get { return myDeltaTimeUpdaterComponent; }
 		}
 
+		public AnimationComponent Animation { get { return myDeltaTimeUpdaterComponent; } }
+
 		protected override void onBaseObjectConstructed(GameEntity thisEntity)
 		{
 			thisEntity.getComponent<MeshAnimatorComponent>(Game2.Tweener.GetKey<MeshAnimatorComponent>()).MeshAnimator = this;

@@ -8,6 +8,7 @@ namespace ni.game.logic.features {
 	using ni.serialization;
 	using ni.utils.str;
 	using ni.utils.math;
+	using ni.animation.mesh;
 	using UnityEngine;
 	using ni.game.spots;
 	using ni.game.logic.workqueue;

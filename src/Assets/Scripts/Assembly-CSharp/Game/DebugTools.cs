@@ -18,7 +18,6 @@ using ni.ui.alignment;
 using ni.ui.controls;
 using ni.ui.dragdrop;
 using ni.ui.std;
-using ni.ui.windows.debug;
 using ni.utils;
 using ni.utils.calc;
 using ni.utils.str;

@@ -89,6 +89,14 @@ namespace Gameplay
 			}
 		}
 		
+		/// <summary>
+		/// Sets EnableAtRuntime (ButtonBaseControl: D(true) after registering for updates).
+		/// </summary>
+		public void D(bool enableAtRuntime)
+		{
+			this.EnableAtRuntime = enableAtRuntime;
+		}
+		
 		public bool StopAnimation
 		{
 			get

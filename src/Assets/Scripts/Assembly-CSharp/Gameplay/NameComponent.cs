@@ -42,6 +42,16 @@ namespace Gameplay
 			isDecorLocked = false;
 		}
 		
+		public void Release()
+		{
+			Reset();
+		}
+		
+		public void Remove()
+		{
+			Reset();
+		}
+		
 		public bool IsDecor
 		{
 			get

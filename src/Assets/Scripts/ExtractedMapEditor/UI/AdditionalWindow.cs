@@ -50,6 +50,12 @@ namespace EditorWindows
       }
     }
 
+    // Fills the window again for the current selection (ObjectsEditorWindow.ShowAdditionalWindowIfOpen).
+    public void Refresh()
+    {
+      Reset();
+    }
+
     protected override void onDrag(Vector3 delta, Vector3 screenPos)
     {
       float newX = Game2.GameCamera().ScreenToWorldPoint(screenPos).x;

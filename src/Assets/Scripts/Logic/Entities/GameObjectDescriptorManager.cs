@@ -8,6 +8,7 @@ using Gameplay;
 using ni.animation.mesh;
 using ni.game.based;
 using ni.game.logic.craft;
+using ni.game.logic.features;
 using ni.serialization;
 using ni.utils.str;
 

@@ -90,7 +90,7 @@ namespace EditorWindows
         public void RefreshSelection()
         {
             ResetSelection();
-            var entity = DebugTools.GetKeyboardEditor().F();
+            var entity = DebugTools.GetKeyboardEditor().GetSelectedEntity();
 
             if (entity != null)
             {

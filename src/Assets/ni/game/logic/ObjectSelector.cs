@@ -287,6 +287,14 @@ namespace ni.game.logic
 			removeSelect((GameEntity)entity.getCachedNode(), getSelects(selectorName));
 		}
 
+		public static void removeAllSelectsForEntity(GameEntity entity)
+		{
+			foreach (KeyValuePair<Str, KeyValueMap<GameEntity, GameEntity>> selects in selectsMap)
+			{
+				removeObjectSelector(selects.Key, entity);
+			}
+		}
+
 		private static void removeSelect(GameEntity entity, KeyValueMap<GameEntity, GameEntity> selects)
 		{
 			GameEntity select = selects.get(entity);

@@ -290,6 +290,32 @@ public class EditorMainWindow : UIWindowBase
         fowWindow.Reset();
     }
 
+    // The other names callers use: G = GetActiveWindowType, openSubMenu = SetAdditionalWindow, g / update / Refresh = RefreshWindows.
+    public WindowKind G()
+    {
+        return GetActiveWindowType();
+    }
+
+    public void openSubMenu(WindowKind windowKind)
+    {
+        SetAdditionalWindow(windowKind);
+    }
+
+    public void g()
+    {
+        RefreshWindows();
+    }
+
+    public void update()
+    {
+        RefreshWindows();
+    }
+
+    public void Refresh()
+    {
+        RefreshWindows();
+    }
+
     public void SetAdditionalWindow(WindowKind windowKind)
     {
         switch (windowKind)

@@ -58,6 +58,7 @@ namespace Gameplay
 		private bool isLocked = false;
 		private bool isDuplicatingOnDrag;
 		private bool isDragging;
+		private bool isPickingMode;
 		private Vector3 lastDragOffset = Vector3.zero;
 
 		public LevelEditor (bool editMode) : base(null)
@@ -943,6 +944,9 @@ namespace Gameplay
 		{
 			ObjectInteractionHelper.SetupInteraction((EntityHandle)l, delegate() {
 				EditorWindow.HideObjectInfo();
+				if (isPickingMode)
+					return;
+
 				if (EditorWindow != null)
 				{
 					if (Game2.Windows.isAnyShiftPressed())
@@ -1781,6 +1785,42 @@ namespace Gameplay
 			EditorWindow.updateSelectedDotPosition();
 		}
 
+		// While picking (a colour pipette takes the clicked pixel), clicks do not change the selection; the next left click ends it.
+		public void SetPickingMode (bool l)
+		{
+			isPickingMode = l;
+		}
+
+		// The other names the editor panels use for the members above.
+		public ni.game.spots.Dot brm
+		{
+			get { return selectedDot; }
+		}
+
+		public GameEntity a (Str l) { return CreateEntityAtMouse(l); }
+
+		public void a (GameEntity l) { FocusEntity(l); }
+
+		public void b (ni.game.spots.Dot l) { SelectDot(l); }
+
+		public void A (Callback l) { SaveLevel(l); }
+
+		public void AddSpotForDot (EntityHandle l, ni.game.spots.Dot q) { CreateSpotForDot(l, q); }
+
+		// After the dots were rebuilt (which drops the selected dot), selects the edited dot again.
+		public void RefreshDot (ni.game.spots.Dot l) { SelectDot(l); }
+
+		public void setSendCoordinatesToDot (EntityHandle l, ni.game.spots.Dot q) { UpdateSpotPosition(l, q); }
+
+		// ISpotGrid: the spot that shows a dot of the entity in the editor.
+		public void AddDot (EntityHandle entity, ni.game.spots.Dot dot) { CreateSpotForDot(entity, dot); }
+
+		public void RemoveDot (EntityHandle entity, ni.game.spots.Dot dot) { RemoveSpot(dot); }
+
+		public void PlaceDot (EntityHandle entity, ni.game.based.Spot spot, ni.game.spots.Dot dot) { SetupSpot(entity, dot, spot); }
+
+		public Callback CreateMoveCallback (EntityHandle entity, ni.game.spots.Dot dot, ni.game.based.Spot spot) { return CreateDotDropHandler(entity, dot, spot); }
+
 
 		private void CreateCompositeAnimation (List <GameEntity> l, string q)
 		{
@@ -1948,6 +1988,12 @@ namespace Gameplay
 		{
 			if (!Game2.IsPaused() || isInputBlocked)
 				return;
+
+			if (isPickingMode)
+			{
+				isPickingMode = !l.isLeftButtonClick;
+				return;
+			}
 
 			if (Game2.Windows.isAnyAltPressed() || Game2.Windows.isAnyControlPressed())
 				return;

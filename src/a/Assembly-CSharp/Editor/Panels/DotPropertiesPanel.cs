@@ -97,7 +97,7 @@ namespace Editor.Panels
 
         public void OnDotSelected(Dot dot)
         {
-            dotsDataList.initialize(DotManager.DotTypes);
+            dotsDataList.initialize(DotManager.DotTypes());
             dotsDataList.setSelectedItem(dot.myData);
             dotInputField.setValue(dot.myData.String, animate: false);
             positionXSpin.setValue(dot.myPosition.x, animate: false);

@@ -126,7 +126,7 @@ namespace Gameplay {
             if(editorWindow == null) {
                 return;
             }
-            System.Collections.Generic.List<DetailPanels.e> allParts = editorWindow.GetPropertiesPanel().e();
+            System.Collections.Generic.List<DetailPanels.e> allParts = editorWindow.GetPropertiesPanel().GetSequenceItems();
             EntityHandle entity = partsByName.B(sequenceName);
             for(int i = 0; i < allParts.Count; i++) {
                 Sequence sequence = meshAnimator.getSequence(allParts[i].h());
@@ -159,7 +159,7 @@ namespace Gameplay {
             if(meshAnimator != null) {
                 bool cameraShown = false;
                 if(editorWindow != null) {
-                    cameraShown = editorWindow.GetPropertiesPanel().cgf;
+                    cameraShown = editorWindow.GetPropertiesPanel().isSequenceSelected;
                 }
                 Sequence sequence = meshAnimator.getSequence(meshAnimator.getCurrentSequenceName());
                 if(sequence.myCameras == null || !cameraShown) {
@@ -201,7 +201,7 @@ namespace Gameplay {
             }
             bool cameraShown = false;
             if(editorWindow != null) {
-                cameraShown = editorWindow.GetPropertiesPanel().cgf;
+                cameraShown = editorWindow.GetPropertiesPanel().isSequenceSelected;
             }
             SyncTransforms();
             System.Collections.Generic.List<SequencePart> parts = meshAnimator.getParts();
@@ -480,7 +480,7 @@ namespace Gameplay {
             {
                 case KeyCode.S:
                     if(Game2.Windows.isAnyControlPressed()) {
-                        SaveAnimator(ni.utils.str.Str.create(editorWindow.MainPanel.cfv.getText()), currentCategory);
+                        SaveAnimator(ni.utils.str.Str.create(editorWindow.MainPanel.newObjectNameInput.getText()), currentCategory);
                     }
                     break;
             }
@@ -600,7 +600,7 @@ namespace Gameplay {
             if(HasRootEntity()) {
                 ClearEditor();
                 if(editorWindow != null) {
-                    editorWindow.GetPropertiesPanel().G();
+                    editorWindow.GetPropertiesPanel().ClearSequences();
                 }
             }
             JsonSerializer json = AnimatorRegistry.getJson(load);
@@ -868,7 +868,7 @@ namespace Gameplay {
                 KeyFrame keyFrame = KeyFrameHelper.CaptureNewKeyFrame(partName, partsByName.B(partName), 0);
                 KeyFrameHelper.AddKeyFrameToSequence(keyFrame, mainSq);
             }
-            editorWindow.GetPropertiesPanel().F();
+            editorWindow.GetPropertiesPanel().RebuildSequences();
             Game2.Events.fireEvent<SelectionClearedEvent>(new SelectionClearedEvent());
         }
         private static ni.animation.mesh.Sequence CreateSingleFrameSequence() {

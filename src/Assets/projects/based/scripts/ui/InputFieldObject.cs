@@ -260,7 +260,7 @@ namespace ni.game.based.ui {
 				myTMPInputField.textComponent.fontSharedMaterial.DisableKeyword("UNDERLAY_ON");
 			}
 			myTMPInputField.textComponent.alignment = myAlignment;
-			myTMPInputField.textComponent.fontStyle = myFontStyle.FontStyle;
+			myTMPInputField.textComponent.fontStyle = (TMPro.FontStyles)myFontStyle.FontStyle;
 			myTMPInputField.textComponent.enableAutoSizing = false;
 			myTMPInputField.textComponent.autoSizeTextContainer = false;
 			myTMPInputField.textComponent.enableWordWrapping = false;

@@ -1,6 +1,7 @@
 using ni.algo.graph;
 using ni.game.based;
 using ni.game.gameresources;
+using ni.events;
 using ni.game.gameresources.events;
 using ni.utils.str;
 using System.Collections.Generic;

@@ -3,6 +3,7 @@ using ni.utils.math;
 using ni.utils.str;
 using ni.game.based;
 using ni.game.spots;
+using ni.events;
 using UnityEngine;
 using System.Collections.Generic;
 using ni.ai.b3;

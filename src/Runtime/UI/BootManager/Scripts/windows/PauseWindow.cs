@@ -55,7 +55,7 @@ namespace ni.ui {
 
 			myOptionsButton = this.getChildByName<NIButtonMesh>("OptionsButton");
 			myOptionsButton.addListener((evt) => {
-				Game2.Windows.openWindowWithFog<OptionsWindow>(BaseBootManager.str_DataWindows_options, WindowType.System, Tweens.CreateShrinkTween);
+				Game2.Windows.openWindowWithFog<OptionsWindow>(BaseBootManager.str_DataWindows_options, WindowType.System, target => Tweens.CreateShrinkTween(target));
 			});
 			Game2.Events.registerListener<LevelUnLoadedEvent>(delegate(LevelUnLoadedEvent evt) { closeWindow(); });
 		}

@@ -491,6 +491,119 @@ namespace Application
       return new TweenSequence(new ITween[] { new FloatTween(WobbleDuration * 0.25f, 0.0f, 1f, new EasingFunction(EaseKind.EaseLinear), new TweenValueHandler(state.UpdateFirst), start), new FloatTween(WobbleDuration * 0.5f, 0.0f, 1f, new EasingFunction(EaseKind.EaseLinear), new TweenValueHandler(state.UpdateSecond), start), new FloatTween(WobbleDuration * 0.25f, 0.0f, 1f, new EasingFunction(EaseKind.EaseLinear), new TweenValueHandler(state.UpdateThird), start) }, start).ContinueWith(true);
     }
 
+    // The other names and argument forms in which callers use the presets above.
+    public static FloatTween A(Transform target, Vector3 destination, bool start, float duration)
+    {
+      return CreateMoveTween(target, destination, start, duration);
+    }
+
+    public static ITween A(IAlphable target, bool start, float from, float to, float duration, EasingFunction easing)
+    {
+      return CreateAlphaTween(target, start, from, to, duration, easing);
+    }
+
+    public static ITween A(EntityHandle entity, float fromScale, float toScale, bool fade, bool start)
+    {
+      return CreateEntityAppearTween(entity, fromScale, toScale, fade, start);
+    }
+
+    public static ITween to(Transform target, float from, float to, bool start, float duration)
+    {
+      return CreateTransformScaleTween(target, from, to, start, duration);
+    }
+
+    public static ITween to(IAlphable target, bool start, float from, float to, float duration, EasingFunction easing)
+    {
+      return CreateAlphaTween(target, start, from, to, duration, easing);
+    }
+
+    public static ITween CreateSwitchTween(IAlphable target, bool start, float from, float to, float duration, EasingFunction easing)
+    {
+      return CreateAlphaTween(target, start, from, to, duration, easing);
+    }
+
+    public static ITween getFadeBackForth(IAlphable target, bool start, float from, float to, float duration, EasingFunction easing)
+    {
+      return CreateAlphaTween(target, start, from, to, duration, easing);
+    }
+
+    public static FloatTween CreateMoveTween(EntityHandle entity, Vector2 from, Vector2 to, bool start, float duration, EasingFunction easing)
+    {
+      return CreateEntityMoveTween(entity, from, to, start, duration, easing);
+    }
+
+    public static FloatTween CreateFlightTween(EntityHandle entity, Vector2 from, Vector2 to, bool start, float duration)
+    {
+      return CreateEntityMoveTween(entity, from, to, start, duration);
+    }
+
+    public static ITween CreateMoveTween(Transform target, Transform anchor, Vector2 fromOffset, Vector2 toOffset, bool start, float duration, EasingFunction easing)
+    {
+      return CreateFollowSlideTween(target, anchor, fromOffset, toOffset, start, duration, easing);
+    }
+
+    public static FloatTween CreateFlyTween(Transform target)
+    {
+      return CreateFloatUpTween(target);
+    }
+
+    public static FloatTween rotateForever(Transform target, float turns, float duration)
+    {
+      FloatTween tween = CreateSpinTween(target, turns, duration);
+      tween.ContinueWith(true);
+      return tween;
+    }
+
+    public static ITween CreateScaleTween(Transform target, bool start, float from, float to, float duration)
+    {
+      return CreateTransformPulseTween(target, start, from, to, duration);
+    }
+
+    public static ITween CreatePulseScaleTween(Transform target, float from, float to, bool start, float duration)
+    {
+      return CreateTransformScaleTween(target, from, to, start, duration);
+    }
+
+    public static ITween pulseScale(GameEntity entity, bool start, float from, float to, float duration)
+    {
+      return CreateEntityScalePulseTween(entity, start, from, to, duration);
+    }
+
+    public static ITween createTweenToHighlightItem(EntityHandle entity, bool start)
+    {
+      return CreateEntityPulseTween(entity, start);
+    }
+
+    public static ITween createTweenToShowFlicker(EntityHandle entity, float fromScale, float toScale, bool fade, bool start)
+    {
+      return CreateEntityAppearTween(entity, fromScale, toScale, fade, start);
+    }
+
+    public static ITween CreateEntityTween(EntityHandle entity, bool start)
+    {
+      return CreateEntitySquashTween(entity, start);
+    }
+
+    public static ITween pulseBrightness(BaseObject target, bool start)
+    {
+      return CreateGlowBlinkTween(target, start);
+    }
+
+    public static ITween CreatePulseTween(BaseObject target, bool start)
+    {
+      return CreateGlowBlinkTween(target, start);
+    }
+
+    public static ITween CreateBrightnessTween(BaseObject target, bool start)
+    {
+      return CreateGlowBlinkTween(target, start);
+    }
+
+    public static ITween clearField(global::ni.animation.RendererHolder holder, bool start, Vector3 targetHsb, float from, float to, float duration)
+    {
+      return CreateHsbaTween(holder, start, targetHsb, from, to, duration);
+    }
+
     private static float WobbleOffset = 0.1f;
     private static float WobbleDuration = 1.5f;
 

@@ -32,7 +32,7 @@ namespace ni.ui.std.timeline
 		{
 			TimelinePanel panel = new TimelinePanel();
 
-			panel.Initialize( "TimelinePanel", new u.Color( 0.2f, 0.2f, 0.2f, 1.0f ) );
+			panel._init( "TimelinePanel", new u.Color( 0.2f, 0.2f, 0.2f, 1.0f ) );
 			panel.setAlignment( ni.ui.std.AlignmentStd.TopLeft );
 
 			panel.setRectTransform( new u.Vector2( 200, -450 ), new u.Vector2( 600, 100 ) );

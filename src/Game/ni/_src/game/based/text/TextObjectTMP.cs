@@ -494,7 +494,7 @@ namespace ni.game.based.text
 			}
 			setFace(myFontStyle.FaceDilate);
 			tmp.fontSharedMaterial.DisableKeyword("BEVEL_ON");
-			tmp.fontStyle = myFontStyle.FontStyle;
+			tmp.fontStyle = (TMPro.FontStyles)myFontStyle.FontStyle;
 			tmp.enableAutoSizing = false;
 			tmp.autoSizeTextContainer = false;
 			tmp.enableWordWrapping = false;

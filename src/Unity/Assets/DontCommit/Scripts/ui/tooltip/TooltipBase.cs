@@ -88,7 +88,7 @@ namespace ni.ui.tooltip
 			return myTooltipMainWindow;
 		}
 
-		public virtual void setup(BaseObject tooltipOwner)
+		public virtual void setup(BaseObject tooltipOwner = null)
 		{
 			BaseObject content = getContent();
 			myTooltipMainWindow = content.getChildByName<Multiline>("TooltipMainWindow");

@@ -37,6 +37,7 @@ public class SpineAnimator : BaseObject, ISpotUpdater {
             return myDeltaTimeUpdaterComponent;
         }
     }
+    public AnimationComponent Animation { get { return myDeltaTimeUpdaterComponent; } }
 
     private TextAsset skeletonJson;
     private TextAsset atlasText;

@@ -47,6 +47,7 @@ public class SplineAnimator : BaseObject, ISpotUpdater {
             return myDeltaTimeUpdaterComponent;
         }
     }
+    public AnimationComponent Animation { get { return myDeltaTimeUpdaterComponent; } }
 
     protected override void onBaseObjectConstructed(GameEntity thisEntity) {
         thisEntity.GetComponent<SplineAnimatorComponent>(Game2.Tweener.GetComponentKey<SplineAnimatorComponent>()).Animator = this;

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using ni.ui;
+
+namespace EditorWindows
+{
+    /// <summary>
+    /// A row of a tree list in the mesh animation editor (part rows, sequence and camera rows): a control
+    /// window loaded from its layout, with the rows under it (e() — e.g. the cameras of a sequence).
+    /// </summary>
+    public class t : UIWindowBaseObject
+    {
+        private readonly List<t> myChildren = new List<t>();
+        private t myParentRow;
+
+        /// <summary>the rows under this one</summary>
+        public List<t> e()
+        {
+            return myChildren;
+        }
+
+        /// <summary>puts a row under this one</summary>
+        public void A(t child)
+        {
+            if (child == null || myChildren.Contains(child))
+            {
+                return;
+            }
+            if (child.myParentRow != null)
+            {
+                child.myParentRow.myChildren.Remove(child);
+            }
+            child.myParentRow = this;
+            myChildren.Add(child);
+        }
+
+        /// <summary>the row this one is under (null for a top row)</summary>
+        public t getParentRow()
+        {
+            return myParentRow;
+        }
+
+        /// <summary>whether the row is ticked (taken into the edit); a plain row is not</summary>
+        public virtual bool F()
+        {
+            return false;
+        }
+    }
+}
