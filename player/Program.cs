@@ -11,7 +11,6 @@ internal static class Program
     private const float FrameTime = 1f / 60f;
 
     private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-    private static Type s_BaseObjectType;
 
     private static int Main(string[] args)
     {
@@ -32,7 +31,6 @@ internal static class Program
             input = new StreamReader(args[0]);
         }
 
-        s_BaseObjectType = Type.GetType("ni.game.based.BaseObject, Assembly-CSharp");
         LoadFirstScene();
 
         string line = string.Empty;
@@ -83,6 +81,8 @@ internal static class Program
         }
         try
         {
+            // the game keeps its saves (player profiles) in Game2.DataPath(): the player's data path
+            global::Application.Game2.DataPath(PlayerHost.DataPath);
             launcher.AddComponent(launcherType);
         }
         catch (Exception e)
@@ -253,7 +253,7 @@ internal static class Program
         return go.transform.position;
     }
 
-    // the active objects, one a line, indented by depth: name (world position) [BaseObject class] "text"
+    // the active objects, one a line, indented by depth: name (world position) [BaseObject class] disabled "text"
     private static void Show()
     {
         foreach (GameObject root in PlayerHost.RootObjects())
@@ -274,9 +274,14 @@ internal static class Program
         sb.Append(' ', depth * 2).Append(go.name).Append(" (").Append(Num(p.x)).Append(", ").Append(Num(p.y)).Append(", ").Append(Num(p.z)).Append(')');
         foreach (Component component in go.GetComponents<Component>())
         {
-            if (s_BaseObjectType != null && s_BaseObjectType.IsInstanceOfType(component))
+            ni.game.based.BaseObject baseObject = component as ni.game.based.BaseObject;
+            if (baseObject != null)
             {
                 sb.Append(" [").Append(component.GetType().Name).Append(']');
+                if (!baseObject.isEnabled())
+                {
+                    sb.Append(" disabled");
+                }
             }
             string text = component is TMPro.TMP_Text ? ((TMPro.TMP_Text)component).text
                 : component is UnityEngine.UI.Text ? ((UnityEngine.UI.Text)component).text : null;

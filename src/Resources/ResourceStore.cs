@@ -194,6 +194,11 @@ namespace Resources
             return Toolbox.Instance().FindPropertyRows(propId, value);
         }
 
+        public IStorageCollection GetResourcesWithProperty(int propId, String from, String to)
+        {
+            return Toolbox.Instance().FindPropertyRows(propId, from, to);
+        }
+
         public IStorageCollection GetResourcesWithProperty(int propId, int value)
         {
             return Toolbox.Instance().FindPropertyRows(propId, value);

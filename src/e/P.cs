@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Text;
 using Database;
 using Callbacks;
@@ -29,7 +30,7 @@ namespace Behaviours
 		/// <param name="max"></param>
 		/// <param name="precedence"></param>
 		/// <param name="needsAll"></param>
-		internal SelectResourceList(Resources.ResourceStore resMan, string fromName, int propertyID, object min, object max, bool precedence, bool needsAll):base(precedence)
+		internal SelectResourceList(Resources.ResourceStore resMan, string fromName, int propertyID, object min, object max, bool precedence, bool needsAll):base(false)
 		{
 			this.resMan = resMan;
 			// Swap reversed ranges
@@ -47,6 +48,11 @@ namespace Behaviours
 			this.type = resMan.TypeOfProperty(propertyID);
 			VerifyParams();
 			Init(fromName, precedence, needsAll);
+			// Only a list built without error follows the store.
+			if (precedence)
+			{
+				SubscribeStoreEvents();
+			}
 		}
 
 		/// <summary>
@@ -163,7 +169,14 @@ namespace Behaviours
 					switch (type)
 					{
 						case PropertyType.STRING:
-							l = resMan.GetResourcesWithProperty(propertyID, (string)min);
+							if (max == null)
+							{
+								l = resMan.GetResourcesWithProperty(propertyID, (string)min);
+							}
+							else
+							{
+								l = resMan.GetResourcesWithProperty(propertyID, (string)min, (string)max);
+							}
 							break;
 						case PropertyType.INT:
 							if (max == null)
@@ -296,14 +309,26 @@ namespace Behaviours
 			}
 			if (max == null)
 			{
-				return newValue.Equals(min);
+				return CompareBound(min, newValue) == 0;
 			}
 			else
 			{
-				int minCmp = ((IComparable)min).CompareTo(newValue);
-				int maxCmp = ((IComparable)max).CompareTo(newValue);
+				int minCmp = CompareBound(min, newValue);
+				int maxCmp = CompareBound(max, newValue);
 				return (minCmp <= 0 && !(maxCmp < 0));
 			}
+		}
+
+		/// <summary>
+		/// Compare a bound with a value the way the store's index does: text ignoring case.
+		/// </summary>
+		private static int CompareBound(object bound, object value)
+		{
+			if (bound is string)
+			{
+				return CultureInfo.CurrentCulture.CompareInfo.Compare((string)bound, (string)value, CompareOptions.StringSort | CompareOptions.IgnoreCase);
+			}
+			return ((IComparable)bound).CompareTo(value);
 		}
 
 		/// <summary>

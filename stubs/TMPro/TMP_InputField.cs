@@ -1,4 +1,4 @@
-// Stand-in for TMPro.TMP_InputField: single-line text entry; focus by click or selection, typing from Input.inputString.
+// Stand-in for TMPro.TMP_InputField: single-line text entry; focus by click or selection selects all the text (as TMP's onFocusSelectAll), typing from Input.inputString.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -19,6 +19,8 @@ namespace TMPro
         private string m_Text = string.Empty;
         private string m_OriginalText = string.Empty;
         private bool m_AllowInput;
+        // the whole text is selected (on focus): the first edit replaces it
+        private bool m_AllSelected;
         private int m_CharacterLimit;
         private TMP_Text m_TextComponent;
         private TMP_FontAsset m_GlobalFontAsset;
@@ -127,6 +129,7 @@ namespace TMPro
             }
             m_OriginalText = m_Text;
             m_AllowInput = true;
+            m_AllSelected = true;
         }
 
         // Ends editing: the onEndEdit listeners get the text.
@@ -141,7 +144,8 @@ namespace TMPro
         }
 
         // While focused, each frame's typed characters edit the text: backspace deletes, Enter ends editing,
-        // Escape restores the text from before editing and ends editing.
+        // Escape restores the text from before editing and ends editing. While the whole text is selected, a typed
+        // character or backspace replaces it.
         protected virtual void LateUpdate()
         {
             if (!m_AllowInput)
@@ -167,6 +171,11 @@ namespace TMPro
             string edited = m_Text;
             foreach (char c in typed)
             {
+                if (m_AllSelected && (c == '\b' || !char.IsControl(c)))
+                {
+                    edited = string.Empty;
+                }
+                m_AllSelected = false;
                 if (c == '\b')
                 {
                     if (edited.Length > 0)

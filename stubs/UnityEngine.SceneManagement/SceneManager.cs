@@ -143,7 +143,8 @@ namespace UnityEngine.SceneManagement
             Scenes.RequestSingleLoad(sceneName);
         }
 
-        // the scene's objects are destroyed (at the end of the frame); the last loaded scene stays, emptied, as Unity cannot unload it
+        // the scene's objects are destroyed (at the end of the frame). As in Unity, the last loaded scene cannot be
+        // unloaded: an error is logged, null returned, and the scene keeps its objects.
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             SceneData data = Scenes.Get(scene.handle);
@@ -151,14 +152,16 @@ namespace UnityEngine.SceneManagement
             {
                 throw new ArgumentException("Scene to unload is invalid");
             }
+            if (Scenes.Loaded.Count <= 1)
+            {
+                Debug.LogError("Unloading the last loaded scene " + data.Name + " is not supported. Please use SceneManager.LoadScene() to switch to another scene.");
+                return null;
+            }
             foreach (GameObject root in Scenes.RootsOf(data.Handle))
             {
                 Object.Destroy(root);
             }
-            if (Scenes.Loaded.Count > 1)
-            {
-                Scenes.Remove(data);
-            }
+            Scenes.Remove(data);
             return new AsyncOperation();
         }
     }

@@ -175,7 +175,7 @@ namespace UnityEngine
             component.m_Destroyed = true;
         }
 
-        // the whole subtree: OnDisable everywhere, then OnDestroy, then everything is gone
+        // the whole subtree: OnDisable everywhere, then OnDestroy (parents first; what an OnDestroy moves out of the tree is spared, as in Unity), then everything is gone
         private static void DestroyGameObject(GameObject root)
         {
             if (root.m_Destroyed || root.m_Destroying)
@@ -197,6 +197,16 @@ namespace UnityEngine
             }
             foreach (GameObject go in tree)
             {
+                // moved out of the tree by an OnDestroy before it (as the game's mesh animator pool does): it lives on
+                if (!go.m_Transform.IsChildOf(root.m_Transform))
+                {
+                    go.m_Destroying = false;
+                    foreach (Component component in go.m_Components.ToArray())
+                    {
+                        component.OnActivationChanged();
+                    }
+                    continue;
+                }
                 foreach (Component component in go.m_Components.ToArray())
                 {
                     component.OnDestroyingInternal();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen, Display, Cursor and CursorMode: a virtual screen (1920x1080 unless SetResolution says otherwise).
+// Stand-in for UnityEngine.Screen, Display, Cursor and CursorMode: a virtual screen (1920x1080 full screen unless SetResolution says otherwise) on a 1920x1080 display.
 namespace UnityEngine
 {
     public static class Screen
@@ -19,7 +19,8 @@ namespace UnityEngine
             get { return s_Height; }
         }
 
-        public static bool fullScreen { get; set; }
+        // the standalone player starts full screen
+        public static bool fullScreen { get; set; } = true;
 
         public static float dpi
         {
@@ -37,11 +38,11 @@ namespace UnityEngine
         {
             s_Width = DefaultWidth;
             s_Height = DefaultHeight;
-            fullScreen = false;
+            fullScreen = true;
         }
     }
 
-    // one display, as large as the virtual screen
+    // one display (the monitor): its size does not follow the screen's resolution
     public class Display
     {
         private static readonly Display s_Main = new Display();
@@ -63,12 +64,12 @@ namespace UnityEngine
 
         public int systemWidth
         {
-            get { return Screen.width; }
+            get { return 1920; }
         }
 
         public int systemHeight
         {
-            get { return Screen.height; }
+            get { return 1080; }
         }
     }
 

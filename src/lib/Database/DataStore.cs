@@ -164,7 +164,10 @@ namespace Database
                 stream = System.IO.File.Open(path, System.IO.FileMode.Open,
                     System.IO.FileAccess.ReadWrite);
                 reader = new System.IO.BinaryReader(stream);
-                reader.ReadString();
+                if (reader.ReadString() != "DB")
+                {
+                    throw new CorruptFileException("'" + path + "' is not a structure file");
+                }
                 fileVersion = reader.ReadInt32();
                 if (fileVersion > 0)
                 {
@@ -189,6 +192,10 @@ namespace Database
                 {
                     pager = EnsurePager(8192);
                 }
+            }
+            catch (System.IO.EndOfStreamException)
+            {
+                throw new CorruptFileException("'" + path + "' ends too early");
             }
             finally
             {

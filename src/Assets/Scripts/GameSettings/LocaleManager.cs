@@ -47,7 +47,7 @@ namespace App.Events
         public string Translate(string text)
         {
             var key = Str.get(text.ToLower());
-            return key != null ? Lookup(key) : text;
+            return key != null && key.isValidLocalizationKey() ? Lookup(key) : text;
         }
 
         /// <summary>

@@ -38,6 +38,12 @@ namespace ni.utils.calc
         public void startListen(Action<ICalcCondition> onChange)
         {
             stopListen();
+            if (myCalcVar == null)
+            {
+                // not read (its variable was not found): nothing to watch
+                return;
+            }
+
             myListenerId = myCalcVar.addValueListener((calcVar, oldValue, newValue) => onChange(this));
             myIsListening = true;
         }
@@ -53,6 +59,11 @@ namespace ni.utils.calc
 
         public bool check()
         {
+            if (myCalcVar == null)
+            {
+                return false;
+            }
+
             float value = myCalcVar.getValue();
             switch (myOp)
             {

@@ -866,7 +866,7 @@ namespace ni.animation.mesh
 					}
 				}
 				myCurrentSequence.myFPS = fps;
-				SequenceFrameTime = 1.0f / myCurrentSequence.myFPS;
+				SequenceFrameTime = 1.0f / myCurrentSequence.myFPS * myCurrentSequence.mySpeedCoeff;
 			}
 		}
 

@@ -220,7 +220,7 @@ namespace ni.core
         private void readDialogs()
         {
             myLevelDialogs.clear();
-            var dialogsJsonSerializer = JsonSerializer.create(dialogsFullPath);
+            var dialogsJsonSerializer = JsonSerializer.create(dialogsFullPath, true);
             if(dialogsJsonSerializer == null)
                 dialogsJsonSerializer = JsonSerializer.createFromTextFile(dialogsShortPath, false);
 
@@ -262,7 +262,7 @@ namespace ni.core
         private void readComics()
         {
             myLevelComics.clear();
-            var comicsJsonSerializer = JsonSerializer.create(comicsFullPath);
+            var comicsJsonSerializer = JsonSerializer.create(comicsFullPath, true);
             if(comicsJsonSerializer == null)
                 comicsJsonSerializer = JsonSerializer.createFromTextFile(comicsShortPath, false);
 
@@ -304,7 +304,7 @@ namespace ni.core
         private void readTriggers()
         {
             myLevelTriggers.clear();
-            var triggersJsonSerializer = JsonSerializer.create(triggersFullPath);
+            var triggersJsonSerializer = JsonSerializer.create(triggersFullPath, true);
             if (triggersJsonSerializer == null)
                 triggersJsonSerializer = JsonSerializer.createFromTextFile(triggersShortPath, false);
 
@@ -343,7 +343,7 @@ namespace ni.core
         private void readLevelSounds()
         {
             myRepeatingLevelSounds.Clear();
-            var levelSoundsJsonSerializer = JsonSerializer.create(levelSoundsFullPath);
+            var levelSoundsJsonSerializer = JsonSerializer.create(levelSoundsFullPath, true);
             if (levelSoundsJsonSerializer == null)
                 levelSoundsJsonSerializer = JsonSerializer.createFromTextFile(levelSoundsShortPath, false);
 
@@ -361,7 +361,7 @@ namespace ni.core
         private void readLevelsScenarios()
         {
             myLevelScenarios.clear();
-            var scenariosJsonSerializer = JsonSerializer.create(scenariosFullPath);
+            var scenariosJsonSerializer = JsonSerializer.create(scenariosFullPath, true);
             if (scenariosJsonSerializer == null)
                 scenariosJsonSerializer = JsonSerializer.createFromTextFile(scenariosShortPath, false);
             if (scenariosJsonSerializer == null)
@@ -385,7 +385,7 @@ namespace ni.core
 
         private void addMusicScenarios()
         {
-            var scenariosMusicJsonSerializer = JsonSerializer.create(musicScenariosFullPath);
+            var scenariosMusicJsonSerializer = JsonSerializer.create(musicScenariosFullPath, true);
             if (scenariosMusicJsonSerializer == null)
                 scenariosMusicJsonSerializer = JsonSerializer.createFromTextFile(musicScenariosShortPath, false);
             if (scenariosMusicJsonSerializer == null)

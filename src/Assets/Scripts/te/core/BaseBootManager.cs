@@ -360,6 +360,7 @@ namespace ni.core
         /// <param name="newTitle">newTitle</param>
         public static void setWindowTitle(string oldTitle, string newTitle)
         {
+            if (UnityEngine.Application.platform != RuntimePlatform.WindowsPlayer) { return; }
             SetWindowText(FindWindow(null, oldTitle), newTitle);
         }
 

@@ -71,6 +71,11 @@ namespace ni.game.based.ui
         /// <summary>Mouse pressed on the thumb (grab it) or on the track (jump the thumb there).</summary>
         public void press(Vector3 mouseScreenPoint)
         {
+            if (myIsDragged)
+            {
+                // the same press, seen late by the track when the dragged thumb leaves the mouse: keep the grab
+                return;
+            }
             myIsDragged = true;
             float mouseAxis = getAxisPosition(mouseScreenPoint);
             if (myThumb != null && myThumb.isMouseHovered())

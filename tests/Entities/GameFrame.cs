@@ -1,0 +1,30 @@
+using Application;
+using UnityEngine;
+
+namespace Tests.Entities
+{
+    // One frame of the game as BaseBootManager.Update runs it: the player's clock moves on, Game2.Tick advances
+    // GameTime from it and updates the world (Game2.Tweener), then the global tweens are updated.
+    internal static class GameFrame
+    {
+        public static void Run(float deltaTime)
+        {
+            // the player's first scene holds the main camera, which Game2.Tick (through the window manager) uses
+            if (Camera.main == null)
+            {
+                GameObject cameraObject = new GameObject("Main Camera");
+                cameraObject.tag = "MainCamera";
+                cameraObject.AddComponent<Camera>();
+            }
+            PlayerHost.Frame(deltaTime);
+            Game2.Tick();
+            Application.TweenManager.update();
+        }
+
+        // A frame that takes no time: lines GameTime up with the player's clock, so the next frame's delta is its own.
+        public static void Sync()
+        {
+            Run(0f);
+        }
+    }
+}
