@@ -46,7 +46,8 @@ namespace Tests.UI
             AnimatorRegistry.loadRegistry();
             AnimatorRegistry.loadObjectsData();
 
-            // on the top layer: a window the boot may have left open (the create-player popup) would take the events
+            // opened as the game opens its windows (the file has no "name": a named window asks the boot manager's data
+            // model for its scripts); on the top layer, so that a modal window another test left open does not take the events
             Window = Game2.Windows.openWindow<UIWindowBaseObject>(Str.create("Data/Windows/uitest"), WindowType.SystemTopNoModal);
             Frame();
         }
@@ -73,6 +74,7 @@ namespace Tests.UI
         public static void Frame()
         {
             PlayerHost.Frame(1f / 60f);
+            // (a boot manager destroyed by the test that booted compares equal to null)
             if (Game2.GetBootManager() == null)
             {
                 Game2.Tick();

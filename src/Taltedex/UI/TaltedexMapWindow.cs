@@ -4,7 +4,6 @@ using Behaviours;
 using TweenManager = Application.TweenManager;
 using EditorEvents;
 using Gameplay;
-using AnimationComponent = Gameplay.AnimationComponent;
 using taltedex.logic;
 using taltedex.ui.extra;
 using ni.animation.mesh;

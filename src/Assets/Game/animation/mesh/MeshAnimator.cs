@@ -7,7 +7,6 @@ using Callbacks;
 using EditorEvents;
 using Game;
 using Gameplay;
-using AnimationComponent = Gameplay.AnimationComponent;
 using ni.serialization;
 using ni.utils.str;
 using UnityEngine;

@@ -7,7 +7,6 @@ namespace ni.game.logic.features {
 	using Callbacks;
 	using EditorEvents;
 	using Gameplay;
-	using AnimationComponent = Gameplay.AnimationComponent;
 
 	public class IdleAnimationFeature : FeatureBase {
 		public class Animation {

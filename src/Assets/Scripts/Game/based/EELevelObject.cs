@@ -8,7 +8,6 @@ using Callbacks;
 using EditorEvents;
 using Game;
 using Gameplay;
-using AnimationComponent = Gameplay.AnimationComponent;
 using ni.animation;
 using ni.animation.mesh;
 using ni.events;

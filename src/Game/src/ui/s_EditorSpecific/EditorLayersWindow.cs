@@ -5,7 +5,6 @@ using EditorWindows;
 using Editor.Panels;
 using Game;
 using Gameplay;
-using AnimationComponent = Gameplay.AnimationComponent;
 using ni.ui;
 using ni.utils;
 using ni.game;

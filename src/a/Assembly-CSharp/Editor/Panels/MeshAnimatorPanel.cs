@@ -1,6 +1,5 @@
 using EditorEvents;
 using Gameplay;
-using AnimationComponent = Gameplay.AnimationComponent;
 using ni.animation.mesh;
 using ni.game.based.ui;
 using ni.ui;

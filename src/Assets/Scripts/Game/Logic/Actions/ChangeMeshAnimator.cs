@@ -8,7 +8,6 @@ using Application;
 using Callbacks;
 using EditorEvents;
 using Gameplay;
-using AnimationComponent = Gameplay.AnimationComponent;
 
 namespace ni.game.logic.actions
 {

@@ -2,7 +2,6 @@ using Application;
 using EditorEvents;
 using Game;
 using Gameplay;
-using AnimationComponent = Gameplay.AnimationComponent;
 using ni.events;
 using ni.game.based.ui;
 using ni.ui;

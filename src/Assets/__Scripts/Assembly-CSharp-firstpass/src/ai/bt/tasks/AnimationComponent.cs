@@ -3,9 +3,9 @@ using ni.ai.b3;
 
 namespace EditorEvents
 {
-    public class AnimationComponent : Node
+    public class IfWorkCancelledNode : Node
     {
-        public AnimationComponent() : base("IfWorkCancelled") {}
+        public IfWorkCancelledNode() : base("IfWorkCancelled") {}
 
         public override NodeResult doJob(GameEntity unit, Blackboard bb, NodeResult resultCode = NodeResult.Running)
         {

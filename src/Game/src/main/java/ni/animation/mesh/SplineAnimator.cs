@@ -4,7 +4,6 @@ using Application;
 using EditorEvents;
 using Game;
 using Gameplay;
-using AnimationComponent = Gameplay.AnimationComponent;
 using ni.game.based;
 using ni.game.logic;
 using ni.serialization;
