@@ -175,14 +175,18 @@ internal static class Program
             }
             Say("  at " + Num(point.x) + " " + Num(point.y));
         }
+        // the pointer comes to the point one frame before the press, as a hand's does: objects take the press only
+        // once they know they are hovered (the hover enter of the frame before)
         PlayerHost.SetMousePosition(point.x, point.y);
+        Frames(1);
         PlayerHost.SetMouseButton(button, true);
         Frames(1);
         PlayerHost.SetMouseButton(button, false);
         Frames(1);
     }
 
-    // the screen point of the first active object of that name whose centre is on screen
+    // the screen point of the active object of that name whose centre is on screen, the nearest to the camera when
+    // several are (the one on the window on top)
     private static bool FindOnScreen(string name, out Vector2 point)
     {
         point = new Vector2(0f, 0f);
@@ -197,14 +201,20 @@ internal static class Program
         {
             Collect(root.transform, name, found);
         }
+        float nearest = float.MaxValue;
         foreach (GameObject go in found)
         {
             Vector3 screen = camera.WorldToScreenPoint(Centre(go));
-            if (screen.x >= 0f && screen.x <= Screen.width && screen.y >= 0f && screen.y <= Screen.height && screen.z > 0f)
+            if (screen.x >= 0f && screen.x <= Screen.width && screen.y >= 0f && screen.y <= Screen.height && screen.z > 0f
+                && screen.z < nearest)
             {
                 point = new Vector2(screen.x, screen.y);
-                return true;
+                nearest = screen.z;
             }
+        }
+        if (nearest < float.MaxValue)
+        {
+            return true;
         }
         if (found.Count == 0)
         {

@@ -443,11 +443,6 @@ namespace Application
             playSE(name == null ? null : name.String, loop, folder);
         }
 
-        public void playMusic(string name, bool loop, string folder)
-        {
-            playSE(name, loop, folder);
-        }
-
         public void playMusic(Str name, bool loop, string folder)
         {
             playSE(name, loop, folder);

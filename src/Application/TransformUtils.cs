@@ -301,11 +301,6 @@ namespace Application
             return getOrAddComponent<T>(owner);
         }
 
-        public static T GetOrAddComponent<T>(Component owner) where T : Component
-        {
-            return getOrAddComponent<T>(owner.gameObject);
-        }
-
         public static T getComponent<T>(Component owner) where T : Component
         {
             return getOrAddComponent<T>(owner.gameObject);

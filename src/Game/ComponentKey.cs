@@ -39,11 +39,6 @@ namespace Game
             return myOwner;
         }
 
-        internal bool IsAttached
-        {
-            get { return myOwner != null; }
-        }
-
         internal void attachTo(EntityHandle owner)
         {
             myOwner = owner;

@@ -164,11 +164,6 @@ namespace Game
             return component;
         }
 
-        public void addComponent(ComponentKey component)
-        {
-            attach(component);
-        }
-
         /// <summary>
         /// Short name of addComponent.
         /// </summary>

@@ -93,11 +93,6 @@ namespace Gameplay
             relayout();
         }
 
-        public int getRowsCount()
-        {
-            return myRows.Count;
-        }
-
         public float getContentHeight()
         {
             float height = 0f;

@@ -82,15 +82,6 @@ namespace Resources
         }
 
         /// <summary>
-        /// Registers a property. For a link property, CascadeDelete deletes
-        /// the linked resources with the resource.
-        /// </summary>
-        public int RegisterProperty(String name, PropertyType type, ResourceFlags flags)
-        {
-            return Toolbox.Instance().RegisterProperty(name, type, flags, false);
-        }
-
-        /// <summary>
         /// Registers a link property; with LinkTypeFlags.Directed its links go
         /// from a source to a target (the target sees them as incoming).
         /// </summary>

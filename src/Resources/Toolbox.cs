@@ -28,7 +28,6 @@ namespace Resources
         private static readonly ColumnKind[] PropertyColumns = { ColumnKind.Integer, ColumnKind.Text, ColumnKind.DateTime, ColumnKind.Integer, ColumnKind.Blob, ColumnKind.Double, ColumnKind.Text };
         private static readonly Toolbox instance = new Toolbox();
 
-        private DataStore store;
         private IStorage storage;
         private IStorageAccessor resourceTypes;
         private IStorageAccessor propTypes;
@@ -96,7 +95,6 @@ namespace Resources
                         newStore.Save();
                     }
                     storage = newStore.GetPageSource();
-                    store = newStore;
                     resourceTypes = storage.GetAccessor("ResourceTypes");
                     propTypes = storage.GetAccessor("PropTypes");
                     resources = storage.GetAccessor("Resources");
@@ -110,7 +108,6 @@ namespace Resources
                 catch (Exception)
                 {
                     storage = null;
-                    store = null;
                     newStore.Reset();
                     throw;
                 }
@@ -191,7 +188,6 @@ namespace Resources
                 finally
                 {
                     storage = null;
-                    store = null;
                     cache.Clear();
                     remoteReferences.Clear();
                 }

@@ -31,6 +31,7 @@ namespace taltedex
     {
         private static readonly Str str_DataWindows_pause = Str.create("Data/Windows/pause");
         private static readonly Str str_DataWindows_authors = Str.create("Data/Windows/authors");
+        private static readonly Str str_DataWindows_changePlayer = Str.create("Data/Windows/changePlayer");
         private static readonly Str str_DataWindows_levelWin = Str.create("Data/Windows/levelWin");
         private static readonly Str str_DataWindows_levelMainUI = Str.create("Data/Windows/levelMainUI");
         private static readonly Str str_fireworksPrefab = Str.create("Prefabs/buildingFirework");
@@ -83,6 +84,9 @@ namespace taltedex
             Game2.RegisterGameplayMode(0, TaltedexStrings.str_newbie, true, true);
             Game2.RegisterGameplayMode(1, TaltedexStrings.str_expert, true, true);
             Game2.RegisterGameplayMode(2, TaltedexStrings.str_relax, false, true);
+
+            // the custom cursor (CursorManager.refresh on every scene load, the options' cursor checkbox)
+            Game2.Cursors.readCursorTextures(new List<string> { "cursor" });
 
             registerWindowFabrics();
             registerActions();
@@ -319,6 +323,18 @@ namespace taltedex
                 case "GOTO_EXTRA_MAP_FROM_LOBBY":
                     LogicHelper.setExtraMode(true);
                     openMap(str_DataWindows_mapExtra);
+                    break;
+                case "CHANGE_PLAYER":
+                    // the main menu's change-player button
+                    Game2.Windows.openWindowWithFog<ChangePlayerWindow>(str_DataWindows_changePlayer, WindowType.System, null);
+                    break;
+                case "OPEN_AUTHORS":
+                    // the options window's AuthorsButton: the credits close back to the options
+                    openAuthorsWindow().setBackButtonAction("CLOSE_WINDOW");
+                    break;
+                case "REPLAY_LEVEL":
+                    // the level win popup's RestartButton: the completed level again
+                    Game2.GetBootManager().replayLevel();
                     break;
                 case "GOTO_MENU":
                     Game2.Levels.loadLevelOrWindow(Configuration.GetCollectorsEdition() ? Configuration.GetStartLevelCollectorsEdition() : Configuration.GetStartLevel(), 0);

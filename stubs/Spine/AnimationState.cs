@@ -20,7 +20,6 @@ namespace Spine
 
     public class TrackEntry
     {
-        internal int TrackIndex;
         internal Animation Animation;
         internal bool Loop;
 
@@ -54,7 +53,6 @@ namespace Spine
                 m_Tracks.Add(null);
             }
             TrackEntry entry = new TrackEntry();
-            entry.TrackIndex = trackIndex;
             entry.Animation = animation;
             entry.Loop = loop;
             m_Tracks[trackIndex] = entry;

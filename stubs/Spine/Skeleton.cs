@@ -23,8 +23,6 @@ namespace Spine
     {
         private readonly List<Animation> m_Animations = new List<Animation>();
 
-        internal string Name { get; set; }
-
         internal Animation FindAnimation(string animationName)
         {
             foreach (Animation animation in m_Animations)
@@ -38,10 +36,9 @@ namespace Spine
         }
 
         // Reads the "animations" object of a Spine JSON export; throws on text that is not JSON.
-        internal static SkeletonData ReadJson(string json, string name)
+        internal static SkeletonData ReadJson(string json)
         {
             SkeletonData data = new SkeletonData();
-            data.Name = name;
             using (JsonDocument document = JsonDocument.Parse(json))
             {
                 if (document.RootElement.ValueKind == JsonValueKind.Object
@@ -93,10 +90,7 @@ namespace Spine
             {
                 throw new ArgumentNullException("data", "data cannot be null.");
             }
-            Data = data;
         }
-
-        internal SkeletonData Data { get; }
 
         // Slots hold only what is drawn (attachments, colours); nothing is drawn here, so there is no slot state to reset.
         public void SetSlotsToSetupPose()

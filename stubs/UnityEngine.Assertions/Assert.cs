@@ -1,28 +1,9 @@
-// Stand-in for UnityEngine.Assertions: src only imports the namespace; Assert.IsTrue throws AssertionException when false.
+// Stand-in for UnityEngine.Assertions: src only imports the namespace (nothing in it is called).
 using System;
 
 namespace UnityEngine.Assertions
 {
     public class AssertionException : Exception
     {
-        public AssertionException(string message, string userMessage) : base(userMessage == null ? message : message + "\n" + userMessage)
-        {
-        }
-    }
-
-    public static class Assert
-    {
-        public static void IsTrue(bool condition)
-        {
-            IsTrue(condition, null);
-        }
-
-        public static void IsTrue(bool condition, string message)
-        {
-            if (!condition)
-            {
-                throw new AssertionException("Value was False", message);
-            }
-        }
     }
 }

@@ -16,11 +16,6 @@ namespace UnityEngine.EventSystems
             get { return s_EventSystems.Count > 0 ? s_EventSystems[0] : null; }
         }
 
-        public GameObject currentSelectedGameObject
-        {
-            get { return m_CurrentSelected; }
-        }
-
         // Nothing is drawn, so no UI element can be under the pointer.
         public bool IsPointerOverGameObject()
         {

@@ -33,23 +33,9 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public bool isLoaded
-        {
-            get
-            {
-                SceneData data = Scenes.Get(m_Handle);
-                return data != null && data.Loaded;
-            }
-        }
-
         public bool IsValid()
         {
             return Scenes.Get(m_Handle) != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return Scenes.RootsOf(m_Handle).ToArray();
         }
 
         public override bool Equals(object other)
@@ -79,11 +65,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount
         {
             get { return Scenes.Loaded.Count; }
-        }
-
-        public static Scene GetActiveScene()
-        {
-            return new Scene(Scenes.ActiveHandle);
         }
 
         public static bool SetActiveScene(Scene scene)

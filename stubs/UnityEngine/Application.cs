@@ -28,11 +28,6 @@ namespace UnityEngine
             get { return PlayerHost.DataPath; }
         }
 
-        public static string streamingAssetsPath
-        {
-            get { return PlayerHost.DataPath == null ? null : System.IO.Path.Combine(PlayerHost.DataPath, "StreamingAssets"); }
-        }
-
         public static bool isEditor
         {
             get { return false; }

@@ -3,11 +3,6 @@ namespace UnityEngine
 {
     public class AsyncOperation
     {
-        public bool isDone
-        {
-            get { return true; }
-        }
-
         public float progress
         {
             get { return 1f; }

@@ -19,8 +19,6 @@ namespace UnityEngine
 
         public bool loop { get; set; }
 
-        public bool mute { get; set; }
-
         public bool playOnAwake { get; set; } = true;
 
         private float Rate => pitch == 0f ? 0f : System.Math.Abs(pitch);
@@ -81,19 +79,6 @@ namespace UnityEngine
             m_Playing = true;
             m_Paused = false;
             m_StartTime = Time.unscaledTime;
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-            if (clip == null)
-            {
-                return;
-            }
-            float end = Time.unscaledTime + (Rate > 0f ? clip.length / Rate : 0f);
-            if (end > m_OneShotEnd)
-            {
-                m_OneShotEnd = end;
-            }
         }
 
         public void Stop()

@@ -21,11 +21,6 @@ namespace UnityEngine.Events
             myListeners.Remove(call);
         }
 
-        public void RemoveAllListeners()
-        {
-            myListeners.Clear();
-        }
-
         public void Invoke()
         {
             // copy: a listener may add or remove listeners while being called
@@ -49,11 +44,6 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0> call)
         {
             myListeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            myListeners.Clear();
         }
 
         public void Invoke(T0 arg0)

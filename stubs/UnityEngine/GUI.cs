@@ -41,7 +41,7 @@ namespace UnityEngine
 
         public static GUILayoutOption MaxWidth(float maxWidth)
         {
-            return new GUILayoutOption(GUILayoutOption.Type.MaxWidth, maxWidth);
+            return new GUILayoutOption();
         }
     }
 
@@ -91,18 +91,8 @@ namespace UnityEngine
 
     public sealed class GUILayoutOption
     {
-        internal enum Type
+        internal GUILayoutOption()
         {
-            MaxWidth
-        }
-
-        internal readonly Type type;
-        internal readonly float value;
-
-        internal GUILayoutOption(Type type, float value)
-        {
-            this.type = type;
-            this.value = value;
         }
     }
 

@@ -315,49 +315,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            Component found = FindInChildren(typeof(T), includeInactive);
-            return found == null ? default(T) : (T)(object)found;
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return FindInChildren(type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            return FindInChildren(type, includeInactive);
-        }
-
-        private Component FindInChildren(Type type, bool includeInactive)
-        {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                return null;
-            }
-            Component own = GetComponent(type);
-            if (own != null)
-            {
-                return own;
-            }
-            foreach (Transform child in m_Transform.m_Children)
-            {
-                Component found = child.m_GameObject.FindInChildren(type, includeInactive);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return GetComponentsInChildren<T>(false);
@@ -387,49 +344,6 @@ namespace UnityEngine
             {
                 child.m_GameObject.CollectInChildren(results, includeInactive);
             }
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            Component found = GetComponentInParent(typeof(T));
-            return found == null ? default(T) : (T)(object)found;
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!t.m_GameObject.activeInHierarchy)
-                {
-                    continue;
-                }
-                Component found = t.m_GameObject.GetComponent(type);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            List<T> results = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!t.m_GameObject.activeInHierarchy)
-                {
-                    continue;
-                }
-                foreach (Component component in t.m_GameObject.m_Components)
-                {
-                    if (component is T)
-                    {
-                        results.Add((T)(object)component);
-                    }
-                }
-            }
-            return results.ToArray();
         }
 
         // an active GameObject by name, or by path "root/child/..." when the name holds a '/'

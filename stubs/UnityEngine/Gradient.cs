@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Gradient, GradientColorKey, GradientAlphaKey and GradientMode: colour ramps over time 0..1.
+// Stand-in for UnityEngine.Gradient, GradientColorKey, GradientAlphaKey and GradientMode: colour and alpha keys kept (no ramp is evaluated here).
 using System;
 
 namespace UnityEngine
@@ -76,85 +76,6 @@ namespace UnityEngine
             this.colorKeys = colorKeys;
             this.alphaKeys = alphaKeys;
         }
-
-        // Colour from the colour keys, alpha from the alpha keys.
-        public Color Evaluate(float time)
-        {
-            Color c = Color.white;
-            int n = m_ColorKeys.Length;
-            if (n > 0)
-            {
-                int i = FindSegment(n, k => m_ColorKeys[k].time, time);
-                if (i < 0)
-                {
-                    c = m_ColorKeys[0].color;
-                }
-                else if (i >= n - 1)
-                {
-                    c = m_ColorKeys[n - 1].color;
-                }
-                else
-                {
-                    GradientColorKey a = m_ColorKeys[i], b = m_ColorKeys[i + 1];
-                    c = mode == GradientMode.Fixed ? m_ColorKeys[FixedKey(n, k => m_ColorKeys[k].time, time)].color
-                        : Color.LerpUnclamped(a.color, b.color, Fraction(a.time, b.time, time));
-                }
-            }
-            float alpha = 1f;
-            int m = m_AlphaKeys.Length;
-            if (m > 0)
-            {
-                int i = FindSegment(m, k => m_AlphaKeys[k].time, time);
-                if (i < 0)
-                {
-                    alpha = m_AlphaKeys[0].alpha;
-                }
-                else if (i >= m - 1)
-                {
-                    alpha = m_AlphaKeys[m - 1].alpha;
-                }
-                else
-                {
-                    GradientAlphaKey a = m_AlphaKeys[i], b = m_AlphaKeys[i + 1];
-                    alpha = mode == GradientMode.Fixed ? m_AlphaKeys[FixedKey(m, k => m_AlphaKeys[k].time, time)].alpha
-                        : a.alpha + (b.alpha - a.alpha) * Fraction(a.time, b.time, time);
-                }
-            }
-            c.a = alpha;
-            return c;
-        }
-
-        // Index i of the segment [key i, key i + 1) holding time; -1 before the first key, n - 1 at or after the last.
-        private static int FindSegment(int n, Func<int, float> timeOf, float time)
-        {
-            if (time <= timeOf(0))
-            {
-                return -1;
-            }
-            for (int i = 0; i < n - 1; i++)
-            {
-                if (time < timeOf(i + 1))
-                {
-                    return i;
-                }
-            }
-            return n - 1;
-        }
-
-        // In Fixed mode each key's value holds from the previous key up to and including its own time.
-        private static int FixedKey(int n, Func<int, float> timeOf, float time)
-        {
-            for (int i = 0; i < n; i++)
-            {
-                if (time <= timeOf(i))
-                {
-                    return i;
-                }
-            }
-            return n - 1;
-        }
-
-        private static float Fraction(float t0, float t1, float time) => t1 > t0 ? (time - t0) / (t1 - t0) : 0f;
 
         public bool Equals(Gradient other)
         {

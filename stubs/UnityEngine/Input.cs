@@ -31,16 +31,6 @@ namespace UnityEngine
             get { return s_InputString; }
         }
 
-        public static bool anyKey
-        {
-            get { return s_Held.Count > 0; }
-        }
-
-        public static bool anyKeyDown
-        {
-            get { return s_Down.Count > 0; }
-        }
-
         public static bool GetMouseButton(int button)
         {
             return s_Held.Contains(MouseKey(button));
@@ -64,11 +54,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key)
         {
             return s_Down.Contains(key);
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return s_Up.Contains(key);
         }
 
         public static float GetAxis(string axisName)
@@ -103,14 +88,6 @@ namespace UnityEngine
             else if (s_Held.Remove(key))
             {
                 s_PendingUp.Add(key);
-            }
-        }
-
-        internal static void SetAxis(string axis, float value)
-        {
-            if (axis != null)
-            {
-                s_PendingAxes[axis] = value;
             }
         }
 

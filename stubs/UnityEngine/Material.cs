@@ -48,18 +48,6 @@ namespace UnityEngine
             set => SetTexture(s_MainTexId, value);
         }
 
-        public Vector2 mainTextureOffset
-        {
-            get => GetTextureOffset(s_MainTexId);
-            set => SetTextureOffset(s_MainTexId, value);
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get => GetTextureScale(s_MainTexId);
-            set => SetTextureScale(s_MainTexId, value);
-        }
-
         // No shader source is known here: a property exists once a value was set for it.
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
 
@@ -115,50 +103,17 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => m_Vectors[nameID] = value;
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
 
-        public Vector4 GetVector(int nameID)
-        {
-            if (m_Vectors.TryGetValue(nameID, out Vector4 value))
-            {
-                return value;
-            }
-            if (m_Colors.TryGetValue(nameID, out Color c))
-            {
-                return new Vector4(c.r, c.g, c.b, c.a);
-            }
-            return new Vector4(0f, 0f, 0f, 0f);
-        }
-
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => m_Textures[nameID] = value;
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => m_Textures.TryGetValue(nameID, out Texture value) ? value : null;
-
-        public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
-        public void SetTextureOffset(int nameID, Vector2 value) => m_TextureOffsets[nameID] = value;
-        public Vector2 GetTextureOffset(string name) => GetTextureOffset(Shader.PropertyToID(name));
-        public Vector2 GetTextureOffset(int nameID) => m_TextureOffsets.TryGetValue(nameID, out Vector2 value) ? value : new Vector2(0f, 0f);
-
-        public void SetTextureScale(string name, Vector2 value) => SetTextureScale(Shader.PropertyToID(name), value);
-        public void SetTextureScale(int nameID, Vector2 value) => m_TextureScales[nameID] = value;
-        public Vector2 GetTextureScale(string name) => GetTextureScale(Shader.PropertyToID(name));
-        public Vector2 GetTextureScale(int nameID) => m_TextureScales.TryGetValue(nameID, out Vector2 value) ? value : new Vector2(1f, 1f);
 
         public void SetVectorArray(string name, Vector4[] values) => SetVectorArray(Shader.PropertyToID(name), values);
         public void SetVectorArray(int nameID, Vector4[] values) => m_VectorArrays[nameID] = values == null ? null : (Vector4[])values.Clone();
         public void SetVectorArray(string name, List<Vector4> values) => SetVectorArray(Shader.PropertyToID(name), values);
         public void SetVectorArray(int nameID, List<Vector4> values) => m_VectorArrays[nameID] = values?.ToArray();
-        public Vector4[] GetVectorArray(string name) => GetVectorArray(Shader.PropertyToID(name));
-
-        public Vector4[] GetVectorArray(int nameID)
-        {
-            return m_VectorArrays.TryGetValue(nameID, out Vector4[] values) && values != null ? (Vector4[])values.Clone() : null;
-        }
 
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
 
         public void CopyPropertiesFromMaterial(Material mat)
         {

@@ -10,7 +10,6 @@ namespace UnityEngine
         internal bool m_Awoken;
         internal bool m_Started;
         internal bool m_EnableSent;
-        internal int m_LoopIndex = -1;
         private MessageTable m_Table;
         private Action m_Update;
         private Action m_LateUpdate;

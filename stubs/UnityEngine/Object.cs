@@ -33,11 +33,6 @@ namespace UnityEngine
             m_Name = value ?? string.Empty;
         }
 
-        public int GetInstanceID()
-        {
-            return m_InstanceID;
-        }
-
         // alive: a live reference that has not been destroyed
         internal static bool IsAlive(Object o)
         {

@@ -6,7 +6,6 @@ namespace UnityEngine
     public sealed partial class ParticleSystem : Component
     {
         private bool m_Playing;
-        private bool m_Paused;
 
         // True from Play until Stop. Nothing is simulated, so a system that does not loop is not
         // stopped on its own when its duration has passed.
@@ -17,7 +16,6 @@ namespace UnityEngine
             foreach (ParticleSystem ps in Systems(withChildren))
             {
                 ps.m_Playing = true;
-                ps.m_Paused = false;
             }
         }
 
@@ -26,7 +24,6 @@ namespace UnityEngine
             foreach (ParticleSystem ps in Systems(withChildren))
             {
                 ps.m_Playing = false;
-                ps.m_Paused = false;
             }
         }
 
@@ -37,17 +34,12 @@ namespace UnityEngine
                 if (ps.m_Playing)
                 {
                     ps.m_Playing = false;
-                    ps.m_Paused = true;
                 }
             }
         }
 
         // There are no live particles to clear or emit.
         public void Clear(bool withChildren = true)
-        {
-        }
-
-        public void Emit(int count)
         {
         }
 

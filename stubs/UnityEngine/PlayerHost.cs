@@ -51,12 +51,6 @@ namespace UnityEngine
             Input.s_PendingInputString += text;
         }
 
-        // mouse delta axes ("Mouse ScrollWheel", "Mouse X", "Mouse Y") hold for the next frame only; other axes until set again
-        public static void SetAxis(string axis, float value)
-        {
-            Input.SetAxis(axis, value);
-        }
-
         public static IEnumerable<GameObject> RootObjects()
         {
             List<GameObject> roots = new List<GameObject>();

@@ -33,7 +33,7 @@ namespace UnityEngine
         public Vector2 sizeDelta
         {
             get { return m_SizeDelta; }
-            set { m_SizeDelta = value; hasChanged = true; }
+            set { m_SizeDelta = value; }
         }
 
         // like Unity at runtime: anchoredPosition stays, so the rectangle moves around the new pivot
@@ -136,36 +136,6 @@ namespace UnityEngine
                 delta.y = size - (m_AnchorMax.y - m_AnchorMin.y) * parentRect.height;
             }
             sizeDelta = delta;
-        }
-
-        // corners in local space: bottom left, top left, top right, bottom right
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.x, r.y, 0f);
-            fourCornersArray[1] = new Vector3(r.x, r.y + r.height, 0f);
-            fourCornersArray[2] = new Vector3(r.x + r.width, r.y + r.height, 0f);
-            fourCornersArray[3] = new Vector3(r.x + r.width, r.y, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            if (fourCornersArray == null || fourCornersArray.Length < 4)
-            {
-                Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
-                return;
-            }
-            GetLocalCorners(fourCornersArray);
-            Matrix4x4 matrix = localToWorldMatrix;
-            for (int i = 0; i < 4; i++)
-            {
-                fourCornersArray[i] = matrix.MultiplyPoint3x4(fourCornersArray[i]);
-            }
         }
     }
 }

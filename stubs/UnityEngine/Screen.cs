@@ -81,14 +81,9 @@ namespace UnityEngine
 
     public static class Cursor
     {
-        // nothing shows it; the last one set is kept
-        private static Texture2D s_Texture;
-        private static Vector2 s_Hotspot;
-
+        // nothing shows a cursor here
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
         {
-            s_Texture = texture;
-            s_Hotspot = hotspot;
         }
     }
 }

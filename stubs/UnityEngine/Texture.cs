@@ -10,8 +10,6 @@ namespace UnityEngine
 
         public virtual int height { get; set; }
 
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
     }
 
@@ -353,11 +351,6 @@ namespace UnityEngine
     public enum TextureFormat
     {
         Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5
-    }
-
-    public enum FilterMode
-    {
-        Point, Bilinear, Trilinear
     }
 
     public enum TextureWrapMode

@@ -6,7 +6,6 @@ namespace UnityEngine
         private static float s_Time;
         private static float s_UnscaledTime;
         private static float s_DeltaTime;
-        private static float s_UnscaledDeltaTime;
         private static float s_Realtime;
         private static float s_LevelLoadTime;
         private static int s_FrameCount;
@@ -15,11 +14,6 @@ namespace UnityEngine
         public static float deltaTime
         {
             get { return s_DeltaTime; }
-        }
-
-        public static float unscaledDeltaTime
-        {
-            get { return s_UnscaledDeltaTime; }
         }
 
         public static float time
@@ -68,7 +62,6 @@ namespace UnityEngine
             {
                 unscaledDelta = 0f;
             }
-            s_UnscaledDeltaTime = unscaledDelta;
             s_DeltaTime = unscaledDelta * s_TimeScale;
             s_Time += s_DeltaTime;
             s_UnscaledTime += unscaledDelta;
@@ -86,7 +79,6 @@ namespace UnityEngine
             s_Time = 0f;
             s_UnscaledTime = 0f;
             s_DeltaTime = 0f;
-            s_UnscaledDeltaTime = 0f;
             s_Realtime = 0f;
             s_LevelLoadTime = 0f;
             s_FrameCount = 0;

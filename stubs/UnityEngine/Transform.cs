@@ -35,27 +35,24 @@ namespace UnityEngine
             }
             old.m_Children.Clear();
             old.m_Parent = null;
-            hasChanged = true;
         }
-
-        public bool hasChanged { get; set; }
 
         public Vector3 localPosition
         {
             get { return m_LocalPosition; }
-            set { m_LocalPosition = value; hasChanged = true; }
+            set { m_LocalPosition = value; }
         }
 
         public Quaternion localRotation
         {
             get { return m_LocalRotation; }
-            set { m_LocalRotation = value; hasChanged = true; }
+            set { m_LocalRotation = value; }
         }
 
         public Vector3 localScale
         {
             get { return m_LocalScale; }
-            set { m_LocalScale = value; hasChanged = true; }
+            set { m_LocalScale = value; }
         }
 
         public Vector3 position
@@ -201,7 +198,6 @@ namespace UnityEngine
                 Vector3 parentScale = parent == null ? new Vector3(1f, 1f, 1f) : parent.lossyScale;
                 m_LocalScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
             }
-            hasChanged = true;
 
             if (wasActive != m_GameObject.activeInHierarchy)
             {

@@ -14,13 +14,17 @@ namespace Tests.Basics
 
         private readonly List<Job> jobs = new List<Job>();
 
-        // One player frame as the game runs it: the player advances Time, then BaseBootManager.Update calls Game2.Tick.
+        // One player frame as the game runs it: the player advances Time, then BaseBootManager.Update calls Game2.Tick
+        // (without the booted game of tests/Game/BootedGame.cs alive, the test calls it).
         private static void frames(int count)
         {
             for (int i = 0; i < count; i++)
             {
                 PlayerHost.Frame(FrameSeconds);
-                Game2.Tick();
+                if (Game2.GetBootManager() == null)
+                {
+                    Game2.Tick();
+                }
             }
         }
 

@@ -4,7 +4,8 @@ using UnityEngine;
 namespace Tests.Entities
 {
     // One frame of the game as BaseBootManager.Update runs it: the player's clock moves on, Game2.Tick advances
-    // GameTime from it and updates the world (Game2.Tweener), then the global tweens are updated.
+    // GameTime from it and updates the world (Game2.Tweener), then the global tweens are updated. With the booted game
+    // (tests/Game/BootedGame.cs) alive, its boot manager's Update does that inside the player's frame.
     internal static class GameFrame
     {
         public static void Run(float deltaTime)
@@ -17,8 +18,11 @@ namespace Tests.Entities
                 cameraObject.AddComponent<Camera>();
             }
             PlayerHost.Frame(deltaTime);
-            Game2.Tick();
-            Application.TweenManager.update();
+            if (Game2.GetBootManager() == null)
+            {
+                Game2.Tick();
+                Application.TweenManager.update();
+            }
         }
 
         // A frame that takes no time: lines GameTime up with the player's clock, so the next frame's delta is its own.

@@ -6,40 +6,24 @@ using ni.animation;
 using ni.game.based;
 using ni.ui;
 using ni.utils.str;
+using Tests.Game;
 using UnityEngine;
 
 namespace Tests.UI
 {
-    // The UI as the game runs it: a main camera as the player makes it, the ViewUpdateSystem the boot adds (it calls
-    // BaseObject._update, the per-frame raycast and mouse handling, for every object registered for updates), the test
-    // meshes (tests/UI/Data) in the animator registry, and a window of the window manager holding the controls.
+    // The UI as the game runs it: the booted game (tests/Game/BootedGame.cs), the test meshes (tests/UI/Data) in the
+    // animator registry, and a window of the window manager holding the controls, over the main menu.
     internal sealed class UiScene : IDisposable
     {
         private static readonly string Data = Path.Combine(TestSetup.RepositoryRoot, "tests", "UI", "Data");
-        private static bool s_viewUpdateSystemAdded;
 
         public readonly UIWindowBaseObject Window;
 
         public UiScene()
         {
-            // Game2 and the configuration come from the game's data, as the boot has them before it loads the registry
-            Game2.Platform.setLocale(Configuration.GetLocale());
-            if (Camera.main == null)
-            {
-                GameObject cameraObject = new GameObject("Main Camera");
-                cameraObject.tag = "MainCamera";
-                cameraObject.transform.localPosition = new Vector3(0f, 0f, -1000f);
-                Camera camera = cameraObject.AddComponent<Camera>();
-                camera.orthographic = true;
-                camera.orthographicSize = 5.4f;
-                camera.farClipPlane = 3000f;
-            }
-            // the boot's loading job adds the ViewUpdateSystem when it sets the boot manager; without a boot, add it once
-            if (ReferenceEquals(Game2.GetBootManager(), null) && !s_viewUpdateSystemAdded)
-            {
-                Game2.Tweener.addSystem(new ViewUpdateSystem());
-                s_viewUpdateSystemAdded = true;
-            }
+            // the game booted as the player starts it (the main camera, the ViewUpdateSystem the boot adds, which calls
+            // BaseObject._update, the per-frame raycast and mouse handling, for every object registered for updates)
+            BootedGame.Ensure();
 
             PlayerHost.ResourcesPath = Data;
             UnityEngine.Resources.UnloadUnusedAssets();
@@ -69,17 +53,11 @@ namespace Tests.UI
             return Window.getChildByName<T>(name);
         }
 
-        // One player frame. The boot manager's Update runs the game's tick (Game2.Tick: the window manager's raycast,
-        // the job loops, the entity systems), then the global tweens; without a boot manager, do what its Update does.
+        // One player frame: the boot manager's Update runs the game's tick (Game2.Tick: the window manager's raycast,
+        // the job loops, the entity systems), then the global tweens.
         public static void Frame()
         {
-            PlayerHost.Frame(1f / 60f);
-            // (a boot manager destroyed by the test that booted compares equal to null)
-            if (Game2.GetBootManager() == null)
-            {
-                Game2.Tick();
-                Application.TweenManager.update();
-            }
+            BootedGame.Frames(1);
         }
 
         public static Vector2 ScreenPoint(Vector3 world)

@@ -122,20 +122,4 @@ namespace App.Trees
             }
         }
     }
-
-    /// <summary>
-    /// The method forms in which callers (Table) also use RankNode.Key: no argument reads, one argument sets.
-    /// </summary>
-    public static class RankNodeExtensions
-    {
-        public static System.IComparable Key(this RankNode node)
-        {
-            return node.Key;
-        }
-
-        public static void Key(this RankNode node, System.IComparable key)
-        {
-            node.Key = key;
-        }
-    }
 }

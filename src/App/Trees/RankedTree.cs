@@ -906,15 +906,4 @@ namespace App.Trees
         {
         }
     }
-
-    /// <summary>
-    /// The method form in which callers (Table) also read RankedTree.Count.
-    /// </summary>
-    public static class RankedTreeExtensions
-    {
-        public static int Count(this RankedTree tree)
-        {
-            return tree.Count;
-        }
-    }
 }

@@ -192,7 +192,7 @@ namespace taltedex.ui {
                     setLevelButtonState((NIButtonMesh)child);
                 }
                 return true;
-            });
+            }, true);
 
             myItemsFoundContainer = getChildByName<NIContainer>("ItemsContainer");
             if (myItemsFoundContainer != null) {

@@ -381,7 +381,7 @@ namespace ni.animation
             Dictionary<string, SequenceHelper> helpers = new Dictionary<string, SequenceHelper>();
             for (int i = 0; i < sequences.size(); i++)
             {
-                AnimatorSequenceSerializer sequence = new AnimatorSequenceSerializer(obj, sequences.getItem(i));
+                AnimatorSequenceSerializer sequence = new AnimatorSequenceSerializer(sequences.getItem(i));
                 obj.SequenceSerializers.Add(sequence);
                 int camera = sequence.Camera;
                 if (camera < 0)

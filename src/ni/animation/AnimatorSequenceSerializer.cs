@@ -9,12 +9,10 @@ namespace ni.animation
     /// </summary>
     public class AnimatorSequenceSerializer
     {
-        private readonly AnimatorObjectSerializer myOwner;
         private readonly JsonSerializer mySerializer;
 
         public AnimatorSequenceSerializer(AnimatorObjectSerializer owner, string name, int fps)
         {
-            myOwner = owner;
             mySerializer = new JsonSerializer();
             mySerializer.add("name", name);
             mySerializer.add("fps", fps);
@@ -22,16 +20,10 @@ namespace ni.animation
         }
 
         /// <summary>wraps a sequence item already in the object's "sequences" (written by an importer)</summary>
-        internal AnimatorSequenceSerializer(AnimatorObjectSerializer owner, JsonSerializer existing)
+        internal AnimatorSequenceSerializer(JsonSerializer existing)
         {
-            myOwner = owner;
             mySerializer = existing;
             CopyCamera = -1;
-        }
-
-        public AnimatorObjectSerializer Owner
-        {
-            get { return myOwner; }
         }
 
         public JsonSerializer Serializer

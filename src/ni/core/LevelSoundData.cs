@@ -30,16 +30,5 @@ namespace ni.core
             repeatingTimeSigma = serializer.getInt("repeatingTimeSigma", 0);
             repeatingTimeMaxDelta = serializer.getInt("repeatingTimeMaxDelta", repeatingTimeSigma);
         }
-
-        public void serialize(JsonSerializer serializer)
-        {
-            if (!Str.isNullOrEmpty(myObjectRole)) serializer.add("objectRole", myObjectRole);
-            if (!Str.isNullOrEmpty(myGridgroundLabel)) serializer.add("gridgroundLabel", myGridgroundLabel);
-            serializer.add("audioPath", myAudioPath);
-            serializer.add("levelNumberVar", levelNumberVar);
-            serializer.add("targetValue", targetValue);
-            serializer.add("repeatingTimeSigma", repeatingTimeSigma);
-            serializer.add("repeatingTimeMaxDelta", repeatingTimeMaxDelta);
-        }
     }
 }

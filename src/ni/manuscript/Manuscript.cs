@@ -51,11 +51,6 @@ namespace ni.manuscript
             return myCommands.Count;
         }
 
-        public IManuscriptExpression getCommand(int index)
-        {
-            return myCommands[index];
-        }
-
         /// <summary>
         /// The variable with that name, made on first use; a variable never assigned holds its own name as text,
         /// so arguments may be variable names or literal values. An empty name gives a throw-away empty variable.
@@ -64,13 +59,13 @@ namespace ni.manuscript
         {
             if (string.IsNullOrEmpty(nameOrLiteral))
             {
-                return new VarExpression("", "");
+                return new VarExpression("");
             }
 
             VarExpression result;
             if (!myVars.TryGetValue(nameOrLiteral, out result))
             {
-                result = new VarExpression(nameOrLiteral, nameOrLiteral);
+                result = new VarExpression(nameOrLiteral);
                 myVars.Add(nameOrLiteral, result);
             }
 

@@ -6,9 +6,6 @@ namespace ni.ui
     /// </summary>
     public interface IWindowControl
     {
-        float getWindowX();
-
-        float getWindowY();
 
         void setWindowX(float x);
 

@@ -67,6 +67,7 @@ namespace ni.utils
             entity.initComponent(Game2.Tweener.GetKey<FlagComponent>());
             entity.initComponent(Game2.Tweener.GetKey<DotManager>());
             entity.initComponent(Game2.Tweener.GetKey<WorkStateComponent>());
+            entity.initComponent(Game2.Tweener.GetKey<LabelComponent>());
             return entity;
         }
 

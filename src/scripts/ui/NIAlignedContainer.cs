@@ -81,7 +81,7 @@ namespace ni.ui
         {
             if (myBoxCollider == null)
             {  
-                myBoxCollider = this.GetComponent<BoxCollider>();
+                myBoxCollider = global::Application.TransformUtils.getOrAddComponent<BoxCollider>(this);
             }
             return myBoxCollider;
         }

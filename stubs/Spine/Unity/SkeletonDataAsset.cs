@@ -8,7 +8,6 @@ namespace Spine.Unity
     {
         internal SpineAtlasAsset atlasAsset;
         internal TextAsset skeletonJSON;
-        internal float scale = 0.01f;
 
         private SkeletonData m_SkeletonData;
         private AnimationStateData m_StateData;
@@ -18,7 +17,6 @@ namespace Spine.Unity
             SkeletonDataAsset skeletonDataAsset = new SkeletonDataAsset();
             skeletonDataAsset.skeletonJSON = skeletonDataFile;
             skeletonDataAsset.atlasAsset = atlasAsset;
-            skeletonDataAsset.scale = scale;
             if (skeletonDataFile != null)
             {
                 skeletonDataAsset.name = skeletonDataFile.name + "_SkeletonData";
@@ -55,7 +53,7 @@ namespace Spine.Unity
             }
             try
             {
-                m_SkeletonData = SkeletonData.ReadJson(skeletonJSON.text, skeletonJSON.name);
+                m_SkeletonData = SkeletonData.ReadJson(skeletonJSON.text);
             }
             catch (Exception e)
             {

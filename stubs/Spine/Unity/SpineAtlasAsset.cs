@@ -5,14 +5,12 @@ namespace Spine.Unity
 {
     public class SpineAtlasAsset : UnityEngine.Object
     {
-        internal TextAsset atlasFile;
         internal Material[] materials;
 
         // As in spine-unity: each texture gets a copy of materialPropertySource showing that texture.
         public static SpineAtlasAsset CreateRuntimeInstance(TextAsset atlasText, Texture2D[] textures, Material materialPropertySource, bool initialize)
         {
             SpineAtlasAsset atlasAsset = new SpineAtlasAsset();
-            atlasAsset.atlasFile = atlasText;
             int count = textures == null ? 0 : textures.Length;
             atlasAsset.materials = new Material[materialPropertySource == null ? 0 : count];
             for (int i = 0; i < atlasAsset.materials.Length; i++)

@@ -11,7 +11,6 @@ namespace ni.algo.cache
     {
         private readonly Stack<object> freeObjects = new Stack<object>();
 
-        private string name = string.Empty;
         private int capacity;
         private ICreator creator;
         private IAllocator allocator;
@@ -28,7 +27,6 @@ namespace ni.algo.cache
 
         protected void _init(string name, int capacity, ICreator creator, IAllocator allocator, IDisposer disposer)
         {
-            this.name = name ?? string.Empty;
             this.capacity = capacity;
             this.creator = creator;
             this.allocator = allocator;

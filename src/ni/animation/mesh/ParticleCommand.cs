@@ -20,11 +20,6 @@ namespace ni.animation.mesh
             myParticleName = particleName;
         }
 
-        public string ParticleName
-        {
-            get { return myParticleName; }
-        }
-
         public override void doCommand(MeshAnimator owner, BaseObject part)
         {
             if (string.IsNullOrEmpty(myParticleName))

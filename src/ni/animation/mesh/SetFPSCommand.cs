@@ -16,11 +16,6 @@ namespace ni.animation.mesh
             myFPS = fps;
         }
 
-        public int FPS
-        {
-            get { return myFPS; }
-        }
-
         public override void doCommand(MeshAnimator owner, BaseObject part)
         {
             MeshAnimator animator = part as MeshAnimator;

@@ -33,11 +33,6 @@ namespace ni.camera.effects
             }
         }
 
-        public Material getMaterial()
-        {
-            return material;
-        }
-
         /// <summary>chooses the shader of the effect</summary>
         public abstract void updateOnAwake();
 
@@ -76,11 +71,6 @@ namespace ni.camera.effects
             {
                 onCreated();
             }
-        }
-
-        public void unSerialize(JsonSerializer dataSerializer)
-        {
-            _unSerializeImpl(dataSerializer, true);
         }
 
         /// <summary>removes the effect from its camera</summary>

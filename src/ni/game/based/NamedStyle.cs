@@ -11,18 +11,10 @@ namespace ni.game.based
 	[Serializable]
 	public class NamedStyle
 	{
-		private readonly string myListName;
 		private string myValue = string.Empty;
 
 		public NamedStyle(string listName)
 		{
-			myListName = listName;
-		}
-
-		/// <summary>The name of the list the value is chosen from.</summary>
-		public string ListName
-		{
-			get { return myListName; }
 		}
 
 		public string Value

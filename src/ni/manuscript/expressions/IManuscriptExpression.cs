@@ -18,8 +18,6 @@ namespace ni.manuscript.expressions
         /// <summary>A copy of the command with its arguments.</summary>
         IManuscriptExpression clone();
 
-        void serialize(JsonSerializer serializer);
-
         void unSerialize(JsonSerializer serializer);
 
         /// <summary>Runs the command for one frame; true when it has finished (the script goes on to the next command).</summary>

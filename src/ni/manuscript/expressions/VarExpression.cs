@@ -9,19 +9,12 @@ namespace ni.manuscript.expressions
     /// </summary>
     public class VarExpression
     {
-        private readonly string myName;
         private string myValue;
         private object myObjectValue;
 
-        public VarExpression(string name, string value)
+        public VarExpression(string value)
         {
-            myName = name;
             myValue = value;
-        }
-
-        public string getName()
-        {
-            return myName;
         }
 
         /// <summary>The value as text ("" when empty; the object's text when an object is held).</summary>

@@ -34,11 +34,6 @@ public class ScrollbarStd : Scrollbar, IControlStd
         UIHelper.setRectTransform(getRectTransform(), position, size);
     }
 
-    public void setRectTransformOffsets(Vector2 offsetMin, Vector2 offsetMax)
-    {
-        UIHelper.setRectTransformOffsets(getRectTransform(), offsetMin, offsetMax);
-    }
-
     public void setAlignment(AlignmentStd alignment)
     {
         UIHelper.setAlignment(getRectTransform(), alignment);
@@ -47,11 +42,6 @@ public class ScrollbarStd : Scrollbar, IControlStd
     public void setPivot(Vector2 pivot)
     {
         UIHelper.setPivot(getRectTransform(), pivot);
-    }
-
-    public void addChild(IControlStd control)
-    {
-        TransformUtils.addChild(gameObject, control.getGameObject());
     }
 
     public GameObject getGameObject()

@@ -45,11 +45,6 @@ public class TextStd : Text, IControlStd
         UIHelper.setPivot(getRectTransform(), pivot);
     }
 
-    public void addChild(IControlStd control)
-    {
-        TransformUtils.addChild(gameObject, control.getGameObject());
-    }
-
     public GameObject getGameObject()
     {
         return gameObject;

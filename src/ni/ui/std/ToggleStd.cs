@@ -30,11 +30,6 @@ public class ToggleStd : Toggle, IControlStd
         UIHelper.setRectTransform(getRectTransform(), position, size);
     }
 
-    public void setRectTransformOffsets(Vector2 offsetMin, Vector2 offsetMax)
-    {
-        UIHelper.setRectTransformOffsets(getRectTransform(), offsetMin, offsetMax);
-    }
-
     public void setAlignment(AlignmentStd alignment)
     {
         UIHelper.setAlignment(getRectTransform(), alignment);

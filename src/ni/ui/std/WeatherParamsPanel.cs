@@ -18,13 +18,7 @@ namespace ni.ui.std
         private const int LABEL_WIDTH = 200;
         private const int BUTTON_WIDTH = 20;
 
-        private bool myDestroyed;
         private int myRows;
-
-        public bool isDestroyed()
-        {
-            return myDestroyed;
-        }
 
         public static WeatherParamsPanel create()
         {
@@ -61,7 +55,6 @@ namespace ni.ui.std
             TextStd closeText;
             panel.createButton(LABEL_WIDTH + 2 * BUTTON_WIDTH, 0, BUTTON_WIDTH, "X", out closeText).onClick.AddListener(() =>
             {
-                panel.myDestroyed = true;
                 BaseObject.destroy(panel.gameObject, 0f);
             });
 

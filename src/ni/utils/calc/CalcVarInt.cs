@@ -18,11 +18,6 @@ namespace ni.utils.calc
             myDefaultValue = defaultValue;
         }
 
-        public CalcVarInt(Str name, int value, int defaultValue, Str range)
-            : this(name, value, defaultValue, range == null ? string.Empty : range.String)
-        {
-        }
-
         public override float getValue()
         {
             return myValue;

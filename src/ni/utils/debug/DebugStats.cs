@@ -13,16 +13,6 @@ namespace ni.utils.debug
         private string myText = string.Empty;
         private float myFps;
 
-        public float Fps
-        {
-            get { return myFps; }
-        }
-
-        public string Text
-        {
-            get { return myText; }
-        }
-
         private void Awake()
         {
             myStyle.fontSize = 14;

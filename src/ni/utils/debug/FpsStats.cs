@@ -16,11 +16,6 @@ namespace ni.utils.debug
         private float myFps;
         private string myText = "FPS: -";
 
-        public float Fps
-        {
-            get { return myFps; }
-        }
-
         private void Awake()
         {
             myStyle.fontSize = 16;

@@ -32,6 +32,8 @@ namespace Game
         private static MeshAnimationEditor animationEditor = null;
         private static readonly Str spotVisibilityShortcut = Str.create("spot.visibility.toggle");
         private static readonly Str addResourcesShortcut = Str.create("cheat.addResources");
+        // Entry to the level editor (the first commit has none): the level played, else the first level.
+        private static readonly Str levelEditorShortcut = Str.create("editor.open");
         private static LevelBot levelBot = new LevelBot();
         private static ResourcesBalancePanel resourcesPanel;
         private static WeatherParamsPanel weatherPanel;
@@ -253,6 +255,7 @@ namespace Game
             {
                 Game2.Shortcuts.registerShortcutAction(spotVisibilityShortcut, () => SpotManager.showSpots(!SpotManager.isSpotsVisible()), () => !Game2.IsPaused());
                 Game2.Shortcuts.registerShortcutAction(addResourcesShortcut, () => GiveCheatResources(true), () => !Game2.IsPaused());
+                Game2.Shortcuts.registerShortcutAction(levelEditorShortcut, () => LoadLevel(Str.create("Data/Levels/level" + (LevelManager.InLevel && LevelObject.getLevelObject() != null && LevelObject.getLevelObject().getLevelNum() > 0 ? LevelObject.getLevelObject().getLevelNum() : 1).ToString("D3"))), () => !Game2.IsPaused());
                 Game2.Windows.registerWindowFabric(MeshAnimatorEditorWindow.EditorWindowId, new EditorObjectFabric());
                 Game2.Events.registerListener<KeyDownEvent>(delegate(KeyDownEvent keyEvent)
                 {

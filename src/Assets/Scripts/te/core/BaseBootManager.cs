@@ -342,7 +342,7 @@ namespace ni.core
         {
             if (!UnityEngine.Application.isEditor)
             {
-                System.Diagnostics.Process.GetCurrentProcess().Kill();
+                UnityEngine.Application.Quit();
             }
         }
 

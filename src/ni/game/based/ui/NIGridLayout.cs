@@ -19,7 +19,6 @@ namespace ni.game.based.ui
         private readonly List<UIWindowBaseObject> myItems = new List<UIWindowBaseObject>();
 
         private uint myColumns = 1;
-        private uint myRows;
         private float myColumnGap;
         private float myRowGap;
         private float myItemHeight = -1f;
@@ -41,7 +40,6 @@ namespace ni.game.based.ui
         public void setParameters(uint columns, uint rows, float columnGap, float rowGap)
         {
             myColumns = columns;
-            myRows = rows;
             myColumnGap = columnGap;
             myRowGap = rowGap;
         }
@@ -103,11 +101,6 @@ namespace ni.game.based.ui
             }
             myItems.Clear();
             notifyContentChanged();
-        }
-
-        public int getItemsCount()
-        {
-            return myItems.Count;
         }
 
         /// <summary>Height of all the rows with the gaps between them.</summary>

@@ -61,19 +61,9 @@ namespace ni.game.based.ui
             setValue(myCurrentValue, true);
         }
 
-        public float getMinValue()
-        {
-            return myMinValue;
-        }
-
         public float getMaxValue()
         {
             return myMaxValue;
-        }
-
-        public float getValue()
-        {
-            return myCurrentValue;
         }
 
         /// <summary>Sets the value (clamped to [min, max]); the bar is redrawn when it changed or when forced.</summary>

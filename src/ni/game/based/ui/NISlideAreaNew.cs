@@ -58,20 +58,9 @@ namespace ni.game.based.ui
             placeContent();
         }
 
-        public float getContentPosition()
-        {
-            float range = getScrollRange();
-            return range > 0f ? myContentOffset / range : 0f;
-        }
-
         public void setWheelEnabled(bool wheelEnabled)
         {
             myWheelEnabled = wheelEnabled;
-        }
-
-        public bool getWheelEnabled()
-        {
-            return myWheelEnabled;
         }
 
         protected override void onUpdateEvent()
