@@ -31,6 +31,10 @@ internal static class Program
             input = new StreamReader(args[0]);
         }
 
+        // the game writes its project files (a level saved in the level editor, the editor's settings) under
+        // Assets/ of the working directory, as the Unity player does beside the game: here the data folder
+        Directory.SetCurrentDirectory(PlayerHost.DataPath);
+
         LoadFirstScene();
 
         string line = string.Empty;
@@ -133,6 +137,17 @@ internal static class Program
                 PlayerHost.SetKey(key, false);
                 Frames(1);
                 return true;
+            case "hold":
+            case "release":
+                KeyCode held;
+                if (!Enum.TryParse(rest, true, out held) || !Enum.IsDefined(typeof(KeyCode), held))
+                {
+                    Say("error: no KeyCode " + rest);
+                    return true;
+                }
+                PlayerHost.SetKey(held, command == "hold");
+                Frames(1);
+                return true;
             case "type":
                 PlayerHost.AddInputString(space < 0 ? string.Empty : line.Substring(space + 1));
                 Frames(1);
@@ -143,7 +158,7 @@ internal static class Program
             case "quit":
                 return false;
             default:
-                Say("error: unknown command " + command + " (wait, mouse, click, rclick, key, type, show, quit)");
+                Say("error: unknown command " + command + " (wait, mouse, click, rclick, key, hold, release, type, show, quit)");
                 return true;
         }
     }

@@ -7,6 +7,8 @@ using ni.animation.mesh;
 using ni.game.based;
 using ni.game.based.ui;
 using ni.ui;
+using ni.ui.std;
+using ni.ui.std.timeline;
 using ni.utils.str;
 
 namespace EditorWindows
@@ -20,7 +22,11 @@ namespace EditorWindows
     /// (Data/Windows/MAEditorComponents/MeshAnimatorEditorPanel).
     /// Toolbar: choosing an object opens it for editing (in library mode, with an object open, adds it as a part);
     /// New object opens an empty composite under the typed name; Save writes the composite under the typed name
-    /// (Assets/Resources/Common/Animation/custom/&lt;name&gt;MA.txt); Reload opens it again; Exit closes the editor.
+    /// (Assets/Resources/Common/Animation/custom/&lt;name&gt;MA.txt); Reload opens it again; Exit closes the editor;
+    /// Timeline shows or hides the key-frame timeline (ni.ui.std.timeline.TimelinePanel, on the screen canvas) of the
+    /// edited sequence: a frame clicked is the editor's frame, Add Key takes the parts' places at that frame as key
+    /// frames, Remove Key drops them, Set Length makes that frame the sequence's last, Play and Pause run and stop the
+    /// composite.
     /// </summary>
     public class MeshAnimatorEditorWindow : UIWindowBaseObject
     {
@@ -34,6 +40,7 @@ namespace EditorWindows
         private MeshAnimatorEditorPanel myPropertiesPanel;
         private Str myObjectName = Str.Empty;
         private bool myIsActive = true;
+        private TimelinePanel myTimeline;
 
         /// <summary>the toolbar of the editor</summary>
         public EditorToolbarWindow MainPanel
@@ -74,6 +81,11 @@ namespace EditorWindows
             {
                 myMainPanel.ExitButton.addListener(OnExitPressed);
             }
+            if (myMainPanel.TimelineButton != null)
+            {
+                myMainPanel.TimelineButton.addListener(OnTimelinePressed);
+            }
+            listenEvents<EditorRefreshEvent>(OnEditorRefresh);
 
             listenEvents<NamedFlagEvent>(OnObjectChosen);
             listenEvents<NameEvent>(OnNewObject);
@@ -105,6 +117,8 @@ namespace EditorWindows
             {
                 myMainPanel.newObjectNameInput.setText(objectName.String);
             }
+            // no frame of the object closed is kept: its key frames are not taken from the new object's parts
+            myEditor.SetCurrentFrame(-1);
             myEditor.LoadAnimator(objectName);
         }
 
@@ -161,9 +175,14 @@ namespace EditorWindows
             return myIsActive;
         }
 
-        /// <summary>drops the part selection: the property windows show the whole composite</summary>
+        /// <summary>drops the part selection: the property windows show the whole composite (the button panel of
+        /// the windows is shown again when it was closed)</summary>
         public void ClearProperties()
         {
+            if (myPropertiesPanel != null && !myPropertiesPanel.isActive())
+            {
+                myPropertiesPanel.ToggleVisible();
+            }
             if (myEditor != null)
             {
                 myEditor.ClearSelection(false);
@@ -205,6 +224,115 @@ namespace EditorWindows
             openObject(myObjectName);
         }
 
+        private void OnTimelinePressed(NIButtonBase button)
+        {
+            if (myTimeline == null)
+            {
+                myTimeline = TimelinePanel.create();
+                TransformUtils.addChild(UIHelper.getOrCreateCanvas(), myTimeline.getGameObject());
+                myTimeline.setDelegates(OnPlayPressed, OnPausePressed);
+                myTimeline.getTimelineGrid().setDelegates(OnFrameSelected, OnKeyFrameChanged, OnLastFrameChanged);
+            }
+            else
+            {
+                myTimeline.getGameObject().SetActive(!myTimeline.getGameObject().activeSelf);
+            }
+            refreshTimeline();
+        }
+
+        /// <summary>the timeline shows the edited sequence: the current frame, the key frames, the last frame</summary>
+        private void refreshTimeline()
+        {
+            if (myTimeline == null || !myTimeline.getGameObject().activeSelf)
+            {
+                return;
+            }
+            System.Collections.Generic.List<int> keyFrames = new System.Collections.Generic.List<int>();
+            int lastFrame = -1;
+            MeshAnimator animator = myEditor != null ? myEditor.GetMeshAnimator() : null;
+            Sequence sequence = animator != null ? animator.getCurrentSequence() : null;
+            if (sequence != null)
+            {
+                if (sequence.myKeyFrames != null)
+                {
+                    for (int i = 0; i < sequence.myKeyFrames.A(); i++)
+                    {
+                        keyFrames.Add(sequence.myKeyFrames.b(i).myFrame);
+                    }
+                }
+                lastFrame = sequence.myFramesCountForComposite - 1;
+            }
+            myTimeline.getTimelineGrid().show(myEditor != null ? UnityEngine.Mathf.Max(0, myEditor.GetCurrentFrame()) : 0, keyFrames, lastFrame);
+        }
+
+        private void OnEditorRefresh(EditorRefreshEvent refresh)
+        {
+            refreshTimeline();
+        }
+
+        private void OnFrameSelected(int frame)
+        {
+            if (myEditor.GetMeshAnimator() != null)
+            {
+                myEditor.SetFrame(frame);
+            }
+        }
+
+        private void OnKeyFrameChanged(int frame, bool isKeyFrame)
+        {
+            if (myEditor.GetMeshAnimator() == null)
+            {
+                return;
+            }
+            if (!isKeyFrame)
+            {
+                myEditor.RemoveKeyFrames(frame);
+            }
+            else if (!IsKeyFrame(frame))
+            {
+                myEditor.SetFrame(frame);
+                myEditor.ApplyFrame(frame);
+            }
+            myEditor.SetFrame(frame);
+        }
+
+        private void OnLastFrameChanged(int frame)
+        {
+            MeshAnimator animator = myEditor.GetMeshAnimator();
+            if (animator == null || animator.getCurrentSequence() == null)
+            {
+                return;
+            }
+            myEditor.RefreshKeyFrames();
+            animator.getCurrentSequence().myFramesCountForComposite = frame + 1;
+            animator.setSequence(animator.getCurrentSequenceName(false), SequenceSwitchType.Force);
+            myEditor.SetFrame(UnityEngine.Mathf.Min(UnityEngine.Mathf.Max(0, myEditor.GetCurrentFrame()), frame));
+        }
+
+        // the composite runs through its frames (the animator is busy while the editor holds it at a frame)
+        private void OnPlayPressed()
+        {
+            MeshAnimator animator = myEditor.GetMeshAnimator();
+            if (animator != null)
+            {
+                myEditor.RefreshKeyFrames();
+                animator.getEntity().a<AnimationComponent>(AnimationComponent.TypeId).IsBusy = false;
+            }
+        }
+
+        // the composite stops at the frame it plays: that frame is the editor's
+        private void OnPausePressed()
+        {
+            MeshAnimator animator = myEditor.GetMeshAnimator();
+            if (animator != null)
+            {
+                animator.getEntity().a<AnimationComponent>(AnimationComponent.TypeId).IsBusy = true;
+                // the parts stand where the play left them: no key frame of the frame held before takes their places
+                myEditor.SetCurrentFrame(-1);
+                myEditor.SetFrame(animator.getCurrentSequenceFrame());
+            }
+        }
+
         private void OnExitPressed(NIButtonBase button)
         {
             if (myPropertiesPanel != null)
@@ -224,6 +352,11 @@ namespace EditorWindows
             if (myPropertiesPanel != null && myPropertiesPanel.isAlive())
             {
                 myPropertiesPanel.destroy();
+            }
+            if (myTimeline != null)
+            {
+                UnityEngine.Object.Destroy(myTimeline.getGameObject());
+                myTimeline = null;
             }
             myMainPanel = null;
             myPropertiesPanel = null;

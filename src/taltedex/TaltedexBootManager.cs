@@ -2,6 +2,11 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Application;
+using Behaviours;
+using Callbacks;
+using EditorEvents;
+using Gameplay;
+using ni.ai.b3;
 using ni.core;
 using ni.game.achievements;
 using ni.game.based;
@@ -9,6 +14,7 @@ using ni.game.gameresources.events;
 using ni.game.logic;
 using ni.game.logic.actions;
 using ni.game.logic.features;
+using ni.game.units;
 using ni.manuscript;
 using ni.ui;
 using ni.utils.calc;
@@ -34,9 +40,15 @@ namespace taltedex
         private static readonly Str str_DataWindows_changePlayer = Str.create("Data/Windows/changePlayer");
         private static readonly Str str_DataWindows_levelWin = Str.create("Data/Windows/levelWin");
         private static readonly Str str_DataWindows_levelMainUI = Str.create("Data/Windows/levelMainUI");
+        private static readonly Str str_DataWindows_achieveFound = Str.create("Data/Windows/achieveFound");
+        private static readonly Str str_DataWindows_craftComplete = Str.create("Data/Windows/craftComplete");
         private static readonly Str str_fireworksPrefab = Str.create("Prefabs/buildingFirework");
 
+        private static readonly Str str_character = Str.create("character");
+
         private const string LEVEL_COMPLETED = "levelCompleted";
+        // a walking unit's speed in world units per 1/60 s (PathFollowSystem caps it at 0.25)
+        private const float UNIT_RUN_SPEED = 0.04f;
         private const string ACHIEVE_SAVE_PREFIX = "achieve";
         // Levels above this number are extra levels (LogicHelper.isLevelWasCompletedFullNumber reads them so).
         private const int LAST_STANDARD_LEVEL = 50;
@@ -53,6 +65,9 @@ namespace taltedex
 
         private static TaltedexPauseWindow myPauseWindow;
         private static LevelWinPopup myLevelWinPopup;
+        private static LevelMenuPopup myLevelMenuPopup;
+        private static AchieveFoundWindow myAchieveFoundWindow;
+        private static CraftCompleteWindow myCraftCompleteWindow;
         private static PrefabObject myFireworks;
 
         //================================================================================
@@ -90,6 +105,7 @@ namespace taltedex
 
             registerWindowFabrics();
             registerActions();
+            registerRoleTypeHandlers();
             FeatureFabric.registerFeatureFabric(SystemStrings.str_workCompleted, () => new WorkCompletedFeature());
             ManuscriptEngine.registerFunction(new OpenFaceTutorialBox());
 
@@ -103,6 +119,41 @@ namespace taltedex
                     myLevelMainUIWindow.loadFromFile(str_DataWindows_levelMainUI);
                     Game2.ParkObject(myLevelMainUIWindow);
                     myLevelMainUIWindow.showUI(false);
+                    // the building menu (from the HUD's file) waits hidden for a FeaturesMenuEvent
+                    myLevelMenuPopup = myLevelMainUIWindow.getChildByName<LevelMenuPopup>("LevelMenuPopup");
+                    if (myLevelMenuPopup != null)
+                    {
+                        myLevelMenuPopup.hideNow();
+                    }
+                }
+                // the in-level popups that show themselves on their events (an achievement reached, a craft done)
+                if (myAchieveFoundWindow == null)
+                {
+                    // (the achievement window shows over the fog screen it opens)
+                    myAchieveFoundWindow = openParkedWindow<AchieveFoundWindow>(str_DataWindows_achieveFound, WindowType.SystemTopNoModal);
+                    myCraftCompleteWindow = openParkedWindow<CraftCompleteWindow>(str_DataWindows_craftComplete, WindowType.System);
+                }
+            });
+
+            // an achievement's trigger (Config/Achievements: its parameter is the achievement's id) is reached: the
+            // achievement is found, once
+            Game2.Events.registerListener<TriggerCompletedEvent>(delegate (TriggerCompletedEvent evt)
+            {
+                Achieve achieve = evt.myParameter is int ? AchieveManager.getAchieve((int)evt.myParameter) : null;
+                if (achieve != null && !achieve.getCompleted())
+                {
+                    AchieveManager.setAchieveCompleted((int)evt.myParameter, true);
+                }
+            });
+
+            // a level's start values (LevelObject fires one per value of Config/LevelsStartData as it loads): the
+            // game's variables take theirs; the other values (booster.* times) are the level's to read
+            Game2.Events.registerListener<ResourceSetEvent>(delegate (ResourceSetEvent evt)
+            {
+                CalcVarBase variable = Game2.MainLogic.tryGetVariable(evt.RESOURCE_NAME);
+                if (variable != null)
+                {
+                    variable.setValue(evt.AMOUNT);
                 }
             });
 
@@ -127,11 +178,27 @@ namespace taltedex
             });
         }
 
+        /// <summary>
+        /// A player logs in: besides the gameplay mode and its coefficients, his achievements (their list from
+        /// Config/Achievements, his counters and the ones he has, saved under the "achieve" prefix).
+        /// </summary>
+        protected override void onChangePlayerHandler(UserLoggedInEvent evt)
+        {
+            base.onChangePlayerHandler(evt);
+            AchieveManager.loadConfig(ACHIEVE_SAVE_PREFIX);
+            AchieveManager.reset(ACHIEVE_SAVE_PREFIX);
+        }
+
         /// <summary>The level is left: its HUD goes away (TaltedexLevel.onLoaded shows it again for the next level).</summary>
         protected override void onLevelUnLoadedHandler(LevelUnLoadedEvent anEvent)
         {
             base.onLevelUnLoadedHandler(anEvent);
             showUI(false);
+            // a building menu still open sits on the level's ground, which goes with the level: it is put away first
+            if (myLevelMenuPopup != null && myLevelMenuPopup.isActive())
+            {
+                myLevelMenuPopup.hideNow();
+            }
         }
 
         public override void toggleShowUI()
@@ -312,6 +379,38 @@ namespace taltedex
             ActionFabric.registerAction(Str.create("waitEvent"), new WaitEventAction());
         }
 
+        /// <summary>
+        /// Descriptors with "roleType" worker or character are walking units: a unit made for such a role (a worker
+        /// of the base, a self-based one, an owner) gets a brain if its role's fabric gave it none (the pathFollowing
+        /// tree), its walking speed (PathFollowSystem reads the CurveSampler) and its work queue slot (GetWorkNode,
+        /// UnitWorkNode: ProgressCurve multiplies the work time). Speed and work time follow the gameplay coefficients
+        /// of the role and the level's speed boosters while the unit lives.
+        /// </summary>
+        private static void registerRoleTypeHandlers()
+        {
+            Game2.Descriptors.registerRoleTypeHandler(SystemStrings.str_worker, delegate (GameEntity entity, Str role)
+            {
+                equipUnit(entity, role, () => EELevelObject.myWorkerRunSpeedCoeff, () => EELevelObject.myWorkerJobSpeedCoeff);
+            });
+            Game2.Descriptors.registerRoleTypeHandler(str_character, delegate (GameEntity entity, Str role)
+            {
+                equipUnit(entity, role, () => EELevelObject.myCharacterRunSpeedCoeff, () => EELevelObject.myCharacterJobSpeedCoeff);
+            });
+        }
+
+        private static void equipUnit(GameEntity entity, Str role, FloatDelegate runSpeedBoost, FloatDelegate jobSpeedBoost)
+        {
+            // a unit its role's fabric did not give a brain walks where it is sent (PatrolFeature, SendCharacter...)
+            if (entity.get<BlackboardComponent>(BlackboardComponent.BlackboardTypeId) == null)
+            {
+                UnitsManager.insertBrain(entity, AIEngine.getBTree(SystemStrings.str_pathFollowing));
+            }
+            CurveSampler speed = entity.get<CurveSampler>(Game2.Tweener.getComponentKey<CurveSampler>());
+            speed.Curve = () => UNIT_RUN_SPEED * GameplayCoefficientsManager.getCharacterSpeedCoefficient(role) * runSpeedBoost();
+            WorkQueueComponent work = entity.get<WorkQueueComponent>(Game2.Tweener.getComponentKey<WorkQueueComponent>());
+            work.ProgressCurve = () => GameplayCoefficientsManager.getCharacterWorkTimeCoefficient(role) * jobSpeedBoost();
+        }
+
         private static void onActionEvent(ActionEvent evt)
         {
             switch (evt.ACTION)
@@ -332,6 +431,10 @@ namespace taltedex
                     // the options window's AuthorsButton: the credits close back to the options
                     openAuthorsWindow().setBackButtonAction("CLOSE_WINDOW");
                     break;
+                case "PLAY_LEVEL":
+                    // a level button of the map (PlayLevelButtonN; MapWindow locks the map as it is clicked): level N
+                    Game2.GetBootManager().playLevel(LevelManager.getLevelNumFromPath(evt.myTarget.name).ToString());
+                    break;
                 case "REPLAY_LEVEL":
                     // the level win popup's RestartButton: the completed level again
                     Game2.GetBootManager().replayLevel();
@@ -351,6 +454,14 @@ namespace taltedex
                     }
                     break;
             }
+        }
+
+        private static T openParkedWindow<T>(Str path, WindowType type) where T : UIWindowBaseObject
+        {
+            T window = Game2.Windows.openWindow<T>(path, type, null, false);
+            Game2.ParkObject(window);
+            window.hideNow();
+            return window;
         }
 
         /// <summary>Goes to the map window and records it as the map the pause window's Map button returns to.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Canvas, CanvasRenderer and RenderMode: UI root and UI drawing markers; nothing is drawn.
+// Stand-in for UnityEngine.Canvas, CanvasRenderer and RenderMode: UI root (a root overlay canvas spans the screen, in pixels) and UI drawing markers; nothing is drawn.
 namespace UnityEngine
 {
     public enum RenderMode
@@ -11,7 +11,38 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
+
+        public Canvas()
+        {
+            FitScreen();
+        }
+
+        public RenderMode renderMode
+        {
+            get { return m_RenderMode; }
+            set { m_RenderMode = value; FitScreen(); }
+        }
+
+        // As in Unity: a screen-space overlay canvas at the root of the scene is the screen: its rectangle is the
+        // screen's size and its space is screen pixels (origin at the bottom left).
+        internal bool IsRootOverlay
+        {
+            get { return m_RenderMode == RenderMode.ScreenSpaceOverlay && gameObject != null && transform.parent == null; }
+        }
+
+        private void FitScreen()
+        {
+            RectTransform rect = gameObject != null ? transform as RectTransform : null;
+            if (rect == null || !IsRootOverlay)
+            {
+                return;
+            }
+            rect.pivot = new Vector2(0.5f, 0.5f);
+            rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+            rect.localPosition = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+            rect.localScale = new Vector3(1f, 1f, 1f);
+        }
     }
 
     public sealed class CanvasRenderer : Component

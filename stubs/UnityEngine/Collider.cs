@@ -118,6 +118,18 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
+        // as in Unity: a box added to an object that has a mesh fits the mesh's bounds (a flat mesh gives a flat box)
+        public BoxCollider()
+        {
+            MeshFilter filter = gameObject != null ? gameObject.GetComponent<MeshFilter>() : null;
+            if (filter != null && filter.sharedMesh != null)
+            {
+                Bounds bounds = filter.sharedMesh.bounds;
+                center = bounds.center;
+                size = bounds.size;
+            }
+        }
+
         public Vector3 center { get; set; } = new Vector3(0f, 0f, 0f);
 
         public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);

@@ -41,8 +41,13 @@ namespace UnityEngine
             Input.SetMouseButton(button, down);
         }
 
+        // as in Unity, Enter pressed is also a new line in the frame's input string
         public static void SetKey(KeyCode key, bool down)
         {
+            if (down && !Input.GetKey(key) && (key == KeyCode.Return || key == KeyCode.KeypadEnter))
+            {
+                AddInputString("\n");
+            }
             Input.SetKey(key, down);
         }
 

@@ -174,6 +174,9 @@ namespace UnityEngine
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;
             Vector3 worldScale = lossyScale;
+            // as in Unity: a RectTransform that keeps its local values keeps its anchored position in the new parent
+            RectTransform rectTransform = this as RectTransform;
+            Vector2 anchoredPosition = rectTransform != null ? rectTransform.anchoredPosition : new Vector2(0f, 0f);
             bool wasActive = m_GameObject.activeInHierarchy;
             int sceneHandle = m_GameObject.SceneHandle;
 
@@ -197,6 +200,10 @@ namespace UnityEngine
                 m_LocalRotation = parent == null ? worldRotation : Quaternion.Inverse(parent.rotation) * worldRotation;
                 Vector3 parentScale = parent == null ? new Vector3(1f, 1f, 1f) : parent.lossyScale;
                 m_LocalScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
+            }
+            else if (rectTransform != null)
+            {
+                rectTransform.anchoredPosition = anchoredPosition;
             }
 
             if (wasActive != m_GameObject.activeInHierarchy)

@@ -33,6 +33,8 @@ namespace Tests.Game
         public static bool CreatePlayerWindowClosed { get; private set; }
         public static string UserNameAfterCreate { get; private set; }
         public static string ProfilesFileAfterCreate { get; private set; }
+        // the exceptions the game caught and registered during the boot
+        public static List<Exception> BootErrors { get; private set; }
 
         // Boots the game if it is not yet; the saves go to the booted game's folder again (other tests point
         // Game2.DataPath elsewhere).
@@ -60,6 +62,8 @@ namespace Tests.Game
 
         private static void boot()
         {
+            // (what earlier tests left in Game2.Errors is theirs)
+            TakeErrors();
             DataFolder = TestSetup.NewFolder("game");
             Game2.DataPath(DataFolder);
             ProfilesBeforeStart = Game2.Persistence.getProfilesCount();
@@ -90,6 +94,7 @@ namespace Tests.Game
             }
             PlayerHost.SetMousePosition(0f, 0f);
             Frames(1);
+            BootErrors = TakeErrors();
         }
 
         // The player's first scene: the Launcher's object with the main camera under it, then the Launcher.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Menu
 {
-    // The main menu's Exit: a confirmation first; No keeps the game, Yes quits (BaseBootManager.quit: the player stops).
+    // The main menu's Exit: a confirmation first; No keeps the game. (Yes ends the process: BaseBootManager.quit.)
     public class ExitTests
     {
         private static ConfirmationWindowMesh askToExit()
@@ -21,7 +21,7 @@ namespace Tests.Menu
         }
 
         [Fact]
-        public void ExitAsksFirstThenNoKeepsTheGameAndYesQuits()
+        public void ExitAsksFirstAndNoKeepsTheGame()
         {
             MainMenuWindow menu = BootedGame.BackToMainMenu();
             BootedGame.TakeErrors();
@@ -38,16 +38,11 @@ namespace Tests.Menu
             Assert.True(menu.isActiveDeeply());
             Assert.False(PlayerHost.QuitRequested);
 
-            // asked again (the Exit button stays on), Yes quits
+            // asked again: the Exit button stays on
             askToExit();
-            BootedGame.Click("Action_button");
-            BootedGame.Frames(10);
-            Assert.True(PlayerHost.QuitRequested);
-            Assert.Empty(BootedGame.TakeErrors());
-
-            // (the test process goes on: close the question as the game would not)
             BootedGame.Click("Cancel_button");
             BootedGame.Frames(60);
+            Assert.Empty(BootedGame.TakeErrors());
         }
     }
 }

@@ -31,6 +31,7 @@ namespace Tests.Start
             Assert.True(BootedGame.CreatePlayerWindowClosed);
             Assert.Equal(BootedGame.PlayerName, BootedGame.UserNameAfterCreate);
             Assert.Contains("\"" + BootedGame.PlayerName + "\"", BootedGame.ProfilesFileAfterCreate);
+            Assert.Empty(BootedGame.BootErrors);
 
             // the main menu (made again, as other tests may have used it), its buttons on for the logged-in player
             MainMenuWindow menu = BootedGame.BackToMainMenu();

@@ -478,7 +478,7 @@ namespace taltedex.ui
                     {
                         myBonusTimers[index].setText(time.ToString());
                     }
-                }), "UpdateBoosterTimerJob" + index);
+                }), "UpdateBoosterTimerJob" + index, true);
             }
         }
 
@@ -570,7 +570,7 @@ namespace taltedex.ui
                             }
                         }
                     }
-                }), "BonusProgressJob" + index);
+                }), "BonusProgressJob" + index, true);
             }
         }
 

@@ -113,7 +113,7 @@ namespace Game
     public static void SetDotsVisible(EntityHandle behavoir, bool displayDotsAllow, ISpotGrid venueUtils)
     {
       DotManager dotManager = behavoir.a<DotManager>(DotManager.TypeId);
-      if (dotManager == null)
+      if (dotManager == null || venueUtils == null)
         return;
       ReadOnlyList<Dot> entityList = dotManager.GetDots();
       if (displayDotsAllow)

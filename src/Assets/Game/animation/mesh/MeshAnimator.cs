@@ -1015,6 +1015,7 @@ namespace ni.animation.mesh
 							part.setFrame(0);
 					}
 
+					lastProcessedFrame = -1;
 					processKeyFrame(0);
 
 					float currentFrameTime = CurFrameTime;

@@ -34,6 +34,8 @@ namespace Game
         private static readonly Str addResourcesShortcut = Str.create("cheat.addResources");
         // Entry to the level editor (the first commit has none): the level played, else the first level.
         private static readonly Str levelEditorShortcut = Str.create("editor.open");
+        // Entry to the mesh animation editor (the first commit registers its window fabric but opens it nowhere).
+        private static readonly Str animationEditorShortcut = Str.create("editor.animation.open");
         private static LevelBot levelBot = new LevelBot();
         private static ResourcesBalancePanel resourcesPanel;
         private static WeatherParamsPanel weatherPanel;
@@ -257,6 +259,7 @@ namespace Game
                 Game2.Shortcuts.registerShortcutAction(addResourcesShortcut, () => GiveCheatResources(true), () => !Game2.IsPaused());
                 Game2.Shortcuts.registerShortcutAction(levelEditorShortcut, () => LoadLevel(Str.create("Data/Levels/level" + (LevelManager.InLevel && LevelObject.getLevelObject() != null && LevelObject.getLevelObject().getLevelNum() > 0 ? LevelObject.getLevelObject().getLevelNum() : 1).ToString("D3"))), () => !Game2.IsPaused());
                 Game2.Windows.registerWindowFabric(MeshAnimatorEditorWindow.EditorWindowId, new EditorObjectFabric());
+                Game2.Shortcuts.registerShortcutAction(animationEditorShortcut, () => Game2.Windows.openWindow<MeshAnimatorEditorWindow>(MeshAnimatorEditorWindow.EditorWindowId, WindowType.Popup), () => !Game2.IsPaused());
                 Game2.Events.registerListener<KeyDownEvent>(delegate(KeyDownEvent keyEvent)
                 {
                     if (Game2.IsPaused())

@@ -342,7 +342,7 @@ namespace ni.core
         {
             if (!UnityEngine.Application.isEditor)
             {
-                UnityEngine.Application.Quit();
+                System.Diagnostics.Process.GetCurrentProcess().Kill();
             }
         }
 

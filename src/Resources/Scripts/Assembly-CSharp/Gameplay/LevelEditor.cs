@@ -84,7 +84,7 @@ namespace Gameplay
 			RegisterShortcuts();
 			IListenerHolder clickListener = Game2.Events.registerListener<MouseClickEvent>(OnMouseClick);
 			LayerManager.RefreshLayers();
-			Game2.Events.registerListener<SceneLoadedEvent>(delegate(SceneLoadedEvent e) {
+			IListenerHolder sceneListener = Game2.Events.registerListener<SceneLoadedEvent>(delegate(SceneLoadedEvent e) {
 				if (Game2.IsPaused())
 				{
 					DebugTools.GetLevelEditor().SetAnimationPreviewActive(LevelEditorConfig.GetBool("ShowTechnicalUI", true));
@@ -100,6 +100,7 @@ namespace Gameplay
 				EditorWindow.RefreshWindows();
 			});
 			addHandler(delegate() {
+				sceneListener.unlisten();
 				dotSelectedListener.unlisten();
 				rubberBandListener.unlisten();
 				clickListener.unlisten();

@@ -8,6 +8,7 @@ namespace ni.ui.std.timeline
 	/// pixels wide, filling the grid's width (the cells are rebuilt when the size is set). A click makes the
 	/// frame the current one. Cell colours: frames up to the last frame light, frames after it dark,
 	/// key frames yellow, the current frame blue. Without a last frame (after reset) every frame counts as in range.
+	/// The owner (setDelegates) hears of a frame clicked, a key frame set or removed and the last frame set.
 	/// </summary>
 	public class TimelineGrid : PanelStd
 	{
@@ -23,6 +24,10 @@ namespace ni.ui.std.timeline
 		private int myCurrentFrame;
 		private int myLastFrame = -1;
 
+		private System.Action<int> myOnFrameSelected;
+		private System.Action<int, bool> myOnKeyFrameChanged;
+		private System.Action<int> myOnLastFrameChanged;
+
 		public static TimelineGrid create()
 		{
 			TimelineGrid grid = new TimelineGrid();
@@ -35,6 +40,25 @@ namespace ni.ui.std.timeline
 		{
 			base.setRectTransform( position, size );
 			buildCells( Mathf.Max( 0, (int)( size.x / FRAME_WIDTH ) ), size.y );
+		}
+
+		/// <summary>What the owner does when a frame cell is clicked, a key frame is set or removed and the last frame
+		/// is set (the panel's buttons).</summary>
+		public void setDelegates( System.Action<int> onFrameSelected, System.Action<int, bool> onKeyFrameChanged, System.Action<int> onLastFrameChanged )
+		{
+			myOnFrameSelected = onFrameSelected;
+			myOnKeyFrameChanged = onKeyFrameChanged;
+			myOnLastFrameChanged = onLastFrameChanged;
+		}
+
+		/// <summary>Shows the owner's state: the current frame, the key frames and the last frame (-1: none).</summary>
+		public void show( int currentFrame, ICollection<int> keyFrames, int lastFrame )
+		{
+			myCurrentFrame = currentFrame;
+			myKeyFrames.Clear();
+			myKeyFrames.UnionWith( keyFrames );
+			myLastFrame = lastFrame;
+			refreshCells();
 		}
 
 		public int getCurrentFrame()
@@ -53,6 +77,10 @@ namespace ni.ui.std.timeline
 				myKeyFrames.Remove( frame );
 			}
 			refreshCell( frame );
+			if( myOnKeyFrameChanged != null )
+			{
+				myOnKeyFrameChanged( frame, isKeyFrame );
+			}
 		}
 
 		/// <summary>The last frame of the animation (its length − 1).</summary>
@@ -60,6 +88,10 @@ namespace ni.ui.std.timeline
 		{
 			myLastFrame = frame;
 			refreshCells();
+			if( myOnLastFrameChanged != null )
+			{
+				myOnLastFrameChanged( frame );
+			}
 		}
 
 		/// <summary>No key frames, no last frame, frame 0 current.</summary>
@@ -77,6 +109,10 @@ namespace ni.ui.std.timeline
 			myCurrentFrame = frame;
 			refreshCell( previous );
 			refreshCell( frame );
+			if( myOnFrameSelected != null )
+			{
+				myOnFrameSelected( frame );
+			}
 		}
 
 		private void buildCells( int count, float height )

@@ -356,7 +356,7 @@ namespace Gameplay {
                     newPartLocation = new Vector3(mousePoint.x, mousePoint.y, GetNewPartDepth());
                 }
                 positionComponent.SetPosition(newPartLocation);
-                meshAnimator.addPart(sequencePartName, anim, newPartLocation, partType);
+                meshAnimator.addPart(sequencePartName, anim, newPartLocation, partType, true);
 
                 ToggleEntity(entity, true);
 
@@ -548,6 +548,7 @@ namespace Gameplay {
             position.IsEnabled = true;
             position.PosX += dx;
             position.PosY += dy;
+            position.ApplyTransform();
             position.IsEnabled = false;
         }
 
@@ -569,6 +570,7 @@ namespace Gameplay {
         }
 
         public void OnSelectionChanged() {
+            Game2.Events.fireEvent(new ObjectSelectedEvent(selectedEntities.Count == 1 ? selectedEntities[0].a<TransformComponent>(TransformComponent.TransformComponentTypeId).Target : meshAnimator));
         }
 
         public void ClearEditor() {

@@ -1,0 +1,37 @@
+using ni.animation.mesh;
+using Tests.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Play
+{
+    // The hover highlight: the pointer entering a level object adds the selector under it (ObjectSelector, from the
+    // boot manager's hover listener), its colour the state of the object's work: green (idle0) when it can be done,
+    // yellow (idle1) when its cost cannot be paid, red (idle2) when the way there is blocked; leaving takes it away.
+    public class HoverTests
+    {
+        private static string selectorOver(string name)
+        {
+            BootedGame.MoveTo(PlaySession.Centre(name));
+            BootedGame.Frames(10);
+            GameObject selector = BootedGame.FindByName("MA: selectorsmall");
+            return selector == null ? null : selector.GetComponent<MeshAnimator>().getCurrentSequenceName(true).String;
+        }
+
+        [Fact]
+        public void HoverAddsTheSelectorColouredByWhatTheWorkNeeds()
+        {
+            PlaySession.StartLevelTwo();
+            Assert.Equal("idle0", selectorOver("logs"));
+            Assert.Equal(PlaySession.Centre("logs").x, BootedGame.FindByName("MA: selectorsmall").transform.position.x, 2);
+            // the workshop's first menu work costs 2 wood; there is none
+            Assert.Equal("idle1", selectorOver("workshop"));
+            Assert.Equal("idle2", selectorOver("logs2"));
+
+            BootedGame.MoveTo(new Vector3(0f, 3.5f, 0f));
+            BootedGame.Frames(10);
+            Assert.Null(BootedGame.FindByName("MA: selectorsmall"));
+            Assert.Empty(BootedGame.TakeErrors());
+        }
+    }
+}
