@@ -90,9 +90,11 @@ namespace Application
             return v;
         }
 
+        // the scale stretched along X (DropDownListMesh: a list button as wide as the list)
         public static Vector3 Scale(Vector3 v, float factor)
         {
-            return v * factor;
+            v.x *= factor;
+            return v;
         }
 
         // ---- Transform positions

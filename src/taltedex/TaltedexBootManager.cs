@@ -24,6 +24,7 @@ using taltedex.logic.actions;
 using taltedex.logic.features;
 using taltedex.manuscript;
 using taltedex.ui;
+using taltedex.ui.extra;
 
 namespace taltedex
 {
@@ -43,6 +44,8 @@ namespace taltedex
         private static readonly Str str_DataWindows_achieveFound = Str.create("Data/Windows/achieveFound");
         private static readonly Str str_DataWindows_craftComplete = Str.create("Data/Windows/craftComplete");
         private static readonly Str str_fireworksPrefab = Str.create("Prefabs/buildingFirework");
+        private static readonly Str str_DataWindows_extraBox = Str.create("Data/Windows/extraBox");
+        private static readonly Str str_DataLevels_olympicVillage = Str.create("Data/Levels/olympicVillage");
 
         private static readonly Str str_character = Str.create("character");
 
@@ -104,6 +107,8 @@ namespace taltedex
             Game2.Cursors.readCursorTextures(new List<string> { "cursor" });
 
             registerWindowFabrics();
+            // the olympic village's level file (the map's OlympicVillageButton) is an OlympicVillageLevel
+            Game2.Levels.setLevelObjectType(str_DataLevels_olympicVillage, typeof(OlympicVillageLevel));
             registerActions();
             registerRoleTypeHandlers();
             FeatureFabric.registerFeatureFabric(SystemStrings.str_workCompleted, () => new WorkCompletedFeature());
@@ -284,11 +289,21 @@ namespace taltedex
             return Str.create(building.String + "_" + (getShopBuildingLevel(building) + 1));
         }
 
-        /// <summary>An upgrade of the building is done: its level goes up by one and its pending upgrade time is cleared.</summary>
+        /// <summary>
+        /// An upgrade of the building is done: the upgrade's shop item gives its modifiers to the gameplay coefficients
+        /// (kept in the mode's profile), the building's level goes up by one and its pending upgrade time is cleared.
+        /// </summary>
         public static void finishShopBuildingUpgrade(Str mode, Str building)
         {
             string levelKey = getShopBuildingLevelKey(mode, building);
-            Game2.Persistence.SetValue(levelKey, Game2.Persistence.GetInt(levelKey) + 1);
+            int level = Game2.Persistence.GetInt(levelKey) + 1;
+            ShopItem deal = ShopManager.getShopItem(Str.create(building.String + "_" + level));
+            if (deal != null)
+            {
+                deal.applyModifiers();
+                Game2.Persistence.setObject(mode.String + "GameplayCoefficients", GameplayCoefficientsManager.serialize(null));
+            }
+            Game2.Persistence.SetValue(levelKey, level);
             Game2.Persistence.SetValue(mode.String + building.String + "_REMAINING_TIME", null);
         }
 
@@ -427,6 +442,14 @@ namespace taltedex
                     // the main menu's change-player button
                     Game2.Windows.openWindowWithFog<ChangePlayerWindow>(str_DataWindows_changePlayer, WindowType.System, null);
                     break;
+                case "GOTO_OLYMPIC_VILLAGE":
+                    // the map's OlympicVillageButton (TaltedexMapWindow enables it)
+                    Game2.Levels.loadLevelAsync(str_DataLevels_olympicVillage, 0, true, false);
+                    break;
+                case "OPEN_EXTRA_BOX":
+                    // the collector's edition menu's extra content button: the guides, art and music
+                    Game2.Windows.openWindowWithFog<ExtraBoxWindow>(str_DataWindows_extraBox, WindowType.System, Tweens.CreateForegroundTween);
+                    break;
                 case "OPEN_AUTHORS":
                     // the options window's AuthorsButton: the credits close back to the options
                     openAuthorsWindow().setBackButtonAction("CLOSE_WINDOW");
@@ -484,14 +507,19 @@ namespace taltedex
 
             saveLevelResults(levelObject);
 
-            if (myLevelWinPopup == null)
+            // the level's afterword first (its "afterword" dialog, then its comics: Config/Dialogs, Config/Comics), if
+            // it has one, then the win popup
+            Game2.GetBootManager().processAfterword(levelObject.getWindowName(), delegate ()
             {
-                myLevelWinPopup = Game2.Windows.openWindow<LevelWinPopup>(str_DataWindows_levelWin, WindowType.System, null, false);
-                Game2.ParkObject(myLevelWinPopup);
-                myLevelWinPopup.hideNow();
-            }
-            myLevelWinPopup.initialize();
-            myLevelWinPopup.showNow();
+                if (myLevelWinPopup == null)
+                {
+                    myLevelWinPopup = Game2.Windows.openWindow<LevelWinPopup>(str_DataWindows_levelWin, WindowType.System, null, false);
+                    Game2.ParkObject(myLevelWinPopup);
+                    myLevelWinPopup.hideNow();
+                }
+                myLevelWinPopup.initialize();
+                myLevelWinPopup.showNow();
+            });
         }
 
         /// <summary>

@@ -24,11 +24,26 @@ namespace UnityEngine
             set { m_RenderMode = value; FitScreen(); }
         }
 
-        // As in Unity: a screen-space overlay canvas at the root of the scene is the screen: its rectangle is the
-        // screen's size and its space is screen pixels (origin at the bottom left).
+        // As in Unity: a screen-space overlay canvas with no canvas above it (a root canvas, wherever its object
+        // hangs) is the screen: its rectangle is the screen's size and its space is screen pixels (origin at the
+        // bottom left).
         internal bool IsRootOverlay
         {
-            get { return m_RenderMode == RenderMode.ScreenSpaceOverlay && gameObject != null && transform.parent == null; }
+            get
+            {
+                if (m_RenderMode != RenderMode.ScreenSpaceOverlay || gameObject == null)
+                {
+                    return false;
+                }
+                for (Transform t = transform.parent; t != null; t = t.parent)
+                {
+                    if (t.GetComponent<Canvas>() != null)
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
         }
 
         private void FitScreen()
@@ -40,7 +55,7 @@ namespace UnityEngine
             }
             rect.pivot = new Vector2(0.5f, 0.5f);
             rect.sizeDelta = new Vector2(Screen.width, Screen.height);
-            rect.localPosition = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+            rect.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
             rect.localScale = new Vector3(1f, 1f, 1f);
         }
     }

@@ -112,6 +112,21 @@ namespace UnityEngine
             }
         }
 
+        // a prefab asset's tree (PrefabAsset): out of the scene's objects and of the messages
+        public static void TakeOutOfScene(GameObject root)
+        {
+            List<GameObject> tree = new List<GameObject>();
+            Collect(root, tree);
+            foreach (GameObject go in tree)
+            {
+                s_GameObjects.Remove(go);
+                foreach (Component component in go.m_Components)
+                {
+                    Unregister(component);
+                }
+            }
+        }
+
         private static void Unregister(Component component)
         {
             if (component is MonoBehaviour)

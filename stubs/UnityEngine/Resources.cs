@@ -6,7 +6,8 @@
 // - Art (Texture, Texture2D, Sprite, Material, Font): a file of that name gives a placeholder of its type (a PNG is decoded, so
 //   sizes and alpha are real); art that no file holds still gives a blank placeholder (64x64 opaque white texture, sprite of it
 //   at 100 pixels per unit, plain material, font by name) so the game runs without its art, which this repository lacks.
-// - Anything else (GameObject prefabs, audio...) cannot be built from files here and gives null.
+// - A GameObject prefab: a plain ".prefab" file naming the tree's objects and components (PrefabAsset); none gives null.
+// - Anything else (audio...) cannot be built from files here and gives null.
 // The same path and type give the same object until UnloadAsset / UnloadUnusedAssets.
 using System;
 using System.Collections.Generic;
@@ -23,6 +24,7 @@ namespace UnityEngine
         private static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg", ".tga", ".bmp", ".psd", ".gif", ".tif", ".tiff", ".exr", ".hdr" };
         private static readonly string[] s_FontExtensions = { ".ttf", ".otf" };
         private static readonly string[] s_MaterialExtensions = { ".mat" };
+        private static readonly string[] s_PrefabExtensions = { ".prefab" };
 
         private static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
         private static readonly Dictionary<string, Font> s_Builtin = new Dictionary<string, Font>();
@@ -193,6 +195,10 @@ namespace UnityEngine
             {
                 return type.IsAssignableFrom(typeof(Material));
             }
+            if (HasExtension(file, s_PrefabExtensions))
+            {
+                return type.IsAssignableFrom(typeof(GameObject));
+            }
             return false;
         }
 
@@ -225,6 +231,10 @@ namespace UnityEngine
                 if (HasExtension(file, s_FontExtensions))
                 {
                     return new Font(name);
+                }
+                if (HasExtension(file, s_PrefabExtensions))
+                {
+                    return PrefabAsset.Read(File.ReadAllText(file), name);
                 }
                 return Placeholder(typeof(Material), name);
             }

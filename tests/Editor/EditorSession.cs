@@ -146,12 +146,16 @@ namespace Tests.Editor
             BootedGame.Frames(2);
         }
 
-        // the palette: a category of the categories list, then an object of the objects list (rows in list order)
+        // the palette: a category of the categories list (unless chosen already), then an object of the objects list (rows in list order)
         public static void ChooseObject(string category, string type)
         {
             NIDropDownList categories = Toolbar.getChildByName<NIDropDownList>("CategoriesDropDownList");
-            Click(categories, "DropdownButton");
-            Click(categories, "DropdownListButton" + RowOf(categories, category));
+            // the editor keeps the last category (LevelEditorConfig); its row is disabled while it is the selected one
+            if (categories.getSelectedItem().String != category)
+            {
+                Click(categories, "DropdownButton");
+                Click(categories, "DropdownListButton" + RowOf(categories, category));
+            }
             PreviewDropDownList objects = Toolbar.getChildByName<PreviewDropDownList>("ObjectsDropDownList");
             Click(objects, "DropdownListButton" + RowOf(objects, type));
         }

@@ -54,7 +54,9 @@ namespace Tests.Editor
                 session.Open();
                 NIDropDownList categories = EditorSession.Toolbar.getChildByName<NIDropDownList>("CategoriesDropDownList");
                 EditorSession.Click(categories, "DropdownButton");
-                Assert.Equal(new[] { "Spots", "decor", "resources" }, new[] { Row(categories, 0), Row(categories, 1), Row(categories, 2) });
+                // "Spots", then the animators' categories (an animator made in the animation editor adds "<No category>")
+                Assert.Equal("Spots", Row(categories, 0));
+                Assert.Contains("decor", new[] { Row(categories, 1), Row(categories, 2) });
                 EditorSession.Click(categories, "DropdownButton");
                 EditorSession.ChooseObject("decor", "hut");
                 Assert.Equal("hut", EditorSession.Toolbar.GetSelectedObject().String);

@@ -218,14 +218,25 @@ namespace Tests.Game
             return null;
         }
 
-        // Back to the main menu: the start level loaded as GOTO_MENU loads it, then its frames.
+        // Back to the main menu: the start level loaded as GOTO_MENU loads it, then its frames. A won level's popup
+        // (parked, it stays over what comes next) is hidden, as its buttons do; a level left before its first click
+        // keeps its start pause (GameTime's level logic flag) until the next level's first click: off; so is the
+        // flag of a text field left focused when its window went (Game2.DevMode, which stops the editor's keys).
         public static MainMenuWindow BackToMainMenu()
         {
             Ensure();
             PlayerHost.SetMouseButton(0, false);
             PlayerHost.SetMousePosition(0f, 0f);
+            GameTime.SetPausedByLevelLogic(false);
+            Game2.DevMode = false;
             Game2.Levels.loadLevelOrWindow(Configuration.GetCollectorsEdition() ? Configuration.GetStartLevelCollectorsEdition() : Configuration.GetStartLevel(), 0);
             Frames(30);
+            LevelWinPopup win = Find<LevelWinPopup>();
+            if (win != null)
+            {
+                win.hideNow();
+                Frames(2);
+            }
             MainMenuWindow menu = Find<MainMenuWindow>();
             if (menu == null)
             {

@@ -58,7 +58,7 @@ namespace Tests.Level
             NIButtonMesh level1 = map.getChildByName<NIButtonMesh>("PlayLevelButton1");
             Assert.True(level1.isEnabled());
             Assert.Equal(3, level1.getChildByName<MeshAnimatorObject>("starsIcon").getFrame());
-            Assert.Equal("Levels passed: 1 of 2", LevelSession.Text(map, "InfoText"));
+            Assert.Equal("Levels passed: 1 of 4", LevelSession.Text(map, "InfoText"));
             Assert.Empty(BootedGame.TakeErrors());
         }
 

@@ -27,8 +27,8 @@ namespace Tests.Level
             get { return Game2.GetCurrentModeName().String; }
         }
 
-        // A timed gameplay mode (newbie) and no progress on the two levels for the current player: level 1 is the one
-        // to play. Other tests may have changed the mode or played.
+        // A timed gameplay mode (newbie) and no progress on the levels for the current player: level 1 is the one to
+        // play. Other tests may have changed the mode or played.
         public static void ResetProgress()
         {
             BootedGame.Ensure();
@@ -37,7 +37,7 @@ namespace Tests.Level
             {
                 Game2.Persistence.SetValue(Mode + key, null);
             }
-            for (int level = 1; level <= 2; level++)
+            for (int level = 1; level <= Configuration.GetLevelsNumber() + Configuration.GetExtraLevelsNumber(); level++)
             {
                 foreach (string key in new[] { "_COMPLETED_LEVEL_", "_STARS_LEVEL_", "_BEST_TIME_LEVEL_", "_PLAY_TIMES_LEVEL_" })
                 {

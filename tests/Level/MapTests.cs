@@ -32,7 +32,7 @@ namespace Tests.Level
             Assert.Equal("mapico1", level2.getResName().String);
             Assert.False(level2.getChildByName("starsIcon").isActive());
             Assert.False(level2.getChildByName("PlayLevelText2").isActive());
-            Assert.Equal("Levels passed: 0 of 2", LevelSession.Text(map, "InfoText"));
+            Assert.Equal("Levels passed: 0 of 4", LevelSession.Text(map, "InfoText"));
 
             // the mouse over level 1: after the popup's delay, its info
             BootedGame.MoveTo(BootedGame.Centre(level1.gameObject));

@@ -26,9 +26,11 @@ namespace Tests.Services
 
             // a sound that does not loop ends with its clip and no longer counts against the limit
             AudioSource click = registry.PlaySound("Menu click", false, 1);
+            AudioClip clip = click.clip;
             Assert.True(click.isPlaying);
             PlayerHost.Frame(DataStore.BlankClipSeconds + 0.1f);
-            Assert.False(click.isPlaying);
+            // (its source, freed, may already play what the running game asked for in that frame)
+            Assert.False(click.isPlaying && click.clip == clip);
             AudioSource next = registry.PlaySound("Menu click", false, 1);
             Assert.NotNull(next);
             registry.StopSound(next);

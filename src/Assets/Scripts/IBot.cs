@@ -49,6 +49,7 @@ namespace Game
             ni.ui.OptionsWindow.lastTutorialScriptsState = false;
             Game2.Persistence.A("CURRENT_HINT_CHECKBOX_STATE", false);
             fullBotJob = Game2.UpdateLoop.A(3000, OnFullBotTick, "FullBotJob", true, 0);
+            fullBotRunning = true;
         }
 
         private void StartEntityScan()

@@ -82,6 +82,7 @@ namespace ni.manuscript
             registerFunction(new GetLevelToPlay());
             registerFunction(new OpenDialogBox());
             registerFunction(new OpenTransparentFogScreen());
+            registerFunction(new CloseTransparentFogScreen());
             registerFunction(new OpenTutorialBox());
             registerFunction(new OpenWindow());
             registerFunction(new PauseGameplayExpression());

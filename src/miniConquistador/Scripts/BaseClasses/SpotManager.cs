@@ -306,6 +306,11 @@ namespace ni.game.based
         public static void showSpots(bool isVisible)
         {
             DebugConfig.setBool("ShowSpotsInPlayMode", isVisible, true);
+            if (LevelObject.getLevelObject() == null)
+            {
+                // no level (the menu): the spots left are those of the level unloaded; the choice applies to the next one
+                return;
+            }
 
             ReadOnlyList<SpotNode> spots = getSpots();
 

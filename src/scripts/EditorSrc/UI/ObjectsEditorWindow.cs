@@ -186,7 +186,7 @@ namespace EditorWindows
             ShowObjectsInfoCheckbox = getChildByName<NICheckbox>("ShowObjectsInfoCheckbox");
             if (ShowObjectsInfoCheckbox != null)
             {
-                ShowObjectsInfoCheckbox.setChecked(LevelEditorConfig.GetBool("ShowObjectsInfo", true));
+                ShowObjectsInfoCheckbox.setChecked(LevelEditorConfig.GetBool("ShowObjectsInfo", false));
                 ShowObjectsInfoCheckbox.addListener((ni.game.based.ui.NIButtonBase obj) =>
                 {
                     LevelEditorConfig.SetBool("ShowObjectsInfo", ShowObjectsInfoCheckbox.isChecked(), true);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml.Serialization;
 using Application;
 using Behaviours;
+using Editor.Panels;
 using EditorWindows;
 using Gameplay;
 using ni.animation;
@@ -36,6 +37,15 @@ namespace Game
         private static readonly Str levelEditorShortcut = Str.create("editor.open");
         // Entry to the mesh animation editor (the first commit registers its window fabric but opens it nowhere).
         private static readonly Str animationEditorShortcut = Str.create("editor.animation.open");
+        // Entry to the auto-play bot (the first commit keeps one but ticks it nowhere): LevelBot.Tick starts or stops it.
+        private static readonly Str levelBotShortcut = Str.create("cheat.bot");
+        // Entry to the debug settings window (the first commit opens it nowhere); a second press closes it.
+        private static readonly Str debugWindowShortcut = Str.create("debug.window");
+        private static readonly Str debugWindowPath = Str.create("Data/Windows/DebugWindow");
+        private static DebugWindow debugWindow;
+        // The debug settings as a context menu on the right button outside the levels (in a level the right button
+        // cancels queued work), as the editor's own context menu (LevelEditor.OnMouseClick) opens on it in the editor.
+        private static DebugContextMenu debugContextMenu;
         private static LevelBot levelBot = new LevelBot();
         private static ResourcesBalancePanel resourcesPanel;
         private static WeatherParamsPanel weatherPanel;
@@ -260,6 +270,15 @@ namespace Game
                 Game2.Shortcuts.registerShortcutAction(levelEditorShortcut, () => LoadLevel(Str.create("Data/Levels/level" + (LevelManager.InLevel && LevelObject.getLevelObject() != null && LevelObject.getLevelObject().getLevelNum() > 0 ? LevelObject.getLevelObject().getLevelNum() : 1).ToString("D3"))), () => !Game2.IsPaused());
                 Game2.Windows.registerWindowFabric(MeshAnimatorEditorWindow.EditorWindowId, new EditorObjectFabric());
                 Game2.Shortcuts.registerShortcutAction(animationEditorShortcut, () => Game2.Windows.openWindow<MeshAnimatorEditorWindow>(MeshAnimatorEditorWindow.EditorWindowId, WindowType.Popup), () => !Game2.IsPaused());
+                Game2.Shortcuts.registerShortcutAction(levelBotShortcut, () => levelBot.Tick(), () => !Game2.IsPaused());
+                Game2.Shortcuts.registerShortcutAction(debugWindowShortcut, ToggleDebugWindow, null);
+                Game2.Events.registerListener<MouseClickEvent>(delegate(MouseClickEvent clickEvent)
+                {
+                    if (!clickEvent.isLeftButtonClick && !Game2.IsPaused() && LevelObject.getLevelObject() == null)
+                    {
+                        ShowDebugContextMenu();
+                    }
+                });
                 Game2.Events.registerListener<KeyDownEvent>(delegate(KeyDownEvent keyEvent)
                 {
                     if (Game2.IsPaused())
@@ -275,6 +294,36 @@ namespace Game
                     }
                 });
             }
+        }
+
+        private static void ToggleDebugWindow()
+        {
+            if (debugWindow != null && debugWindow.isAlive())
+            {
+                debugWindow.destroy();
+                debugWindow = null;
+                return;
+            }
+            debugWindow = Game2.Windows.openWindow<DebugWindow>(debugWindowPath, WindowType.Popup);
+        }
+
+        private static void ShowDebugContextMenu()
+        {
+            if (debugContextMenu == null)
+            {
+                debugContextMenu = BaseObject.createObject<DebugContextMenu>(null, true);
+                Game2.ParkObject(debugContextMenu);
+                debugContextMenu.layout();
+                debugContextMenu.setActive(false);
+            }
+            if (debugContextMenu.isActive())
+            {
+                return;
+            }
+            debugContextMenu.setActive(true);
+            Game2.Windows.addWindow(debugContextMenu, WindowType.SystemTopNoModal);
+            Vector3 mousePosition = Game2.GameCamera().ScreenToWorldPoint(WindowManager.getMousePoint());
+            debugContextMenu.transform.position = new Vector3(mousePosition.x, mousePosition.y, debugContextMenu.transform.position.z);
         }
 
         public static LevelEditor GetLevelEditor()

@@ -866,6 +866,7 @@ namespace Gameplay
 				listener = Game2.Events.registerListener <SceneLoadedEvent> (delegate(SceneLoadedEvent e) {
 					listener.unlisten();
 					LevelObject.getLevelObject().setLevelNum(levelNum);
+					Game2.Levels.addState(Str.create("Data/Levels/level" + levelNum.ToString("D3")));
 					EnterEditMode();
 				});
 			}
@@ -892,6 +893,7 @@ namespace Gameplay
 				listener = Game2.Events.registerListener <SceneLoadedEvent> (delegate(SceneLoadedEvent e) {
 					listener.unlisten();
 					LevelObject.getLevelObject().setLevelNum(levelNum);
+					Game2.Levels.addState(Str.create("Data/Levels/level" + levelNum.ToString("D3")));
 					EnterEditMode();
 				});
 			}
@@ -1206,6 +1208,7 @@ namespace Gameplay
 				IListenerHolder listener = null;
 				listener = Game2.Events.registerListener <SceneLoadedEvent> (delegate(SceneLoadedEvent e) {
 					listener.unlisten();
+					Game2.Levels.addState(Str.create("Data/Levels/level" + LevelObject.getLevelObject().getLevelNum().ToString("D3")));
 					EnterEditMode();
 				});
 			}
@@ -1995,6 +1998,10 @@ namespace Gameplay
 				isPickingMode = !l.isLeftButtonClick;
 				return;
 			}
+
+			// the fog-of-war brush (FogOfWarPanel) suppresses the selection: its buttons paint, as in OnRubberBandSelection
+			if (SelectionManager.IsEventSuppressed())
+				return;
 
 			if (Game2.Windows.isAnyAltPressed() || Game2.Windows.isAnyControlPressed())
 				return;

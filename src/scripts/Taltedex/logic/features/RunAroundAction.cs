@@ -66,7 +66,8 @@ namespace taltedex.logic.features {
             float offsetX = Mathf.Cos(angle) * myRadius;
             float offsetY = Mathf.Sin(angle) * myRadius;
 
-            Vector3 destination = new Vector3(sourcePosition.x + offsetX, sourcePosition.y + offsetY, sourcePosition.z);
+            // the path's z is the layer to walk on (PathFollowSystem), not the depth
+            Vector3 destination = new Vector3(sourcePosition.x + offsetX, sourcePosition.y + offsetY, entity.a<LayerComponent>(LayerComponent.LayerTypeId).GetLayerNumber());
             WorkStateComponent bbc = entity.a<WorkStateComponent>(WorkStateComponent.TypeId);
             SpotPath followingPathComponents = entity.a<SpotPath>(SpotPath.SpotPathTypeId);
             followingPathComponents.ResetSpotState();

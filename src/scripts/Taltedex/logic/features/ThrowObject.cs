@@ -94,7 +94,11 @@ namespace taltedex.logic.features {
 
                     Vector3 finish = DotManager.GetDotPosition((EntityHandle)workRequest.myEntity, targetDot);
 
-                    flyToTarget(newEntity, transform.GetPosition(), finish);
+                    // the path's z is the layer to walk on (PathFollowSystem), not the depth
+                    Vector3 start = transform.GetPosition();
+                    start.z = entity.a<LayerComponent>(LayerComponent.LayerTypeId).GetLayerNumber();
+                    finish.z = workRequest.myEntity.a<LayerComponent>(LayerComponent.LayerTypeId).GetLayerNumber();
+                    flyToTarget(newEntity, start, finish);
                     ITween tween = new FloatTween(1.5f, 1f, 0f, Easing.A, (value) => {
                         var t = (float)value;
                         var x = oldScaleX + deltaScaleX * (1f - t);
@@ -158,7 +162,7 @@ namespace taltedex.logic.features {
 
             for (int i = pathPointsCount / 2 + 1; i <= pathPointsCount; i++) {
                 var y = startPosition.y + yOffset * i + dX * (pathPointsCount-i) / pathPointsCount / 2;
-                var current = new Vector3(startPosition.x + xOffset * i, y, finishPosition.z - 0.001f);
+                var current = new Vector3(startPosition.x + xOffset * i, y, finishPosition.z);
                 followingPathComponents.waypoints.Add(current);
             }
 

@@ -134,7 +134,7 @@ namespace ni.game.based {
 				emissionModule.burstCount = serializerEmissionModule.getInt("burstCount");
 				emissionModule.rateOverDistanceMultiplier = serializerEmissionModule.getFloat("rateOverDistanceMultiplier");
 				emissionModule.rateOverTimeMultiplier = serializerEmissionModule.getFloat("rateOverTimeMultiplier");
-				emissionModule.rateOverDistance = unSerializeMinMaxCurve(serializerEmissionModule, "rateOverTimeMultiplier");
+				emissionModule.rateOverDistance = unSerializeMinMaxCurve(serializerEmissionModule, "rateOverDistance");
 				emissionModule.rateOverTime = unSerializeMinMaxCurve(serializerEmissionModule, "rateOverTime");
 			}
 
@@ -419,7 +419,7 @@ namespace ni.game.based {
 				serializerEmissionModule.add("burstCount", emissionModule.burstCount);
 				serializerEmissionModule.add("rateOverDistanceMultiplier", emissionModule.rateOverDistanceMultiplier);
 				serializerEmissionModule.add("rateOverTimeMultiplier", emissionModule.rateOverTimeMultiplier);
-				serializeMinMaxCurve(serializerEmissionModule, "rateOverTimeMultiplier", emissionModule.rateOverDistance);
+				serializeMinMaxCurve(serializerEmissionModule, "rateOverDistance", emissionModule.rateOverDistance);
 				serializeMinMaxCurve(serializerEmissionModule, "rateOverTime", emissionModule.rateOverTime);
 			}
 

@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using Application;
+using ni.events;
+using ni.game.gameresources.events;
+using Tests.Game;
+using Tests.Play;
+using Xunit;
+
+namespace Tests.Actions
+{
+    // The actions that order a chain (level 4): the bell's chain logs ("trace"), waits ("delay"), takes one of two ("random") and
+    // rings as many times as its level string says ("repeater", Config/LevelsStrings "bellRings" = "bell+3"); the gong's
+    // chain waits for the events the striker's chain fires ("waitEvent" / "fireTriggerEvent", "fireEvent").
+    public class FlowControlTests
+    {
+        [Fact]
+        public void TheBellWaitsThenRingsAsManyTimesAsItsLevelStringSays()
+        {
+            ActionsSession.StartLevelFour();
+            // its first action writes to the log ("trace")
+            System.IO.TextWriter console = System.Console.Out;
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.Console.SetOut(log);
+            try
+            {
+                PlaySession.Click("bell");
+                PlaySession.Seconds(0.5f);
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.Contains("the bell rings", log.ToString());
+            Assert.Equal(0, PlaySession.Var("luck"));
+
+            Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("luck") != 0, 1));
+            Assert.InRange(PlaySession.Var("luck"), 1, 2);
+            Assert.Equal(0, PlaySession.Var("rings"));
+            Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("rings") == 3, 2));
+            PlaySession.Seconds(1);
+            Assert.Equal(3, PlaySession.Var("rings"));
+            Assert.Empty(BootedGame.TakeErrors());
+        }
+
+        [Fact]
+        public void TheGongWaitsForTheStrikersEventsOneAfterTheOther()
+        {
+            ActionsSession.StartLevelFour();
+            List<string> actions = new List<string>();
+            IListenerHolder listener = Game2.Events.registerListener<ActionEvent>(evt => actions.Add(evt.ACTION));
+            try
+            {
+                PlaySession.Click("gong");
+                PlaySession.Seconds(1);
+                Assert.Equal(0, PlaySession.Var("gongs"));
+
+                PlaySession.Click("striker");
+                Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("gongs") == 1, 0.2f));
+                Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("gongs") == 2, 1));
+                Assert.True(PlaySession.WaitUntil(() => actions.Contains("strikerUsed"), 0.5f));
+
+                // the gong's chain has ended: striking again rings nothing
+                PlaySession.Click("striker");
+                PlaySession.Seconds(1);
+                Assert.Equal(2, PlaySession.Var("gongs"));
+            }
+            finally
+            {
+                listener.unlisten();
+            }
+            Assert.Empty(BootedGame.TakeErrors());
+        }
+    }
+}
