@@ -71,7 +71,7 @@ namespace Tests.Extra
             {
                 LogicHelper.setExtraMode(false);
                 Game2.Persistence.SetValue(unlockingShown, null);
-                ExtraSession.ForgetProgress();
+                LevelSession.ResetProgress();
                 BootedGame.BackToMainMenu();
             }
         }

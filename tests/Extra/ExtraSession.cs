@@ -57,16 +57,6 @@ namespace Tests.Extra
             Game2.Persistence.SetValue(LevelSession.Mode + "_WAS_LAST_PLAYED_LEVEL_COMPLETED", true);
         }
 
-        // The passed levels are no one else's: back to none (levels 3 and up are not reset by LevelSession).
-        public static void ForgetProgress()
-        {
-            for (int level = 1; level <= Configuration.GetLevelsNumber() + Configuration.GetExtraLevelsNumber(); level++)
-            {
-                Game2.Persistence.SetValue(LevelSession.Mode + "_COMPLETED_LEVEL_" + level, null);
-            }
-            LevelSession.ResetProgress();
-        }
-
         // The village as a new player has it: the building at level 0, no upgrade under way, that much faith.
         public static void ResetVillage(int faith)
         {

@@ -46,7 +46,7 @@ namespace Tests.Extra
             finally
             {
                 ExtraSession.ResetVillage(0);
-                ExtraSession.ForgetProgress();
+                LevelSession.ResetProgress();
             }
         }
         // An upgrade under way when the player leaves the village (its remaining time saved as the worker was sent)
@@ -77,7 +77,7 @@ namespace Tests.Extra
             {
                 GameplayCoefficientsManager.reset();
                 ExtraSession.ResetVillage(0);
-                ExtraSession.ForgetProgress();
+                LevelSession.ResetProgress();
             }
         }
 
@@ -115,7 +115,7 @@ namespace Tests.Extra
                 }
                 GameplayCoefficientsManager.reset();
                 ExtraSession.ResetVillage(0);
-                ExtraSession.ForgetProgress();
+                LevelSession.ResetProgress();
             }
         }
     }

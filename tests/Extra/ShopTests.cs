@@ -62,7 +62,7 @@ namespace Tests.Extra
                 Game2.Persistence.SetValue(coefficientsKey, null);
                 GameplayCoefficientsManager.reset();
                 ExtraSession.ResetVillage(0);
-                ExtraSession.ForgetProgress();
+                LevelSession.ResetProgress();
             }
         }
     }

@@ -28,16 +28,11 @@ namespace Tests.Story
         public static void Prepare(bool tips)
         {
             LevelSession.ResetProgress();
-            hideWinPopup();
             string mode = LevelSession.Mode;
             Game2.Persistence.SetValue(mode + "_COMPLETED_LEVEL_1", true);
             Game2.Persistence.SetValue(mode + "_COMPLETED_LEVEL_2", true);
             Game2.Persistence.SetValue(mode + "_LAST_PLAYED_LEVEL", 2);
             Game2.Persistence.SetValue(mode + "_WAS_LAST_PLAYED_LEVEL_COMPLETED", true);
-            foreach (string key in new[] { "_COMPLETED_LEVEL_", "_STARS_LEVEL_", "_BEST_TIME_LEVEL_", "_PLAY_TIMES_LEVEL_" })
-            {
-                Game2.Persistence.SetValue(mode + key + 3, null);
-            }
             Game2.Persistence.SetBool("CURRENT_HINT_CHECKBOX_STATE", tips);
         }
 
