@@ -34,6 +34,16 @@ internal static class Program
         // the game writes its project files (a level saved in the level editor, the editor's settings) under
         // Assets/ of the working directory, as the Unity player does beside the game: here the data folder
         Directory.SetCurrentDirectory(PlayerHost.DataPath);
+        // the Unity editor's working directory, the project, holds the shipped animations under Assets/ as well, as the
+        // importer writes them (UTF-16): the animation editor's Save indexes them with the composite it saved
+        // (Animation/meshAnimator.txt, which the next start reads before the game's own); so does the data folder
+        string animation = Path.Combine(PlayerHost.ResourcesPath, "Common", "Animation");
+        foreach (string file in Directory.GetFiles(animation, "*MA.txt", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine("Assets", "Resources", "Common", "Animation", Path.GetRelativePath(animation, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.WriteAllText(copy, File.ReadAllText(file), Encoding.Unicode);
+        }
 
         LoadFirstScene();
 

@@ -227,9 +227,13 @@ namespace Application
             Remove(tween);
         }
 
+        /// <summary>
+        /// Runs the tween that has just replaced a named one on its entity (LevelObject's lightning: the rain's tween
+        /// component has ended the earlier camera flash stored under the same name; this new flash plays).
+        /// </summary>
         public static void killTween(ITween tween)
         {
-            Remove(tween);
+            Add(tween);
         }
     }
 }

@@ -303,10 +303,13 @@ namespace EditorWindows
             {
                 return;
             }
+            int current = myEditor.GetCurrentFrame();
             myEditor.RefreshKeyFrames();
+            // the edit is stored: the reset pose below is not one (SetFrame stores nothing without a current frame)
+            myEditor.SetCurrentFrame(-1);
             animator.getCurrentSequence().myFramesCountForComposite = frame + 1;
             animator.setSequence(animator.getCurrentSequenceName(false), SequenceSwitchType.Force);
-            myEditor.SetFrame(UnityEngine.Mathf.Min(UnityEngine.Mathf.Max(0, myEditor.GetCurrentFrame()), frame));
+            myEditor.SetFrame(UnityEngine.Mathf.Min(UnityEngine.Mathf.Max(0, current), frame));
         }
 
         // the composite runs through its frames (the animator is busy while the editor holds it at a frame)

@@ -10,7 +10,8 @@ namespace Tests.Actions
 {
     // The actions that order a chain (level 4): the bell's chain logs ("trace"), waits ("delay"), takes one of two ("random") and
     // rings as many times as its level string says ("repeater", Config/LevelsStrings "bellRings" = "bell+3"); the gong's
-    // chain waits for the events the striker's chain fires ("waitEvent" / "fireTriggerEvent", "fireEvent").
+    // chain marks the striker by its name ("SetSelectorByObjName") and waits for the events the striker's chain fires
+    // ("waitEvent" / "fireTriggerEvent", "fireEvent"); the striker's chain clears the mark.
     public class FlowControlTests
     {
         [Fact]
@@ -53,8 +54,11 @@ namespace Tests.Actions
                 PlaySession.Click("gong");
                 PlaySession.Seconds(1);
                 Assert.Equal(0, PlaySession.Var("gongs"));
+                // the striker is shown to the player (a blue selector under it, set by its name)
+                Assert.Equal(PlaySession.Centre("striker").x, BootedGame.FindByName("MA: blueselector").transform.position.x, 1);
 
                 PlaySession.Click("striker");
+                Assert.Null(BootedGame.FindByName("MA: blueselector"));
                 Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("gongs") == 1, 0.2f));
                 Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("gongs") == 2, 1));
                 Assert.True(PlaySession.WaitUntil(() => actions.Contains("strikerUsed"), 0.5f));

@@ -17,8 +17,8 @@ namespace Tests.AnimationEditor
     // The mesh animation editor as a player reaches it in the booted game (tests/Game/BootedGame.cs): cheat mode on,
     // the main menu, the "editor.animation.open" shortcut (F3 in Config/shortcuts) that opens the editor over it. The
     // editor writes its project files (the saved composite, the animation index, its settings) under Assets/ of the
-    // working directory: a session works in a folder of its own and gives the process its directory back when it
-    // ends, the editor left with its Exit button and the main menu shown.
+    // working directory: a session works in a folder of its own (the shipped animations in it, as the player's) and
+    // gives the process its directory back when it ends, the editor left with its Exit button and the main menu shown.
     internal sealed class AnimationEditorSession : IDisposable
     {
         // the timeline's frame cells and buttons on the screen (TimelinePanel: at 200, 450 from the top left, cells of
@@ -36,6 +36,14 @@ namespace Tests.AnimationEditor
             myOldDirectory = Directory.GetCurrentDirectory();
             Folder = TestSetup.NewFolder("maeditor");
             Directory.SetCurrentDirectory(Folder);
+            // the shipped animations in the folder, as the player gives them to the game (player/Program.cs)
+            string animation = Path.Combine(TestSetup.GameResources, "Common", "Animation");
+            foreach (string file in Directory.GetFiles(animation, "*MA.txt", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine("Assets", "Resources", "Common", "Animation", Path.GetRelativePath(animation, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.WriteAllText(copy, File.ReadAllText(file), System.Text.Encoding.Unicode);
+            }
             EditorSession.SwitchCheatModeOn();
             BootedGame.BackToMainMenu();
             BootedGame.TakeErrors();

@@ -4,6 +4,7 @@ using Application;
 using EditorWindows;
 using Game;
 using Gameplay;
+using ni.animation;
 using ni.animation.mesh;
 using ni.utils.str;
 using taltedex.ui;
@@ -19,9 +20,10 @@ namespace Tests.AnimationEditor
     {
         private const float Step = 0.01f;
 
-        // Job: a new composite, a part added from the palette, the part moved at two key frames, the length set,
-        // saved (the composite's file and the animation index written), opened again (Reload) with its part, key
-        // frames and length; Exit gives the main menu back, the game no longer paused.
+        // Job: a new composite, a part added from the palette, the part moved at three key frames, the length set (at
+        // the last one, just edited), saved (the composite's file and the animation index written, which a next start
+        // reads), opened again (Reload) with its part, key frames and length; Exit gives the main menu back, the game no
+        // longer paused.
         [Fact]
         public void AddedPartAndKeyFramesAreSavedAndOpenedAgain()
         {
@@ -42,7 +44,12 @@ namespace Tests.AnimationEditor
                 AnimationEditorSession.SelectPart("hut");
                 AnimationEditorSession.Keys(KeyCode.RightArrow, 10);
                 AnimationEditorSession.Frame(20);
+                AnimationEditorSession.TimelineButton("Add Key");
+                AnimationEditorSession.SelectPart("hut");
+                AnimationEditorSession.Keys(KeyCode.RightArrow, 5);
+                // the length set at the key frame just edited keeps the edit
                 AnimationEditorSession.TimelineButton("Set Length");
+                Assert.Equal(18 * Step, AnimationEditorSession.PartPosition("hut").x, 3);
                 AnimationEditorSession.Frame(5);
                 Assert.Equal(8 * Step, AnimationEditorSession.PartPosition("hut").x, 3);
 
@@ -51,6 +58,10 @@ namespace Tests.AnimationEditor
                 Assert.True(File.Exists(saved));
                 Assert.Contains("\"hutdance\"", File.ReadAllText(saved));
                 Assert.Contains("Animation/custom/hutdance", File.ReadAllText(Path.Combine(session.Folder, "Assets/Resources/Common/Animation/meshAnimator.txt")));
+                // the next start reads that index: the menu's animations are still there (and the composite, below)
+                AnimatorRegistry.loadRegistry();
+                AnimatorRegistry.loadObjectsData();
+                Assert.True(AnimatorRegistry.isObjectExists(Str.create("menubutton")));
 
                 // a change not saved, then Reload: the saved part, key frames and length come back
                 AnimationEditorSession.Frame(10);
@@ -64,6 +75,8 @@ namespace Tests.AnimationEditor
                 Assert.Equal(8 * Step, AnimationEditorSession.PartPosition("hut").x, 3);
                 AnimationEditorSession.Frame(10);
                 Assert.Equal(13 * Step, AnimationEditorSession.PartPosition("hut").x, 3);
+                AnimationEditorSession.Frame(20);
+                Assert.Equal(18 * Step, AnimationEditorSession.PartPosition("hut").x, 3);
                 Assert.Empty(BootedGame.TakeErrors());
             }
             finally

@@ -10,10 +10,15 @@ using Xunit;
 namespace Tests.Level
 {
     // The level HUD (TaltedexBootManager.myLevelMainUIWindow, Data/Windows/levelMainUI and its panel files): the level
-    // number, the time bar running down with the level time, the resource counters and the task list that follow the
+    // number, the time bar running down with the level time (shrinking to its left edge), the resource counters and the task list that follow the
     // player's gathering, the task struck out when done.
     public class HudTests
     {
+        private static float leftEdge(NIProgressbarMesh bar)
+        {
+            return bar.myMeshAnimator.transform.TransformPoint(bar.myMeshAnimator.calculateFrameAABB(false).min).x;
+        }
+
         [Fact]
         public void HudShowsTheLevelTimeTheBerriesAndTheTaskAsThePlayerGathers()
         {
@@ -33,6 +38,11 @@ namespace Tests.Level
             Assert.InRange(left, (time.getMaxValue() - Game2.GetLevelTime()) * 0.992f - 20f,
                 (time.getMaxValue() - Game2.GetLevelTime() + 1000f) * 0.992f);
             Assert.True(left < time.getMaxValue() * 0.992f);
+            // shrinking, it keeps its left edge
+            float edge = leftEdge(time);
+            time.setValue(time.getMaxValue() / 2);
+            time.setValue(time.getMaxValue() / 4);
+            Assert.Equal(edge, leftEdge(time), 3);
 
             // two berries: the counter, and the task counting down what is left
             LevelSession.ClickBush(0);

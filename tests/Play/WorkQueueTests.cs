@@ -4,7 +4,9 @@ using ni.events;
 using Behaviours;
 using EditorEvents;
 using ni.game.logic.workqueue;
+using ni.ui;
 using Tests.Game;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -43,6 +45,9 @@ namespace Tests.Play
 
             Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("wood") == 2, 8));
             Assert.False(UnitWorkQueue.isEntityMarked(logs));
+            // the wood's "+2" flies up from the pile ("fireResourceAddedEvent")
+            Assert.True(PlaySession.WaitUntil(() => woodLabel() != null, 0.5f));
+            Assert.Equal("+2", woodLabel().GetComponentsInChildren<TMP_Text>()[0].text);
             Assert.True(PlaySession.WaitUntil(atBase, 8));
             Assert.False(PlaySession.View(worker).isActive());
             Assert.Equal(hut, at.GetPosition());
@@ -50,6 +55,18 @@ namespace Tests.Play
             PlaySession.Click("logs");
             Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("wood") == 4, 10));
             Assert.Empty(BootedGame.TakeErrors());
+        }
+
+        private static FlyingResourceCountWindow woodLabel()
+        {
+            foreach (FlyingResourceCountWindow label in Object.FindObjectsOfType<FlyingResourceCountWindow>())
+            {
+                if (label.getResourceName().String == "wood")
+                {
+                    return label;
+                }
+            }
+            return null;
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Application;
+using Behaviours;
 using ni.game.based;
 using taltedex;
 using Tests.Game;
@@ -12,7 +13,7 @@ namespace Tests.Story
 {
     // The weather of a level (Config/LevelsWeather: level 3 rain, "raindrop" particles, lightning, darkness 0.25):
     // LevelObject.createWeatherEffects as the level loads — the rain particles (ParticleSystems/ps_rain) over the ground
-    // and the looping "rain" sound, lightning every 10-15 s of play (ps_lightning particles, the "lighting" sound), the
+    // and the looping "rain" sound, lightning every 10-15 s of play (ps_lightning particles, the "lighting" sound, the camera's flash), the
     // darkness quad; the level's "weather.stop" trigger (3 berries) stops the rain and the lightning. And the level's
     // repeating sounds (Config/LevelSounds): the frogs of the pond (label "pond") croak now and then from their audio set
     // (Config/soundsRegistry) until the berries reach 3.
@@ -78,6 +79,9 @@ namespace Tests.Story
                 // a lightning within 15 s of play: its particles and its sound
                 Assert.True(PlaySession.WaitUntil(() => playing().Contains("lighting"), 16));
                 Assert.Equal(2, particles(level).Count);
+                // its camera flash: the camera's HsbaEffect lightens, then goes as the flash ends
+                Assert.True(PlaySession.WaitUntil(() => Game2.GameCamera().GetComponent<HsbaEffect>() != null, 0.1f));
+                Assert.True(PlaySession.WaitUntil(() => Game2.GameCamera().GetComponent<HsbaEffect>() == null, 1.2f));
 
                 // the third berry: the rain no longer loops, its sound stops, no more lightning
                 gatherThreeBerries();

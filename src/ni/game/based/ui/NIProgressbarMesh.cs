@@ -100,7 +100,7 @@ namespace ni.game.based.ui
 
             float share = getNormalizedValue();
             // Frame bounds are local to the animator and unscaled: keep its left edge where it is.
-            float leftX = myMeshAnimator.calculateFrameAABB().min.x;
+            float leftX = myMeshAnimator.calculateFrameAABB(false).min.x;
             Transform barTransform = myMeshAnimator.transform;
             Vector3 scale = barTransform.localScale;
             Vector3 position = barTransform.localPosition;

@@ -59,6 +59,8 @@ namespace ni.game.logic.actions
             myActionsMap.add(Str.create("removePart"), new RemovePartAction());
             myActionsMap.add(Str.create("doOnNearest"), new DoOnNearestAction());
             myActionsMap.add(Str.create("clearFOW"), new clearFOWAction());
+            myActionsMap.add(Str.create("fireResourceAddedEvent"), new FireResourceAddedEvent());
+            myActionsMap.add(SetSelectorByObjName.str_SetSelectorByObjName, new SetSelectorByObjName());
         }
 
 		private static KeyValueMap<Str, ActionBase> myActionsMap = new KeyValueMap<Str, ActionBase>();
