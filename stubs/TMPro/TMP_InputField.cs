@@ -143,6 +143,12 @@ namespace TMPro
             m_OnEndEdit.Invoke(m_Text);
         }
 
+        // As in TMP: disabled (its object hidden), the field ends the edit.
+        protected virtual void OnDisable()
+        {
+            DeactivateInputField();
+        }
+
         // While focused, each frame's typed characters edit the text: backspace deletes, Enter ends editing,
         // Escape restores the text from before editing and ends editing. While the whole text is selected, a typed
         // character or backspace replaces it.

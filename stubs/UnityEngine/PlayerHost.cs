@@ -24,7 +24,7 @@ namespace UnityEngine
             PlayerLoop.RunFrame(deltaTime);
         }
 
-        // destroys every object and scene, resets Time, Input, Screen, the PlayerPrefs cache and QuitRequested
+        // destroys every object and scene, resets Time, Input, the PlayerPrefs cache (the kept Screen read again) and QuitRequested
         public static void Reset()
         {
             PlayerLoop.Reset();
@@ -41,12 +41,16 @@ namespace UnityEngine
             Input.SetMouseButton(button, down);
         }
 
-        // as in Unity, Enter pressed is also a new line in the frame's input string
+        // as in Unity, Enter pressed is also a new line in the frame's input string, Backspace a "\b"
         public static void SetKey(KeyCode key, bool down)
         {
             if (down && !Input.GetKey(key) && (key == KeyCode.Return || key == KeyCode.KeypadEnter))
             {
                 AddInputString("\n");
+            }
+            if (down && !Input.GetKey(key) && key == KeyCode.Backspace)
+            {
+                AddInputString("\b");
             }
             Input.SetKey(key, down);
         }
@@ -370,7 +374,6 @@ namespace UnityEngine
             Scenes.Reset();
             Time.Reset();
             Input.Reset();
-            Screen.Reset();
             PlayerPrefs.ResetCache();
             Resources.ResetCache();
             Application.Reset();

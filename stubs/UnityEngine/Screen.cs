@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen, Display, Cursor and CursorMode: a virtual screen (1920x1080 full screen unless SetResolution says otherwise) on a 1920x1080 display.
+// Stand-in for UnityEngine.Screen, Display, Cursor and CursorMode: a virtual screen (1920x1080 full screen unless SetResolution says otherwise, kept between starts) on a 1920x1080 display.
 namespace UnityEngine
 {
     public static class Screen
@@ -6,21 +6,27 @@ namespace UnityEngine
         private const int DefaultWidth = 1920;
         private const int DefaultHeight = 1080;
 
-        private static int s_Width = DefaultWidth;
-        private static int s_Height = DefaultHeight;
+        // as the Unity player, the screen's resolution and mode are kept with the PlayerPrefs (under its keys): the next start has them
+        private const string WidthKey = "Screenmanager Resolution Width";
+        private const string HeightKey = "Screenmanager Resolution Height";
+        private const string FullScreenKey = "Screenmanager Is Fullscreen mode";
 
         public static int width
         {
-            get { return s_Width; }
+            get { return PlayerPrefs.GetInt(WidthKey, DefaultWidth); }
         }
 
         public static int height
         {
-            get { return s_Height; }
+            get { return PlayerPrefs.GetInt(HeightKey, DefaultHeight); }
         }
 
-        // the standalone player starts full screen
-        public static bool fullScreen { get; set; } = true;
+        // the standalone player's first start is full screen
+        public static bool fullScreen
+        {
+            get { return PlayerPrefs.GetInt(FullScreenKey, 1) != 0; }
+            set { PlayerPrefs.SetInt(FullScreenKey, value ? 1 : 0); }
+        }
 
         public static float dpi
         {
@@ -29,16 +35,9 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            s_Width = System.Math.Max(1, width);
-            s_Height = System.Math.Max(1, height);
+            PlayerPrefs.SetInt(WidthKey, System.Math.Max(1, width));
+            PlayerPrefs.SetInt(HeightKey, System.Math.Max(1, height));
             fullScreen = fullscreen;
-        }
-
-        internal static void Reset()
-        {
-            s_Width = DefaultWidth;
-            s_Height = DefaultHeight;
-            fullScreen = true;
         }
     }
 

@@ -79,9 +79,13 @@ namespace Tests.Game
                 throw new InvalidOperationException("the first start showed no create-player window");
             }
 
-            // the name field has the focus and its proposed name selected: the typed name replaces it
+            // the name field lost its focus when the window's blur came (the window hidden and shown): clicked, it has
+            // the focus and its proposed name selected, the typed name replaces it
+            Click("UserNameInputField");
             Type(PlayerName);
-            Click(createPlayer.getChildByName<NIButtonMesh>("CreatePlayer_button").getHoverCollider().bounds.center);
+            Vector3 create = createPlayer.getChildByName<NIButtonMesh>("CreatePlayer_button").getHoverCollider().bounds.center;
+            MoveTo(create);
+            Click(create);
             Frames(60);
 
             CreatePlayerWindowClosed = Object.FindObjectOfType<CreatePlayerWindow>() == null;

@@ -72,6 +72,12 @@ namespace Tests.Menu
             Assert.False(Game2.Persistence.getBool("CURRENT_HINT_CHECKBOX_STATE", true));
             Assert.Contains("\"CURRENT_HINT_CHECKBOX_STATE\": false", MenuSaves.CurrentProfileText());
 
+            // a start points the stand-in at its data folder: full screen at a first start elsewhere, windowed at a restart here
+            string data = PlayerHost.DataPath;
+            PlayerHost.DataPath = TestSetup.NewFolder("first-start");
+            Assert.True(Screen.fullScreen);
+            PlayerHost.DataPath = data;
+
             // opened again, it shows what was set; set back
             options = openOptions();
             Assert.Equal(0.25f, options.getChildByName<NIScrollMesh>("SoundScroll").getPercentage(), 2);

@@ -53,7 +53,9 @@ namespace Tests.Menu
             BootedGame.Click("CreatePlayerButton");
             BootedGame.Frames(60);
             Assert.NotNull(BootedGame.Find<CreatePlayerWindow>());
+            BootedGame.Click("UserNameInputField");
             BootedGame.Type(name);
+            BootedGame.MoveTo(BootedGame.Centre(BootedGame.FindByName("CreatePlayer_button")));
             BootedGame.Click("CreatePlayer_button");
             BootedGame.Frames(60);
             Assert.Null(BootedGame.Find<CreatePlayerWindow>());

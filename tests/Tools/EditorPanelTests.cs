@@ -47,6 +47,14 @@ namespace Tests.Tools
             EditorSession.Click(child<NISpinControl>(panel, spin), "SpinButtonUp");
         }
 
+        // the value field shown by a click on the control, focused 100 ms later, the text typed
+        private static void typeInto(BaseObject panel, string spin, string text)
+        {
+            EditorSession.Click(child<BaseObject>(child<NISpinControl>(panel, spin), "SpinBack").transform.position);
+            BootedGame.Frames(10);
+            BootedGame.Type(text);
+        }
+
         [Fact]
         public void ADotOfTheSelectedObjectIsChosenMadeLocalAndGlobalMovedRestoredAndRetyped()
         {
@@ -178,6 +186,13 @@ namespace Tests.Tools
                     spinUp(panel, "HueSpinControl");
                     spinUp(panel, "SaturationSpinControl");
                     Assert.Equal(new Vector4(1f, 0.01f, 0f, 1f), renderer.getHSBA());
+                    // typed: the second edit replaces the value too (Enter hides the field, which ends its edit), Backspace deletes
+                    typeInto(panel, "HueSpinControl", "30");
+                    BootedGame.Key(KeyCode.Return);
+                    typeInto(panel, "HueSpinControl", "405");
+                    BootedGame.Key(KeyCode.Backspace);
+                    BootedGame.Key(KeyCode.Return);
+                    Assert.Equal(40f, renderer.getHSBA().x);
                     EditorSession.Click(child<NISpinControl>(panel, "RedSpinControl"), "SpinButtonDown");
                     Assert.Equal(254f / 255f, renderer.getRGBT().x, 4);
                     Assert.Equal(1f, renderer.getRGBT().y, 4);
