@@ -11,7 +11,7 @@ namespace Tests.Level
 {
     // The pause menu (the HUD's PauseButton → openPauseMenu → Data/Windows/pause as TaltedexPauseWindow): it stops the
     // game's time and takes the clicks; Continue gives both back; Restart replays the level, Map leaves it, both after
-    // a confirmation.
+    // a confirmation; Options and Map (answered No) can be used again.
     public class PauseTests
     {
         [Fact]
@@ -57,6 +57,23 @@ namespace Tests.Level
 
             BootedGame.Click("PauseButton");
             BootedGame.Frames(60);
+            // Options (twice) and Map answered No leave their buttons usable
+            for (int use = 0; use < 2; use++)
+            {
+                BootedGame.Click("OptionsButton");
+                BootedGame.Frames(60);
+                Assert.NotNull(BootedGame.Find<OptionsWindow>());
+                BootedGame.Click("BackButton");
+                BootedGame.Frames(60);
+                Assert.Null(BootedGame.Find<OptionsWindow>());
+            }
+            BootedGame.Click("MapButton");
+            BootedGame.Frames(60);
+            BootedGame.Click("Cancel_button");
+            BootedGame.Frames(60);
+            TaltedexPauseWindow pause = BootedGame.Find<TaltedexPauseWindow>();
+            Assert.True(pause.getChildByName<NIButtonMesh>("MapButton").isEnabled());
+            Assert.True(pause.getChildByName<NIButtonMesh>("OptionsButton").isEnabled());
             BootedGame.Click("ReplayButton");
             BootedGame.Frames(60);
             BootedGame.Click("Action_button");

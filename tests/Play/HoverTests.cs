@@ -1,4 +1,7 @@
+using System.Linq;
 using ni.animation.mesh;
+using ni.game.based.text;
+using taltedex;
 using Tests.Game;
 using UnityEngine;
 using Xunit;
@@ -8,6 +11,7 @@ namespace Tests.Play
     // The hover highlight: the pointer entering a level object adds the selector under it (ObjectSelector, from the
     // boot manager's hover listener), its colour the state of the object's work: green (idle0) when it can be done,
     // yellow (idle1) when its cost cannot be paid, red (idle2) when the way there is blocked; leaving takes it away.
+    // The info popup over the object (LevelInfoPopup) names it and what its work needs, in words.
     public class HoverTests
     {
         private static string selectorOver(string name)
@@ -24,6 +28,11 @@ namespace Tests.Play
             PlaySession.StartLevelTwo();
             Assert.Equal("idle0", selectorOver("logs"));
             Assert.Equal(PlaySession.Centre("logs").x, BootedGame.FindByName("MA: selectorsmall").transform.position.x, 2);
+            string[] popup = TaltedexBootManager.myLevelMainUIWindow.myTaltedexLevelInfoPopup
+                .GetComponentsInChildren<TextObjectTMP>().Select(text => text.getTextMesh().text).ToArray();
+            Assert.Contains("Log pile", popup);
+            Assert.Contains("Required:", popup);
+            Assert.DoesNotContain(popup, text => text.StartsWith("%"));
             // the workshop's first menu work costs 2 wood; there is none
             Assert.Equal("idle1", selectorOver("workshop"));
             Assert.Equal("idle2", selectorOver("logs2"));
