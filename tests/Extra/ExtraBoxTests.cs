@@ -38,6 +38,20 @@ namespace Tests.Extra
                 Assert.True(guides[0].getChildByName<NIButtonMesh>("level_btn").isEnabled());
                 Assert.False(guides[1].getChildByName<NIButtonMesh>("level_btn").isEnabled());
                 Assert.Equal("Bonus levels", ExtraSession.Text(guides[levels], "TextLabel"));
+                // every level passed: the last levels' guide buttons open too
+                for (int level = 1; level <= levels; level++)
+                {
+                    Game2.Persistence.SetValue(LevelSession.Mode + "_COMPLETED_LEVEL_" + level, true);
+                }
+                BootedGame.Click("GuideButton");
+                BootedGame.Frames(10);
+                foreach (int row in new[] { levels - 1, levels + 1 })
+                {
+                    NIButtonMesh button = ExtraSession.Items(box)[row].getChildByName<NIButtonMesh>("level_btn");
+                    Assert.True(button.isEnabled());
+                    // its picture's frame (1 x 0.8), not the dot an animation missing from the data gives
+                    Assert.Equal(0.8f, button.getHoverCollider().bounds.size.y, 2);
+                }
 
                 BootedGame.Click("ConceptArtButton");
                 BootedGame.Frames(10);

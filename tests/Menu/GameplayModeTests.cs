@@ -29,6 +29,11 @@ namespace Tests.Menu
             BootedGame.Click("NewbieModeButton");
             BootedGame.Frames(5);
             assertMode(menu, "newbie", "Newbie");
+            // the pointer over the mode: its description in the menu's tooltip
+            BootedGame.MoveTo(menu.getChildByName<TextObjectTMP>("GameplayModeText").transform.position);
+            BootedGame.Frames(60);
+            Assert.Equal("Newbie mode: more time to earn three stars.", BootedGame.Find<LobbyInfoPopup>().GetComponentsInChildren<TMPro.TMP_Text>()[0].text);
+            BootedGame.MoveTo(new UnityEngine.Vector3(0f, -4.5f, 0f));
             // a mode button is used once: the three are off, the arrows stay on
             foreach (string name in new[] { "NewbieModeButton", "ExpertModeButton", "RelaxModeButton" })
             {

@@ -1,5 +1,6 @@
 using System.IO;
 using Application;
+using ni.game.based;
 using ni.game.based.text;
 using ni.game.based.ui;
 using ni.ui;
@@ -52,8 +53,17 @@ namespace Tests.Menu
         {
             BootedGame.Click("CreatePlayerButton");
             BootedGame.Frames(60);
-            Assert.NotNull(BootedGame.Find<CreatePlayerWindow>());
-            BootedGame.Type(name);
+            CreatePlayerWindow window = BootedGame.Find<CreatePlayerWindow>();
+            Assert.Equal("Up to 16 letters and digits.", window.getChildByName<TextObjectTMP>("TEXT_CHARS_LIMIT").getTextMesh().text);
+            // the field's markers: invalid on a sign, valid again once it is rubbed out
+            BootedGame.Type(name + "!");
+            BootedGame.Frames(15);
+            Assert.True(window.getChildByName<MeshAnimatorObject>("incorrectFieldL").isActiveDeeply());
+            Assert.False(window.getChildByName<MeshAnimatorObject>("correctFieldR").isActiveDeeply());
+            BootedGame.Type("\b");
+            BootedGame.Frames(15);
+            Assert.True(window.getChildByName<MeshAnimatorObject>("correctFieldL").isActiveDeeply());
+            Assert.False(window.getChildByName<MeshAnimatorObject>("incorrectFieldR").isActiveDeeply());
             BootedGame.Click("CreatePlayer_button");
             BootedGame.Frames(60);
             Assert.Null(BootedGame.Find<CreatePlayerWindow>());

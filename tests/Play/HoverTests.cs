@@ -1,5 +1,8 @@
 using ni.animation.mesh;
+using System.Linq;
+using taltedex.ui;
 using Tests.Game;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +21,12 @@ namespace Tests.Play
             return selector == null ? null : selector.GetComponent<MeshAnimator>().getCurrentSequenceName(true).String;
         }
 
+        private static string popupText()
+        {
+            TaltedexLevelInfoPopup popup = BootedGame.Find<TaltedexLevelInfoPopup>();
+            return popup == null ? "" : string.Join("|", popup.GetComponentsInChildren<TMP_Text>().Select(t => t.text));
+        }
+
         [Fact]
         public void HoverAddsTheSelectorColouredByWhatTheWorkNeeds()
         {
@@ -27,6 +36,13 @@ namespace Tests.Play
             // the workshop's first menu work costs 2 wood; there is none
             Assert.Equal("idle1", selectorOver("workshop"));
             Assert.Equal("idle2", selectorOver("logs2"));
+            // over production, the info popup says what it provides and how often: food every 3 s and a bread
+            // (2 food) every 5 s, a berry every 4 s
+            selectorOver("bakery");
+            Assert.Contains("1 (3 ", popupText());
+            Assert.Contains(") + 2 (5 ", popupText());
+            selectorOver("field");
+            Assert.Contains("1 (4 ", popupText());
 
             BootedGame.MoveTo(new Vector3(0f, 3.5f, 0f));
             BootedGame.Frames(10);

@@ -13,8 +13,8 @@ using Xunit;
 
 namespace Tests.Play
 {
-    // What runs by itself in level 2: the field's "timer" feature (a repeating timer with its progress bar always
-    // shown) gives a berry each time it fills; the bakery's production feature bakes a bread after its period (an item
+    // What runs by itself in level 2: the field's "autoproduction" feature (a repeating timer with its progress bar
+    // shown on hover) gives a berry each time it fills; the bakery's production feature bakes a bread after its period (an item
     // entity bound to its own descriptor) and adds food every few seconds, the "+1" flying up from it; the log pile's
     // indicator is lit while its work can be paid and reached.
     public class ProductionTests

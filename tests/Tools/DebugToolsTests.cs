@@ -244,6 +244,12 @@ namespace Tests.Tools
                 Assert.NotNull(camera.GetComponent<FpsStats>());
                 BootedGame.Key(KeyCode.F8);
                 Assert.Null(camera.GetComponent<FpsStats>());
+                // F9: the camera's colour filter (on from the boot) off, then on again
+                Assert.NotNull(camera.GetComponent<HsbaEffect>());
+                BootedGame.Key(KeyCode.F9);
+                Assert.Null(camera.GetComponent<HsbaEffect>());
+                BootedGame.Key(KeyCode.F9);
+                Assert.True(camera.GetComponent<HsbaEffect>().enabled);
 
 
                 string logs = Path.Combine(Game2.DataPath(), "logs");

@@ -122,5 +122,34 @@ namespace Tests.Tools
                 Assert.Empty(BootedGame.TakeErrors());
             }
         }
+
+        [Fact]
+        public void CtrlGMakesACompositeAnimationOfTheSelectionUnderTheNameAsked()
+        {
+            using (EditorSession session = new EditorSession())
+            {
+                session.Open();
+                EditorSession.ShowLayers().Freeze(2, false);
+                List<GameEntity> bushes = EditorSession.Entities(2, "berrybush");
+                EditorSession.Click(EditorSession.Middle(bushes[0]));
+                PlayerHost.SetKey(KeyCode.LeftShift, true);
+                EditorSession.Click(EditorSession.Middle(bushes[1]));
+                PlayerHost.SetKey(KeyCode.LeftShift, false);
+                key(KeyCode.G, KeyCode.LeftControl);
+                // (the window's fog first)
+                BootedGame.Frames(30);
+                ni.ui.EditBoxConfirmationWindow ask = BootedGame.Find<ni.ui.EditBoxConfirmationWindow>();
+                // its name field (Data/Windows/ConfirmationWithField) typed in, then Yes
+                EditorSession.Click(new Vector3(0f, 0.4f, 0f));
+                BootedGame.Type("bushpair");
+                BootedGame.Frames(5);
+                EditorSession.Click(BootedGame.Centre(ask.getChildByName<BaseObject>("Action_button").gameObject));
+                BootedGame.Frames(10);
+                Assert.False(ask.isActiveDeeply());
+                string made = System.IO.File.ReadAllText("Assets/Resources/Common/Animation/custom/createdInEditor/bushpairMA.txt");
+                Assert.Contains("\"berrybush1\"", made);
+                Assert.Empty(BootedGame.TakeErrors());
+            }
+        }
     }
 }

@@ -190,6 +190,15 @@ namespace Tests.Tools
                     Assert.NotEqual(ni.animation.BlendingFactors.getFactorName(renderer.SrcMode).String, factor);
                     EditorSession.Click(source, "ListButton1");
                     Assert.Equal(factor, ni.animation.BlendingFactors.getFactorName(renderer.SrcMode).String);
+
+                    // a colouring row (Data/Windows/EditorColoringComponent): a hue change of the object, set and deleted
+                    EditorSession.Click(window, "AddColoringButton");
+                    HueChangeRow row = child<HueChangeRow>(window, "ColoringComponent");
+                    float from = renderer.getHueChangeList()[0].myHueRange.x;
+                    spinUp(row, "FromHueSpinControl");
+                    Assert.NotEqual(from, renderer.getHueChangeList()[0].myHueRange.x);
+                    EditorSession.Click(row, "DeleteButton");
+                    Assert.Empty(renderer.getHueChangeList());
                     Assert.Empty(BootedGame.TakeErrors());
                 }
                 finally
@@ -323,6 +332,9 @@ namespace Tests.Tools
                     GameObject popup = BootedGame.FindByName("Data_Windows_EditorObjectInfoPopup");
                     Assert.NotNull(popup);
                     Assert.StartsWith("name: berrybush\n", popup.GetComponent<BaseObject>().getChildByName<TextObjectTMP>("InfoText").getText());
+                    // on its back, as high as the text
+                    TextObjectTMP text = popup.GetComponent<BaseObject>().getChildByName<TextObjectTMP>("InfoText");
+                    Assert.Equal(text.getBounds().size.y, popup.GetComponent<BaseObject>().getChildByName<ni.ui.Multiline>("InfoMultiline").getPartHeight(2), 3);
                     Assert.Equal(EditorSession.Transform(other).PosX, popup.transform.position.x, 2);
                     BootedGame.MoveTo(new Vector3(1f, -3.5f, 0f));
                     Assert.Null(BootedGame.FindByName("Data_Windows_EditorObjectInfoPopup"));

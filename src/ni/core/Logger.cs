@@ -302,7 +302,6 @@ namespace Application
 		 }
 
 		 public static void DestroyCameraComponent () {
-			running = false;
 			HsbaEffect effect = GameCamera().GetComponent<HsbaEffect>();
 			if (effect != null) {
 				BaseObject.destroy(effect, 0f);
