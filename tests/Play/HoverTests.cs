@@ -1,8 +1,11 @@
 using System.Linq;
 using ni.animation.mesh;
+using System.Linq;
 using ni.game.based.text;
 using taltedex;
+using taltedex.ui;
 using Tests.Game;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +25,12 @@ namespace Tests.Play
             return selector == null ? null : selector.GetComponent<MeshAnimator>().getCurrentSequenceName(true).String;
         }
 
+        private static string popupText()
+        {
+            TaltedexLevelInfoPopup popup = BootedGame.Find<TaltedexLevelInfoPopup>();
+            return popup == null ? "" : string.Join("|", popup.GetComponentsInChildren<TMP_Text>().Select(t => t.text));
+        }
+
         [Fact]
         public void HoverAddsTheSelectorColouredByWhatTheWorkNeeds()
         {
@@ -36,6 +45,13 @@ namespace Tests.Play
             // the workshop's first menu work costs 2 wood; there is none
             Assert.Equal("idle1", selectorOver("workshop"));
             Assert.Equal("idle2", selectorOver("logs2"));
+            // over production, the info popup says what it provides and how often: food every 3 s and a bread
+            // (2 food) every 5 s, a berry every 4 s
+            selectorOver("bakery");
+            Assert.Contains("1 (3 ", popupText());
+            Assert.Contains(") + 2 (5 ", popupText());
+            selectorOver("field");
+            Assert.Contains("1 (4 ", popupText());
 
             BootedGame.MoveTo(new Vector3(0f, 3.5f, 0f));
             BootedGame.Frames(10);
