@@ -79,9 +79,10 @@ namespace Tests.Story
                 // a lightning within 15 s of play: its particles and its sound
                 Assert.True(PlaySession.WaitUntil(() => playing().Contains("lighting"), 16));
                 Assert.Equal(2, particles(level).Count);
-                // its camera flash: the camera's HsbaEffect lightens, then goes as the flash ends
-                Assert.True(PlaySession.WaitUntil(() => Game2.GameCamera().GetComponent<HsbaEffect>() != null, 0.1f));
-                Assert.True(PlaySession.WaitUntil(() => Game2.GameCamera().GetComponent<HsbaEffect>() == null, 1.2f));
+                // its camera flash: the camera's HsbaEffect (the colour filter) lightens, then is back to 0 as the flash ends
+                HsbaEffect filter = Game2.GameCamera().GetComponent<HsbaEffect>();
+                Assert.True(PlaySession.WaitUntil(() => filter.HslaAdjust.z > 0.1f, 0.1f));
+                Assert.True(PlaySession.WaitUntil(() => filter.HslaAdjust.z == 0f, 1.2f));
 
                 // the third berry: the rain no longer loops, its sound stops, no more lightning
                 gatherThreeBerries();
