@@ -39,7 +39,6 @@ namespace EditorWindows
         private EditorToolbarWindow myMainPanel;
         private MeshAnimatorEditorPanel myPropertiesPanel;
         private Str myObjectName = Str.Empty;
-        private bool myIsActive = true;
         private TimelinePanel myTimeline;
 
         /// <summary>the toolbar of the editor</summary>
@@ -159,7 +158,6 @@ namespace EditorWindows
         /// <summary>shows or hides the editor's windows (the toolbar's "+" button shows them again)</summary>
         public void SetEditorActive(bool active)
         {
-            myIsActive = active;
             if (myMainPanel != null)
             {
                 myMainPanel.setActive(active);
@@ -168,11 +166,6 @@ namespace EditorWindows
             {
                 myPropertiesPanel.SetVisibleState(active);
             }
-        }
-
-        public bool isEditorActive()
-        {
-            return myIsActive;
         }
 
         /// <summary>drops the part selection: the property windows show the whole composite (the button panel of

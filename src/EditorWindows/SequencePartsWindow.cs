@@ -105,11 +105,6 @@ namespace EditorWindows
             BindSequenceData(editor != null ? editor.GetSelectedEntity() : null);
         }
 
-        public BaseObject getPart()
-        {
-            return myPart;
-        }
-
         private void showPart(Str partName)
         {
             if (myPartNameText != null)

@@ -33,12 +33,6 @@ namespace EditorWindows
             myChildren.Add(child);
         }
 
-        /// <summary>the row this one is under (null for a top row)</summary>
-        public t getParentRow()
-        {
-            return myParentRow;
-        }
-
         /// <summary>whether the row is ticked (taken into the edit); a plain row is not</summary>
         public virtual bool F()
         {

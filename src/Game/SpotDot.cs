@@ -5,17 +5,5 @@ namespace Game
     /// </summary>
     public class SpotDot
     {
-        public SpotDot(EntityHandle entity, ni.game.based.Spot spot, ni.game.spots.Dot dot)
-        {
-            Entity = entity;
-            Spot = spot;
-            Dot = dot;
-        }
-
-        public EntityHandle Entity { get; private set; }
-
-        public ni.game.based.Spot Spot { get; private set; }
-
-        public ni.game.spots.Dot Dot { get; private set; }
     }
 }

@@ -47,16 +47,6 @@ namespace UnityEngine.SceneManagement
         {
             return m_Handle;
         }
-
-        public static bool operator ==(Scene lhs, Scene rhs)
-        {
-            return lhs.m_Handle == rhs.m_Handle;
-        }
-
-        public static bool operator !=(Scene lhs, Scene rhs)
-        {
-            return lhs.m_Handle != rhs.m_Handle;
-        }
     }
 
     public static class SceneManager

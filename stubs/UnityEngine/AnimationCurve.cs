@@ -23,9 +23,6 @@ namespace UnityEngine
 
     public struct Keyframe
     {
-        // Weight meaning "unweighted": a third of the segment, which makes the Bezier equal to the Hermite curve.
-        internal const float DefaultWeight = 1f / 3f;
-
         private float m_Time;
         private float m_Value;
         private float m_InTangent;
@@ -33,14 +30,6 @@ namespace UnityEngine
         private float m_InWeight;
         private float m_OutWeight;
         private WeightedMode m_WeightedMode;
-
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f, DefaultWeight, DefaultWeight)
-        {
-        }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent) : this(time, value, inTangent, outTangent, DefaultWeight, DefaultWeight)
-        {
-        }
 
         public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
         {
@@ -66,11 +55,6 @@ namespace UnityEngine
     {
         // Kept sorted by time.
         private Keyframe[] m_Keys;
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            this.keys = keys;
-        }
 
         public AnimationCurve()
         {

@@ -33,11 +33,6 @@ namespace UnityEngine
             get { return false; }
         }
 
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
-
         public static RuntimePlatform platform
         {
             get
@@ -53,11 +48,6 @@ namespace UnityEngine
         public static string productName
         {
             get { return "Taltedex"; }
-        }
-
-        public static string version
-        {
-            get { return "1.0"; }
         }
 
         // kept only: the host sets the pace of frames

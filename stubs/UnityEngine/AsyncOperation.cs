@@ -3,9 +3,5 @@ namespace UnityEngine
 {
     public class AsyncOperation
     {
-        public float progress
-        {
-            get { return 1f; }
-        }
     }
 }

@@ -52,8 +52,6 @@ namespace UnityEngine
 
         public RenderTexture targetTexture { get; set; }
 
-        public float depth { get; set; }
-
         public float nearClipPlane { get; set; } = 0.3f;
 
         public float farClipPlane { get; set; } = 1000f;

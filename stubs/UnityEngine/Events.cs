@@ -16,11 +16,6 @@ namespace UnityEngine.Events
             myListeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            myListeners.Remove(call);
-        }
-
         public void Invoke()
         {
             // copy: a listener may add or remove listeners while being called
@@ -39,11 +34,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             myListeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            myListeners.Remove(call);
         }
 
         public void Invoke(T0 arg0)

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -111,11 +110,6 @@ namespace UnityEngine
             }
         }
 
-        public Scene scene
-        {
-            get { return new Scene(SceneHandle); }
-        }
-
         internal int SceneHandle
         {
             get { return m_Transform.root.m_GameObject.m_SceneHandle; }
@@ -189,8 +183,6 @@ namespace UnityEngine
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 AddRequired(require.m_Type0);
-                AddRequired(require.m_Type1);
-                AddRequired(require.m_Type2);
             }
             return AddComponentNoRequire(componentType);
         }
@@ -287,19 +279,6 @@ namespace UnityEngine
         {
             List<T> results = new List<T>();
             GetComponents(results);
-            return results.ToArray();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> results = new List<Component>();
-            foreach (Component component in m_Components)
-            {
-                if (type.IsInstanceOfType(component))
-                {
-                    results.Add(component);
-                }
-            }
             return results.ToArray();
         }
 

@@ -48,40 +48,11 @@ namespace UnityEngine
             set => SetTexture(s_MainTexId, value);
         }
 
-        // No shader source is known here: a property exists once a value was set for it.
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-
-        public bool HasProperty(int nameID)
-        {
-            return m_Floats.ContainsKey(nameID) || m_Ints.ContainsKey(nameID) || m_Colors.ContainsKey(nameID)
-                || m_Vectors.ContainsKey(nameID) || m_Textures.ContainsKey(nameID) || m_VectorArrays.ContainsKey(nameID);
-        }
-
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => m_Floats[nameID] = value;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-
-        public float GetFloat(int nameID)
-        {
-            if (m_Floats.TryGetValue(nameID, out float value))
-            {
-                return value;
-            }
-            return m_Ints.TryGetValue(nameID, out int intValue) ? intValue : 0f;
-        }
 
         public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
         public void SetInt(int nameID, int value) => m_Ints[nameID] = value;
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-
-        public int GetInt(int nameID)
-        {
-            if (m_Ints.TryGetValue(nameID, out int value))
-            {
-                return value;
-            }
-            return m_Floats.TryGetValue(nameID, out float floatValue) ? (int)floatValue : 0;
-        }
 
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => m_Colors[nameID] = value;
@@ -109,8 +80,6 @@ namespace UnityEngine
 
         public void SetVectorArray(string name, Vector4[] values) => SetVectorArray(Shader.PropertyToID(name), values);
         public void SetVectorArray(int nameID, Vector4[] values) => m_VectorArrays[nameID] = values == null ? null : (Vector4[])values.Clone();
-        public void SetVectorArray(string name, List<Vector4> values) => SetVectorArray(Shader.PropertyToID(name), values);
-        public void SetVectorArray(int nameID, List<Vector4> values) => m_VectorArrays[nameID] = values?.ToArray();
 
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);

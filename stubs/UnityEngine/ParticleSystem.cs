@@ -27,22 +27,6 @@ namespace UnityEngine
             }
         }
 
-        public void Pause(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren))
-            {
-                if (ps.m_Playing)
-                {
-                    ps.m_Playing = false;
-                }
-            }
-        }
-
-        // There are no live particles to clear or emit.
-        public void Clear(bool withChildren = true)
-        {
-        }
-
         private ParticleSystem[] Systems(bool withChildren)
         {
             if (withChildren && gameObject != null)
@@ -85,16 +69,6 @@ namespace UnityEngine
                 curveMultiplier = multiplier;
                 curveMin = null;
                 curveMax = curve;
-                constantMin = 0f;
-                constantMax = 0f;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max)
-            {
-                mode = ParticleSystemCurveMode.TwoCurves;
-                curveMultiplier = multiplier;
-                curveMin = min;
-                curveMax = max;
                 constantMin = 0f;
                 constantMax = 0f;
             }
@@ -174,24 +148,6 @@ namespace UnityEngine
                 gradientMax = gradient;
             }
 
-            public MinMaxGradient(Color min, Color max)
-            {
-                mode = ParticleSystemGradientMode.TwoColors;
-                colorMin = min;
-                colorMax = max;
-                gradientMin = null;
-                gradientMax = null;
-            }
-
-            public MinMaxGradient(Gradient min, Gradient max)
-            {
-                mode = ParticleSystemGradientMode.TwoGradients;
-                colorMin = new Color(0f, 0f, 0f, 0f);
-                colorMax = new Color(0f, 0f, 0f, 0f);
-                gradientMin = min;
-                gradientMax = max;
-            }
-
             public ParticleSystemGradientMode mode { get; set; }
 
             public Color colorMin { get; set; }
@@ -212,11 +168,6 @@ namespace UnityEngine
             {
                 get => gradientMax;
                 set => gradientMax = value;
-            }
-
-            public static implicit operator MinMaxGradient(Color color)
-            {
-                return new MinMaxGradient(color);
             }
 
             public static implicit operator MinMaxGradient(Gradient gradient)

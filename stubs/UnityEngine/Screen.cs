@@ -28,11 +28,6 @@ namespace UnityEngine
             set { PlayerPrefs.SetInt(FullScreenKey, value ? 1 : 0); }
         }
 
-        public static float dpi
-        {
-            get { return 96f; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             PlayerPrefs.SetInt(WidthKey, System.Math.Max(1, width));

@@ -121,17 +121,6 @@ namespace UnityEngine
             return (Color[])m_Pixels.Clone();
         }
 
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            CheckBlock(x, y, blockWidth, blockHeight);
-            Color[] result = new Color[blockWidth * blockHeight];
-            for (int row = 0; row < blockHeight; row++)
-            {
-                Array.Copy(m_Pixels, (y + row) * m_Width + x, result, row * blockWidth, blockWidth);
-            }
-            return result;
-        }
-
         public void SetPixels(Color[] colors)
         {
             SetPixels(0, 0, m_Width, m_Height, colors);
@@ -337,15 +326,6 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
 
         public int depth { get; set; }
-
-        public bool Create()
-        {
-            return true;
-        }
-
-        public void Release()
-        {
-        }
     }
 
     public enum TextureFormat

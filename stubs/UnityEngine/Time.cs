@@ -8,8 +8,6 @@ namespace UnityEngine
         private static float s_DeltaTime;
         private static float s_Realtime;
         private static float s_LevelLoadTime;
-        private static int s_FrameCount;
-        private static float s_TimeScale = 1f;
 
         public static float deltaTime
         {
@@ -37,36 +35,16 @@ namespace UnityEngine
             get { return s_Time - s_LevelLoadTime; }
         }
 
-        public static int frameCount
-        {
-            get { return s_FrameCount; }
-        }
-
-        public static float timeScale
-        {
-            get { return s_TimeScale; }
-            set
-            {
-                if (value < 0f)
-                {
-                    Debug.LogError("Time.timeScale is out of range. Needs to be between 0 and 100.");
-                    return;
-                }
-                s_TimeScale = value;
-            }
-        }
-
         internal static void Advance(float unscaledDelta)
         {
             if (unscaledDelta < 0f)
             {
                 unscaledDelta = 0f;
             }
-            s_DeltaTime = unscaledDelta * s_TimeScale;
+            s_DeltaTime = unscaledDelta;
             s_Time += s_DeltaTime;
             s_UnscaledTime += unscaledDelta;
             s_Realtime += unscaledDelta;
-            s_FrameCount++;
         }
 
         internal static void LevelLoaded()
@@ -81,8 +59,6 @@ namespace UnityEngine
             s_DeltaTime = 0f;
             s_Realtime = 0f;
             s_LevelLoadTime = 0f;
-            s_FrameCount = 0;
-            s_TimeScale = 1f;
         }
     }
 }

@@ -98,11 +98,6 @@ namespace UnityEngine
             get { return rotation * new Vector3(1f, 0f, 0f); }
         }
 
-        public Vector3 up
-        {
-            get { return rotation * new Vector3(0f, 1f, 0f); }
-        }
-
         public Vector3 forward
         {
             get { return rotation * new Vector3(0f, 0f, 1f); }
