@@ -48,7 +48,7 @@ internal static class Program
         LoadFirstScene();
 
         string line = string.Empty;
-        while (!PlayerHost.QuitRequested && (line = input.ReadLine()) != null)
+        while ((line = input.ReadLine()) != null)
         {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#"))
@@ -61,11 +61,7 @@ internal static class Program
                 break;
             }
         }
-        if (PlayerHost.QuitRequested)
-        {
-            Say("the game quit (Application.Quit)");
-        }
-        else if (line == null)
+        if (line == null)
         {
             Say("end of input");
         }
@@ -175,7 +171,7 @@ internal static class Program
 
     private static void Frames(int count)
     {
-        for (int i = 0; i < count && !PlayerHost.QuitRequested; i++)
+        for (int i = 0; i < count; i++)
         {
             try
             {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application and RuntimePlatform: paths from PlayerHost.DataPath; Quit sets a flag the host reads.
+// Stand-in for UnityEngine.Application and RuntimePlatform: paths from PlayerHost.DataPath.
 namespace UnityEngine
 {
     public enum RuntimePlatform
@@ -16,8 +16,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        internal static bool s_QuitRequested;
-
         public static string dataPath
         {
             get { return PlayerHost.DataPath; }
@@ -53,14 +51,8 @@ namespace UnityEngine
         // kept only: the host sets the pace of frames
         public static int targetFrameRate { get; set; } = -1;
 
-        public static void Quit()
-        {
-            s_QuitRequested = true;
-        }
-
         internal static void Reset()
         {
-            s_QuitRequested = false;
             targetFrameRate = -1;
         }
     }

@@ -13,18 +13,13 @@ namespace UnityEngine
         // Application.dataPath/persistentDataPath/streamingAssetsPath; the PlayerPrefs file lives here
         public static string DataPath { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-stand-in-data");
 
-        public static bool QuitRequested
-        {
-            get { return Application.s_QuitRequested; }
-        }
-
         // one frame: Time advances, pending Start, Update, LateUpdate, OnGUI, then the deferred Destroy and scene loads
         public static void Frame(float deltaTime = 1f / 60f)
         {
             PlayerLoop.RunFrame(deltaTime);
         }
 
-        // destroys every object and scene, resets Time, Input, the PlayerPrefs cache (the kept Screen read again) and QuitRequested
+        // destroys every object and scene, resets Time, Input and the PlayerPrefs cache (the kept Screen read again)
         public static void Reset()
         {
             PlayerLoop.Reset();

@@ -36,7 +36,6 @@ namespace Tests.Menu
             BootedGame.Frames(60);
             Assert.Null(BootedGame.Find<ConfirmationWindowMesh>());
             Assert.True(menu.isActiveDeeply());
-            Assert.False(PlayerHost.QuitRequested);
 
             // asked again: the Exit button stays on
             askToExit();
