@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Application;
 using EditorEvents;
+using Gameplay;
+using ni.animation.mesh;
 using ni.game.based;
 using taltedex;
 using taltedex.ui;
@@ -16,6 +18,11 @@ namespace Tests.Actions
     // as a hand does (PlaySession).
     internal static class ActionsSession
     {
+        public static MeshAnimator Mesh(GameEntity entity)
+        {
+            return entity.get<MeshAnimatorComponent>(MeshAnimatorComponent.TypeId).MeshAnimator;
+        }
+
         public static TaltedexLevel StartLevelFour()
         {
             LevelSession.ResetProgress();

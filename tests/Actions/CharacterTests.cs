@@ -31,11 +31,6 @@ namespace Tests.Actions
             return entity.get<TransformComponent>(TransformComponent.TransformComponentTypeId).GetPosition();
         }
 
-        private static MeshAnimator mesh(GameEntity entity)
-        {
-            return entity.get<MeshAnimatorComponent>(MeshAnimatorComponent.TypeId).MeshAnimator;
-        }
-
         private static float heading(GameEntity entity)
         {
             return entity.get<SteeringHeading>(SteeringHeading.SteeringHeadingTypeId).GetHeading();
@@ -98,10 +93,10 @@ namespace Tests.Actions
             Assert.True(((Vector2)nose - (Vector2)kept).magnitude < 0.05f);
             // turned to the well: his heading, and his camera that follows it
             Assert.Equal(headingTo(theDog, "well", "spawn"), heading(theDog), 3);
-            Assert.Equal(SteeringHeading.HeadingToSectorIndex(heading(theDog), 8), mesh(theDog).getCameraIndex());
+            Assert.Equal(SteeringHeading.HeadingToSectorIndex(heading(theDog), 8), ActionsSession.Mesh(theDog).getCameraIndex());
             // his idle for half a second, then what he played before
-            Assert.Equal("idle1", mesh(theDog).getCurrentSequenceName(true).String);
-            Assert.True(PlaySession.WaitUntil(() => mesh(theDog).getCurrentSequenceName(true).String == "idle0", 1));
+            Assert.Equal("idle1", ActionsSession.Mesh(theDog).getCurrentSequenceName(true).String);
+            Assert.True(PlaySession.WaitUntil(() => ActionsSession.Mesh(theDog).getCurrentSequenceName(true).String == "idle0", 1));
             Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("pats") == 1, 0.2f));
             Assert.Empty(BootedGame.TakeErrors());
         }
@@ -112,17 +107,17 @@ namespace Tests.Actions
             ActionsSession.StartLevelFour();
             GameEntity vane = PlaySession.Entity("vane");
             GameEntity rooster = PlaySession.Entity("rooster");
-            Assert.Equal(0, mesh(vane).getCameraIndex());
-            Assert.Equal(0, mesh(rooster).getCameraIndex());
+            Assert.Equal(0, ActionsSession.Mesh(vane).getCameraIndex());
+            Assert.Equal(0, ActionsSession.Mesh(rooster).getCameraIndex());
 
             // the dog is left of the vane and below it: its camera 5 of the limited set
             PlaySession.Click("vane");
             PlaySession.Seconds(0.2f);
-            Assert.Equal(5, mesh(vane).getCameraIndex());
+            Assert.Equal(5, ActionsSession.Mesh(vane).getCameraIndex());
             // the well is right of the rooster: camera 7 (6 is left)
             PlaySession.Click("rooster");
             PlaySession.Seconds(0.2f);
-            Assert.Equal(7, mesh(rooster).getCameraIndex());
+            Assert.Equal(7, ActionsSession.Mesh(rooster).getCameraIndex());
             Assert.Empty(BootedGame.TakeErrors());
         }
     }

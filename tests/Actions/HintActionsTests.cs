@@ -22,11 +22,6 @@ namespace Tests.Actions
     // music box plays a looped tune for two seconds ("playSound" / "stopSound").
     public class HintActionsTests
     {
-        private static MeshAnimator mesh(GameEntity entity)
-        {
-            return entity.get<MeshAnimatorComponent>(MeshAnimatorComponent.TypeId).MeshAnimator;
-        }
-
         private static PrefabObject firework()
         {
             foreach (PrefabObject prefab in Object.FindObjectsOfType<PrefabObject>())
@@ -42,7 +37,7 @@ namespace Tests.Actions
         private static int circles(GameEntity entity)
         {
             int count = 0;
-            foreach (Transform child in mesh(entity).transform)
+            foreach (Transform child in ActionsSession.Mesh(entity).transform)
             {
                 if (child.gameObject.activeInHierarchy && child.name == "circle_blue")
                 {
@@ -59,7 +54,7 @@ namespace Tests.Actions
             GameEntity fountain = PlaySession.Entity("fountain");
             Material darkness = BootedGame.FindByName("darkness").GetComponent<MeshRenderer>().sharedMaterial;
             Assert.Equal(0.6f, darkness.GetColor("_HSLAAdjust").a, 3);
-            MeshAnimator fog = mesh(NameComponent.GetEntitiesByName(Str.create("fog"))[0]);
+            MeshAnimator fog = ActionsSession.Mesh(NameComponent.GetEntitiesByName(Str.create("fog"))[0]);
             Assert.Equal(128, fog.getFOWColorsBuffer()[0].a);
             PlaySession.Click("fountain");
 
@@ -85,7 +80,7 @@ namespace Tests.Actions
             GameEntity sawmill = PlaySession.Entity("sawmill");
             GameObject background = null;
             Assert.True(PlaySession.WaitUntil(() => (background = BootedGame.FindByName("iconBackground")) != null, 8));
-            Assert.Same(mesh(sawmill).transform, background.transform.parent);
+            Assert.Same(ActionsSession.Mesh(sawmill).transform, background.transform.parent);
             MeshAnimatorObject icon = background.GetComponentsInChildren<MeshAnimatorObject>()[1];
             Assert.Equal("icon", icon.name);
             Assert.Equal("plankico", icon.getResName().String);

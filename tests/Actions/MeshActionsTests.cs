@@ -20,14 +20,9 @@ namespace Tests.Actions
     // it ("addTweenEffect") and plays its idle twice ("playIdleAnimation").
     public class MeshActionsTests
     {
-        private static MeshAnimator mesh(GameEntity entity)
-        {
-            return entity.get<MeshAnimatorComponent>(MeshAnimatorComponent.TypeId).MeshAnimator;
-        }
-
         private static string sequence(GameEntity entity)
         {
-            return mesh(entity).getCurrentSequenceName(true).String;
+            return ActionsSession.Mesh(entity).getCurrentSequenceName(true).String;
         }
 
         private static string nameKey(GameEntity entity)
@@ -70,7 +65,7 @@ namespace Tests.Actions
         {
             ActionsSession.StartLevelFour();
             GameEntity mill = PlaySession.Entity("mill");
-            MeshAnimator view = mesh(mill);
+            MeshAnimator view = ActionsSession.Mesh(mill);
             AnimationComponent animation = mill.get<AnimationComponent>(AnimationComponent.TypeId);
             TransformComponent transform = mill.get<TransformComponent>(TransformComponent.TransformComponentTypeId);
             PlaySession.Click("mill");

@@ -21,11 +21,6 @@ namespace Tests.Actions
     // ("checkBlackboard" clearing its entry, "popCreateObject").
     public class ObjectActionsTests
     {
-        private static MeshAnimator mesh(GameEntity entity)
-        {
-            return entity.get<MeshAnimatorComponent>(MeshAnimatorComponent.TypeId).MeshAnimator;
-        }
-
         [Fact]
         public void TheWellDrawsABucketThatEmptiesIntoThePoolAndComesBackFromIt()
         {
@@ -51,7 +46,7 @@ namespace Tests.Actions
             PlaySession.Seconds(0.3f);
             Assert.Equal(0, PlaySession.Var("water"));
             PlaySession.Seconds(1);
-            MeshAnimator view = mesh(bucket);
+            MeshAnimator view = ActionsSession.Mesh(bucket);
             PlaySession.Click("bucket");
             Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("water") == 1, 1));
             Assert.True(PlaySession.WaitUntil(() => !view.isActiveDeeply(), 0.5f));
@@ -61,7 +56,7 @@ namespace Tests.Actions
 
             // the well's timer takes the same bucket out of the pool, bound again
             Assert.True(PlaySession.WaitUntil(() => ActionsSession.Role("bucket").Count == 1, 3.5f));
-            Assert.Same(view, mesh(ActionsSession.Role("bucket")[0]));
+            Assert.Same(view, ActionsSession.Mesh(ActionsSession.Role("bucket")[0]));
             Assert.True(view.isActiveDeeply());
             Assert.Null(EntityUtils.getObjectFromBlackboard(well, Str.create("emptied")));
             Assert.Empty(BootedGame.TakeErrors());
