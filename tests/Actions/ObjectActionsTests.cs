@@ -53,6 +53,10 @@ namespace Tests.Actions
             Assert.Null(EntityUtils.getObjectFromBlackboard(bucket, SystemStrings.str_checkmark));
             Assert.Empty(ActionsSession.Role("bucket"));
             Assert.NotNull(EntityUtils.getObjectFromBlackboard(well, Str.create("emptied")));
+            // the pointer, still where the bucket was, hovers nothing: the selector and the info popup go
+            BootedGame.Frames(2);
+            Assert.Null(BootedGame.FindByName("MA: selectorsmall"));
+            Assert.False(taltedex.TaltedexBootManager.myLevelMainUIWindow.myTaltedexLevelInfoPopup.isActive());
 
             // the well's timer takes the same bucket out of the pool, bound again
             Assert.True(PlaySession.WaitUntil(() => ActionsSession.Role("bucket").Count == 1, 3.5f));

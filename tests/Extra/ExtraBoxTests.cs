@@ -93,5 +93,47 @@ namespace Tests.Extra
             }
             BootedGame.BackToMainMenu();
         }
+
+        // A guide's row is as tall as its text (setItemHeight); the lists shown after it have their own template's rows
+        // again: the guide list as on the first visit, each row opening its own guide, the concept art's row as before.
+        [Fact]
+        public void AfterAGuideTheListsHaveTheirOwnRowsAgain()
+        {
+            LevelSession.ResetProgress();
+            using (ExtraSession.CollectorsEdition())
+            {
+                BootedGame.BackToMainMenu();
+                BootedGame.Click("ExtraBoxButton");
+                BootedGame.Frames(60);
+                ExtraBoxWindow box = BootedGame.Find<ExtraBoxWindow>();
+                for (int level = 1; level <= Configuration.GetLevelsNumber(); level++)
+                {
+                    Game2.Persistence.SetValue(LevelSession.Mode + "_COMPLETED_LEVEL_" + level, true);
+                }
+                BootedGame.Click("ConceptArtButton");
+                BootedGame.Frames(10);
+                float artY = ExtraSession.Items(box)[0].transform.localPosition.y;
+                BootedGame.Click("GuideButton");
+                BootedGame.Frames(10);
+                List<float> rows = ExtraSession.Items(box).ConvertAll(row => row.transform.localPosition.y);
+
+                BootedGame.Click(BootedGame.Centre(ExtraSession.Items(box)[0].getChildByName("level_btn").gameObject));
+                BootedGame.Frames(10);
+                Assert.Equal("Guide: level 1", ExtraSession.Text(box, "subTitle"));
+                BootedGame.Click("guidesMenuButton");
+                BootedGame.Frames(10);
+                Assert.Equal(rows, ExtraSession.Items(box).ConvertAll(row => row.transform.localPosition.y));
+                BootedGame.Click(BootedGame.Centre(ExtraSession.Items(box)[2].getChildByName("level_btn").gameObject));
+                BootedGame.Frames(10);
+                Assert.Equal("Guide: level 3", ExtraSession.Text(box, "subTitle"));
+
+                BootedGame.Click("ConceptArtButton");
+                BootedGame.Frames(10);
+                Assert.Equal(artY, ExtraSession.Items(box)[0].transform.localPosition.y);
+                BootedGame.Click("BackButton");
+                BootedGame.Frames(30);
+            }
+            BootedGame.BackToMainMenu();
+        }
     }
 }

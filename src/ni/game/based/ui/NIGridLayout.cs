@@ -12,7 +12,7 @@ namespace ni.game.based.ui
     /// template window file and filled by the OnProvideViewDelegate given to setup(). Items are laid
     /// out row by row from the top-left corner of the container (its origin), `columns` per row.
     /// An item's size is its window size ("window.size.x/y" of the template); setItemHeight overrides
-    /// the height.
+    /// the height until another template is set.
     /// </summary>
     public class NIGridLayout : BaseObject, IGridLayout
     {
@@ -57,6 +57,7 @@ namespace ni.game.based.ui
         public void setGridItemTemplate(string templatePath)
         {
             myItemTemplatePath = templatePath;
+            myItemHeight = -1f;
         }
 
         /// <summary>Replaces the items by `count` new ones from the template, each filled by onProvideView.</summary>
