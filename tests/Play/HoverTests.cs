@@ -1,6 +1,5 @@
 using System.Linq;
 using ni.animation.mesh;
-using System.Linq;
 using ni.game.based.text;
 using taltedex;
 using taltedex.ui;
