@@ -37,8 +37,8 @@ internal static class Program
         // the Unity editor's working directory, the project, holds the shipped animations under Assets/ as well, as the
         // importer writes them (UTF-16): the animation editor's Save indexes them with the composite it saved
         // (Animation/meshAnimator.txt, which the next start reads before the game's own); so does the data folder
-        string animation = Path.Combine(PlayerHost.ResourcesPath, "Common", "Animation");
-        foreach (string file in Directory.GetFiles(animation, "*MA.txt", SearchOption.AllDirectories))
+        string animation = PlayerHost.ResourcesPath == null ? null : Path.Combine(PlayerHost.ResourcesPath, "Common", "Animation");
+        foreach (string file in animation == null ? new string[0] : Directory.GetFiles(animation, "*MA.txt", SearchOption.AllDirectories))
         {
             string copy = Path.Combine("Assets", "Resources", "Common", "Animation", Path.GetRelativePath(animation, file));
             Directory.CreateDirectory(Path.GetDirectoryName(copy));
