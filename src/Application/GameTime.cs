@@ -31,7 +31,7 @@ public static class GameTime
 
     private static float timeScale = 1f;
 
-    private static readonly DateTime SYSTEM_TIME_START_UTC = new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
+    private static readonly DateTime SYSTEM_TIME_START_UTC = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
     public static float RawDeltaTime()
     {
