@@ -145,7 +145,7 @@ namespace taltedex.ui
         {
             if (myBonusIcons[index] != null)
             {
-                if (myBonusButtons[index].isActive())
+                if (myBonusButtons[index] != null && myBonusButtons[index].isActive())
                 {
                     myBonusIcons[index].setSequence(1);
                     myBonusIcons[index].setFrame(myBonusButtons[index].getFrame());
@@ -181,6 +181,11 @@ namespace taltedex.ui
                 {
                     Game2.LateUpdateLoop.Enqueue(myBonusProgressJobs[i]);
                     myBonusProgressJobs[i] = null;
+                }
+                if (myBonusMultilineProgressJobs[i] != null)
+                {
+                    Game2.LateUpdateLoop.Enqueue(myBonusMultilineProgressJobs[i]);
+                    myBonusMultilineProgressJobs[i] = null;
                 }
                 myBoosterTimePairList = null;
             }
@@ -399,8 +404,8 @@ namespace taltedex.ui
                 if (myBonusButtonsRaycastEnterDelegates[boosterButtonIndex] != null)
                 {
                     myBonusButtons[boosterButtonIndex].removeOnRaycastEnterDelegate(myBonusButtonsRaycastEnterDelegates[boosterButtonIndex]);
-                    myBonusButtonsDark[boosterButtonIndex].removeOnRaycastEnterDelegate(myBonusButtonsRaycastEnterDelegates[boosterButtonIndex]);
-                    myBonusActives[boosterButtonIndex].removeOnRaycastEnterDelegate(myBonusButtonsRaycastEnterDelegates[boosterButtonIndex]);
+                    if (myBonusButtonsDark[boosterButtonIndex] != null) myBonusButtonsDark[boosterButtonIndex].removeOnRaycastEnterDelegate(myBonusButtonsRaycastEnterDelegates[boosterButtonIndex]);
+                    if (myBonusActives[boosterButtonIndex] != null) myBonusActives[boosterButtonIndex].removeOnRaycastEnterDelegate(myBonusButtonsRaycastEnterDelegates[boosterButtonIndex]);
                 }
                 if (myBonusButtons[boosterButtonIndex] != null)
                 {
