@@ -184,7 +184,7 @@ namespace ni.game.logic.features {
 		}
 
 		private void setIdleSequence(SteeringHeading orientationComponent, MeshAnimatorComponent meshAnimatorComponent, int idleSequenceIndex = 0) {
-			if(myIdleSequences.Length == 0) {
+			if(myIdleSequences.Length == 0 || (myIdleSequences.Length == 1 && string.IsNullOrEmpty(myIdleSequences[0]))) {
 				meshAnimatorComponent.MeshAnimator().setSequence(SystemStrings.str_idle, SequenceSwitchType.Normal);
 			} else {
 				if(isRandomIdle) {
