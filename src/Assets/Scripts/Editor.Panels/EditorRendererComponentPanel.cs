@@ -122,6 +122,9 @@ namespace Editor.Panels {
             blueSpin.setReadOnly (readOnly);
             rgbAlphaSpin.setReadOnly (readOnly);
             colorPickerButton.setEnabled (!readOnly);
+            blendingCheckbox.setEnabled (!readOnly);
+            srcModeList.setReadOnly (readOnly);
+            dstModeList.setReadOnly (readOnly);
             tilingCheckbox.setEnabled (!readOnly);
             tilingScaleXSpin.setReadOnly (readOnly);
             tilingScaleYSpin.setReadOnly (readOnly);
