@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using App.Trees;
 using Application;
 using Behaviours;
@@ -28,6 +29,7 @@ namespace ni.game.logic {
 		private Str[] myBaseRole;
 		private bool mySpotBlocker;
 		private bool myIgnoreSpots;
+		private static readonly ConditionalWeakTable<object, Callbacks.Callback> myClickListeners = new();
 		
 		public Str getRole() {
 			return myRole;
@@ -176,13 +178,18 @@ namespace ni.game.logic {
 			}
 			TransformComponent transformComponent = entity.get<TransformComponent>(TransformComponent.TransformComponentTypeId);
 			if (transformComponent != null) {
-				transformComponent.Target.addLBClickListener(() => {
+				if (myClickListeners.TryGetValue(transformComponent.Target, out Callbacks.Callback oldListener)) {
+					transformComponent.Target.removeLBClickListener(oldListener);
+				}
+				Callbacks.Callback clickListener = () => {
 					Game2.Events.fireEvent(new EntityClickEvent(entity));
 					nameComp = entity.get<NameComponent>(NameComponent.TypeId);
 					if (nameComp != null) {
 						nameComp.FireActionEvents("buttonClick");
 					}
-				});
+				};
+				myClickListeners.AddOrUpdate(transformComponent.Target, clickListener);
+				transformComponent.Target.addLBClickListener(clickListener);
 			}
 			FeatureCallbackRegistry callbackRegistry = entity.get<FeatureCallbackRegistry>(FeatureCallbackRegistry.TypeId);
 			if (callbackRegistry != null && callbackRegistry.listener != null) {
