@@ -210,18 +210,18 @@ namespace ni.game.logic {
 				return null;
 			}
 			NameComponent nameComponent = entity.get<NameComponent>(NameComponent.TypeId);
-			return getGameObjectDescriptor(animatorComponent.MeshAnimator.getName(), animatorComponent.MeshAnimator.getCurrentSequenceName(true), nameComponent.NameKey);
+			return getGameObjectDescriptor(animatorComponent.MeshAnimator.getName(), animatorComponent.MeshAnimator.getCurrentSequenceName(true), nameComponent?.NameKey);
 		}
 		
 		public GameObjectDescriptor getGameObjectDescriptorBySignature(Str targetSignature) {
 			return myBindings.get(targetSignature);
 		}
 		public GameObjectDescriptor getGameObjectDescriptor(Str name, Str sequence, Str ObjName) {
-			string sequenceKey = name.String + "#" + sequence;
-			string objNameKey = sequenceKey + "$" + ObjName;
-			GameObjectDescriptor descriptor = myBindings.get(Str.create(objNameKey));
+			Str sequenceKey = createBindingKey(name.String, sequence?.String, null);
+			Str objNameKey = createBindingKey(name.String, sequence?.String, ObjName?.String);
+			GameObjectDescriptor descriptor = myBindings.get(objNameKey);
 			if (descriptor == null) {
-				descriptor = myBindings.get(Str.create(sequenceKey));
+				descriptor = myBindings.get(sequenceKey);
 				if (descriptor == null) {
 					descriptor = myBindings.get(name);
 					if (descriptor == null) {
