@@ -44,11 +44,14 @@ namespace ni.ui
 			this.mySkipButton = base.getChildByName<NIButtonMesh>("SkipComicsButton");
 			this.mySkipButton.addListener(delegate(NIButtonBaseMesh btn)
 			{
-				this.currentComics.setTimerPause(true);
-				if (this.currentComics.getCurrentFrameIndex() >= this.currentComics.getFramesCount() - 1)
+				if (this.currentComics != null)
 				{
-					this.currentComics.complete();
-					return;
+					this.currentComics.setTimerPause(true);
+					if (this.currentComics.getCurrentFrameIndex() >= this.currentComics.getFramesCount() - 1)
+					{
+						this.currentComics.complete();
+						return;
+					}
 				}
 				ConfirmationWindowMesh confirmationWindow = Application.Game2.Windows.openWindowWithFog<ConfirmationWindowMesh>(Application.Configuration.GetConfirmationWindowPath(), base.getWindowType(), null);
 				confirmationWindow.setFirstText("%EXIT_COMICS?%");
