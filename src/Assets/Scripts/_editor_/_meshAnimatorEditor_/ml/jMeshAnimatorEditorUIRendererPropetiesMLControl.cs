@@ -119,6 +119,7 @@ namespace Editor.Panels
             {
                 boundAnimator.setSequence(sequenceList.getSelectedItemIndex(), ni.animation.mesh.SequenceSwitchType.Force);
                 UpdateOrientationRange(boundAnimator);
+                fpsSpinControl.setValue(boundAnimator.getCurrentSequenceFPS(), false);
                 Game2.Events.fireEvent<MeshAnimatorChangedEvent>(new MeshAnimatorChangedEvent());
             }
         }
