@@ -53,7 +53,7 @@ namespace taltedex
 				return;
 			}
 
-			if (idc.TypeName() == f.TaltedexStrings.str_herobase)
+			if (idc != null && idc.TypeName() == f.TaltedexStrings.str_herobase)
 			{
 				myWorkerBase = entity;
 			}
