@@ -109,7 +109,17 @@ namespace ni.ui.shortcuts
 					int group = calculateGroup( command );
 					u.KeyCode keyCode = getKeyCode( command );
 
-					IndexedList<Shortcut> shortcutsInGroup = myShortcutsTable[ group ].b( ( int )keyCode );
+					IndexedList<IndexedList<Shortcut>> groupedShortcuts = myShortcutsTable[ group ];
+					if( groupedShortcuts == null )
+					{
+						continue;
+					}
+
+					IndexedList<Shortcut> shortcutsInGroup = groupedShortcuts.b( ( int )keyCode );
+					if( shortcutsInGroup == null )
+					{
+						continue;
+					}
 
 					for( int j = shortcutsInGroup.A() - 1; j >= 0; j-- )
 					{
