@@ -1495,7 +1495,11 @@ namespace ni.core
                 indicator.addDestroyHandler(
                     delegate ()
                     {
-                        entity.getComponent<Behaviours.TweenManager>(Behaviours.TweenManager.TweenManagerTypeId).destroyTween(SystemStrings.str_indicator);
+                        Behaviours.TweenManager tweenManager = entity.getComponent<Behaviours.TweenManager>(Behaviours.TweenManager.TweenManagerTypeId);
+                        if (tweenManager != null)
+                        {
+                            tweenManager.destroyTween(SystemStrings.str_indicator);
+                        }
                     }, null
                 );
 
