@@ -491,8 +491,9 @@ namespace Gameplay {
             if(Game2.DevMode) {
                 return;
             }
-            for(int i = selectedEntities.Count - 1; i >= 0; i--) {
-                GameEntity selectedPart = selectedEntities[i];
+            GameEntity[] selection = selectedEntities.ToArray();
+            for(int i = selection.Length - 1; i >= 0; i--) {
+                GameEntity selectedPart = selection[i];
                 HandlePartKey(keyCode, selectedPart);
             }
         }
@@ -728,8 +729,8 @@ namespace Gameplay {
                 int framesCount = seq.myFramesCountForComposite;
                 System.Collections.Generic.List<SequencePart> ap = meshAnimator.getParts();
                 for(int i = 0; i < ap.Count; i++) {
-                    MeshAnimator ma = (MeshAnimator)ap[i].mySequencePart;
-                    if(ma.getSequence(sn) != null) {
+                    MeshAnimator ma = ap[i].mySequencePart as MeshAnimator;
+                    if(ma != null && ma.getSequence(sn) != null) {
                         Sequence s2 = ma.getSequence(sn);
                         if(s2.myFramesCountForComposite > 0) {
                             framesCount = framesCount > s2.myFramesCountForComposite ? framesCount : s2.myFramesCountForComposite;
