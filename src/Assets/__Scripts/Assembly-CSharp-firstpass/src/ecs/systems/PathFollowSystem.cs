@@ -92,14 +92,14 @@ namespace Gameplay
                 float nextY = curPosition.y + step.y;
                 positionComponent.PosX = nextX;
                 positionComponent.PosY = nextY;
-                layer.SetLayerNumber((int) wayPointVector.z);
+                if (layer != null) layer.SetLayerNumber((int) wayPointVector.z);
                 return;
             }
 
             Vector3 lastPoint = path[path.Count - 1];
             positionComponent.PosX = lastPoint.x;
             positionComponent.PosY = lastPoint.y;
-            layer.SetLayerNumber((int) lastPoint.z);
+            if (layer != null) layer.SetLayerNumber((int) lastPoint.z);
         }
     }
 }
