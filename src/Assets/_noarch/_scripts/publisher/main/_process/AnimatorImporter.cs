@@ -54,7 +54,7 @@ namespace ni.animation
                     int endIndexf = nextLine.IndexOf(")", StringComparison.Ordinal);
                     int fps = nextLine.Substring(indexf, endIndexf - indexf).ParseToInt();
                     sequence.add("fps", fps);
-                    return i + 1;
+                    return i;
                 } else if (nextLine.Contains("u=")) {
                     JsonSerializer frame = frames.addItem();
                     frame.add("px", getValueFromLua(nextLine, "dx=", 100.0f));
@@ -480,13 +480,13 @@ namespace ni.animation
                 Str targetCategory = animatorMapping.getItem(i).getStr("targetCategory");
                 Str hideIntoCategory = animatorMapping.getItem(i).getStr("hideIntoCategory");
 
-                var sequences = array.getArray("sequences");
+                var sequences = animatorMapping.getItem(i).getArray("sequences");
                 KeyValueMap<Str, Str> sequenceMapping = null;
                 if (sequences != null) {
                     sequenceMapping = new KeyValueMap<Str, Str>();
                     for (int q = 0; q < sequences.size(); q++) {
-                        sequenceMapping.a(animatorMapping.getItem(i).getStr("name"),
-                            animatorMapping.getItem(i).getStr("targetName"));
+                        sequenceMapping.a(sequences.getItem(q).getStr("name"),
+                            sequences.getItem(q).getStr("targetName"));
                     }
                 }
 
@@ -728,6 +728,7 @@ namespace ni.animation
             
             JsonSerializer.Array points = serializer.addArray("points", null);
             XmlNodeList pointsList = movingPart.ChildNodes;
+            bool nestedDone = false;
             for (int i = 0; i < pointsList.Count; i++) {
                 XmlNode point = pointsList.Item(i);
                 if (point == null) continue;
@@ -782,7 +783,8 @@ namespace ni.animation
                                 attr["alpha"].Value.ParseToFloat());
                         }
                     }
-                } else if (point.Name == "movingPart") {
+                } else if (point.Name == "movingPart" && !nestedDone) {
+                    nestedDone = true;
                     myNodesStack.A(serializer);
                     importSplineAnimatorFromXMLsAnimation(serializer, movingPart, tex);
                     myNodesStack.B();
