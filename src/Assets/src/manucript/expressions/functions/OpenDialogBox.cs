@@ -42,7 +42,7 @@ namespace ni.manuscript.expressions.functions
             clone.myTime = myTime;
             clone.myFloatTime = myFloatTime;
             clone.myRemainingTime = myFloatTime;
-            return this;
+            return clone;
         }
 
         public override void serialize(JsonSerializer serializer)
