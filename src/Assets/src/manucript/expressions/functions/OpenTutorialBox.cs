@@ -58,7 +58,7 @@ namespace ni.manuscript.expressions.functions
             clone.myX = myX;
             clone.myY = myY;
 
-            return this;
+            return clone;
         }
 
         public override void serialize(JsonSerializer serializer)
