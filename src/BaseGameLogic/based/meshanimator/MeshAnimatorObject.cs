@@ -106,9 +106,9 @@ namespace ni.game.based {
         }
 
         public void applyMesh() {
-            myResName = Str.create(getAnimationObjectNameDropDownList().A);
-            if (!Str.isNullOrEmpty(myResName)) {
-                setMesh(myResName);
+            Str resName = Str.create(getAnimationObjectNameDropDownList().A);
+            if (!Str.isNullOrEmpty(resName)) {
+                setMesh(resName);
                 applyConfig();
             }
         }
