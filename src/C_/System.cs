@@ -45,7 +45,13 @@ namespace ni.events {
 			Type type = anEvent.GetType();
 			
 			if (myChannels.ContainsKey(type)) {
-				((EventChannel<T>) myChannels[type]).fireEvent(anEvent);
+				object channel = myChannels[type];
+				EventChannel<T> typedChannel = channel as EventChannel<T>;
+				if (typedChannel != null) {
+					typedChannel.fireEvent(anEvent);
+				} else {
+					channel.GetType().GetMethod("fireEvent").Invoke(channel, new object[] { anEvent });
+				}
 			}
 		}
 
