@@ -43,19 +43,10 @@ namespace Callbacks
         {
             try
             {
-                triggerMonitor.Enter();
+                localing.Enter();
 
                 // still in the due list: the worker skips a node whose job no longer points to it
                 job.bucket = null;
-            }
-            finally
-            {
-                triggerMonitor.Exit();
-            }
-
-            try
-            {
-                localing.Enter();
 
                 TreeNode node = future.FindNode(job);
                 if (node != null)
@@ -102,11 +93,20 @@ namespace Callbacks
             try
             {
                 long now = currentTime();
-                Job due = nextTask(now);
-                while (due != null)
+                try
                 {
-                    append(due);
-                    due = nextTask(now);
+                    localing.Enter();
+
+                    Job due = nextTask(now);
+                    while (due != null)
+                    {
+                        append(due);
+                        due = nextTask(now);
+                    }
+                }
+                finally
+                {
+                    localing.Exit();
                 }
 
                 Job task = takeFirst();
