@@ -79,7 +79,7 @@ namespace ni.game.spots
         private static readonly ActionEvent myAllSpotsUnblocked = new ActionEvent("AllSpotsUnblocked");
         public static readonly ActionEvent mySpotUnblocked = new ActionEvent("SpotUnblocked");
         readonly List<GameEntity> myBlockers = new List<GameEntity>();
-        readonly Spot mySpot;
+        Spot mySpot;
         readonly bool myPathTerminator;
 
         public SpotNode(int type, float x, float y, int layer, EntityHandle entity, bool isPathTerminator = false)
@@ -176,6 +176,8 @@ namespace ni.game.spots
         {
             myEntity = SpotManager._sys_createEntityForSpot(myType, myPosition.x, myPosition.y, myLayer, myRadius);
             SpotComponent component = myEntity.get<SpotComponent>(SpotComponent.SpotComponentTypeId);
+            mySpot = component.Spot;
+            mySpot.mySpotData = this;
             component.Spot.rendererHolder.Enabled = isVisible;
             component.Spot.TransformDataComponent.IsEnabled = isVisible;
             component.Spot.TransformDataComponent.ApplyTransform();
