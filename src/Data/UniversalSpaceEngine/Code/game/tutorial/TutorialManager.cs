@@ -171,7 +171,7 @@ namespace ni.game.tutorial
                 }
                 myObjects.Remove(transformDataComponent.Target());
                 myTutorialWindow.removeFromDispatcherPump(transformDataComponent.Target());
-                entity.get<Behaviours.TweenManager>(Behaviours.TweenManager.TweenManagerTypeId).destroyTween(str_tutorial_brightness_effect);
+                entity.get<Behaviours.TweenManager>(Behaviours.TweenManager.TweenManagerTypeId)?.destroyTween(str_tutorial_brightness_effect);
             }
             myEntities.Remove(entity);
         }
@@ -194,7 +194,7 @@ namespace ni.game.tutorial
                         setDarkenHSBA(o);
                     }
                     myTutorialWindow.removeFromDispatcherPump(transformDataComponent.Target());
-                    o.get<Behaviours.TweenManager>(Behaviours.TweenManager.TweenManagerTypeId).destroyTween(str_tutorial_brightness_effect);
+                    o.get<Behaviours.TweenManager>(Behaviours.TweenManager.TweenManagerTypeId)?.destroyTween(str_tutorial_brightness_effect);
                 }
 
             }
