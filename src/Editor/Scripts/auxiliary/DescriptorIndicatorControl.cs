@@ -24,6 +24,7 @@ namespace Editor.Panels
       windowPanel = Game2.Windows.createAsControl<UIWindowBaseObject>("DescriptorIndicatorPanel");
       windowPanel.loadFromFile(DESCRIPTOR_INDICATOR_PANEL);
       addChild(windowPanel);
+      base.onCreated();
       this.descriptorIndicatorName = getChildByName<MeshAnimatorObject>("DescriptorIndicatorName");
       this.descriptorIndicatorSequence = getChildByName<MeshAnimatorObject>("DescriptorIndicatorSequence");
       this.descriptorIndicatorObjName = getChildByName<MeshAnimatorObject>("DescriptorIndicatorObjName");
