@@ -76,7 +76,7 @@ namespace Game
       TransformComponent transformComponent = entity.a<TransformComponent>(TransformComponent.TransformComponentTypeId);
       if (entity.a<SpotComponent>(SpotComponent.SpotComponentTypeId) == null)
       {
-        List<SequencePart> sequenceParts = entity.a<MeshAnimatorComponent>(MeshAnimatorComponent.TypeId).MeshAnimator.getParts();
+        List<SequencePart> sequenceParts = entity.a<MeshAnimatorComponent>(MeshAnimatorComponent.TypeId)?.MeshAnimator.getParts() ?? new List<SequencePart>();
         for (int index = 0; index < sequenceParts.Count; ++index)
         {
           if (sequenceParts[index].mySequencePart.PartType == PartTypeEnum.hotzone)
