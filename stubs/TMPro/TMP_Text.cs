@@ -234,6 +234,7 @@ namespace TMPro
 
             TMP_TextInfo info = new TMP_TextInfo();
             info.characterCount = glyphs.Count;
+            info.lineCount = lines.Count;
             info.lineInfo = new TMP_LineInfo[lines.Count];
 
             int horizontal = (int)key.alignment & 0xFF;

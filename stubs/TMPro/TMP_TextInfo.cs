@@ -26,6 +26,9 @@ namespace TMPro
         // Characters after rich-text tags are removed, spaces and line breaks included.
         public int characterCount;
 
+        // Laid-out lines: the first lineCount entries of lineInfo.
+        public int lineCount;
+
         // One entry per laid-out line.
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
     }

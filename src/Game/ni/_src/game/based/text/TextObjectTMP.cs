@@ -143,7 +143,7 @@ namespace ni.game.based.text
 			}
 			var aabb = getTextMesh().bounds;
 			var ti = getTextMesh().GetTextInfo(myText);
-			if(ti.lineInfo.Length == 0)
+			if(ti.lineCount == 0)
 			{
 				return _getBounds();
 			}
@@ -152,8 +152,9 @@ namespace ni.game.based.text
 			float minY = float.MaxValue;
 			float maxX = float.MinValue;
 			float maxY = float.MinValue;
-			foreach(var li in ti.lineInfo)
+			for(int i = 0; i < ti.lineCount; i++)
 			{
+				var li = ti.lineInfo[i];
 				float lineMinX = li.lineExtents.min.x;
 				float lineMaxX = li.lineExtents.max.x;
 				float lineMinY = li.lineExtents.min.y;
