@@ -416,6 +416,11 @@ public class JsonSerializer : ISerializer
     public static TSerializable unSerialize<TSerializable>(string filePath, TSerializable obj) where TSerializable : ISerializable
     {
         var jsonSerializer = create(filePath);
+        if (jsonSerializer == null)
+        {
+            return default(TSerializable);
+        }
+
         obj.unSerialize(jsonSerializer);
         if (jsonSerializer.myObject == null)
         {
@@ -452,6 +457,11 @@ public class JsonSerializer : ISerializer
     public static TSerializable unSerializeAsText<TSerializable>(string filePath, TSerializable obj) where TSerializable : ISerializable
     {
         var jsonSerializer = createFromTextFile(Str.create(filePath));
+        if (jsonSerializer == null)
+        {
+            return default(TSerializable);
+        }
+
         obj.unSerialize(jsonSerializer);
         if (jsonSerializer.myObject == null)
         {
