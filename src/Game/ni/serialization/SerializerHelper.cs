@@ -196,7 +196,7 @@ public static class SerializerHelper
         {
             process(expression, '+', CalcVarExpressionCreator.createAddOperation, expressions, variables);
         }
-        else if (expression.Contains("-"))
+        else if (expression.Contains("-") && !expression.Contains("="))
         {
             process(expression, '-', CalcVarExpressionCreator.createMinusOperation, expressions, variables);
         }
