@@ -306,6 +306,9 @@ public class SplineAnimator : BaseObject, ISpotUpdater {
         }
 
         public void update(float splineTime, Vector4 currentHSBA) {
+            if (myKeyPoints.Length < 2) {
+                return;
+            }
             int i = myKeyPoints.Length - 1;
             for (int j = 1; j < myKeyPoints.Length; j++) {
                 if (myKeyPoints[j].time > splineTime) {
