@@ -138,7 +138,7 @@ namespace Gameplay
 
         private void relayout()
         {
-            float y = -myScroll;
+            float y = myScroll;
             for (int i = 0; i < myRows.Count; i++)
             {
                 BaseObject row = myRows[i];
