@@ -216,6 +216,8 @@ namespace ni.game.logic.workqueue
             int countToRemove = getWorkersToRemove(role);
             if (countToRemove > 0)
             {
+                getWorkersOutOfBaseSet(role).Remove(worker);
+                getFreeWorkersOutOfBaseSet(role).Remove(worker);
                 removeWorker(worker);
                 setWorkersToRemove(role, countToRemove - 1);
                 return;
@@ -338,6 +340,7 @@ namespace ni.game.logic.workqueue
                 foreach (GameEntity worker in workersAtBase)
                 {
                     workersAtBase.Remove(worker);
+                    getFreeWorkersAtBaseSet(role).Remove(worker);
                     removeWorker(worker);
                     break;
                 }
