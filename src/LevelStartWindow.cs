@@ -69,8 +69,11 @@ namespace taltedex.ui
                     {
                         myDescriptionText.setText(title_text);
                     }
-                    myDescriptionText.transform.localPosition = TransformUtils.ys(myDescriptionTextPosition,
-                        myDescriptionTitle.transform.localPosition.y - myDescriptionTitle.getTextHeight() - myHeigthBetweenLines);
+                    if (myDescriptionTitle != null)
+                    {
+                        myDescriptionText.transform.localPosition = TransformUtils.ys(myDescriptionTextPosition,
+                            myDescriptionTitle.transform.localPosition.y - myDescriptionTitle.getTextHeight() - myHeigthBetweenLines);
+                    }
                 }
 
                 {
