@@ -189,8 +189,8 @@ namespace ni.game.logic {
             string str2Upper = str2.ToUpper();
 
             return str1Upper == str2Upper ||
-                        "%" + str1Upper + "%" == str2 ||
-                        str1 == "%" + str2Upper + "%";
+                        "%" + str1Upper + "%" == str2Upper ||
+                        str1Upper == "%" + str2Upper + "%";
         }
 
         public static bool isAvailableAtCurrentLevel(int availableFromLevel) // not work with extra levels
