@@ -184,7 +184,8 @@ namespace taltedex.ui
 
             entity.get<TransformComponent>(TransformComponent.TransformComponentTypeId).SetPosition(this.transform.position);
 
-            GameObjectDescriptor gameObjectDescriptor = entity.get<FeatureCallbackRegistry>(FeatureCallbackRegistry.TypeId).descriptor;
+            GameObjectDescriptor gameObjectDescriptor = new GameObjectDescriptor();
+            entity.get<FeatureCallbackRegistry>(FeatureCallbackRegistry.TypeId).descriptor = gameObjectDescriptor;
             gameObjectDescriptor.addFeature(feature);
 
             entity.get<TransformComponent>(TransformComponent.TransformComponentTypeId).SetPosition(this.transform.position);
