@@ -123,6 +123,10 @@ namespace ni.game.logic.features
 
         public void addCheckpoint(float percentage, Callback voidDelegate)
         {
+            if (myCheckPointActions == null)
+            {
+                myCheckPointActions = new SortedDictionary<float, Callback>();
+            }
             myCheckPointActions.Add(percentage, voidDelegate);
         }
 
