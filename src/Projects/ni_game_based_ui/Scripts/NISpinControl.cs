@@ -38,6 +38,7 @@ namespace ni.game.based.ui
         private bool myIsCycle;
         private OnValueChangeDelegate myValueChangeDelegate;
         private OnValueUpdateDelegate myValueUpdateDelegate;
+        private bool myIsReadOnly;
 
         public bool IsWheelEnabled = true;
 
@@ -74,9 +75,9 @@ namespace ni.game.based.ui
             myRightBack.registerHoverCollider(myRightBack.getCollider());
             myRightBack.registerForUpdates();
 
-            myLeftBack.myLBClickDelegate = delegate { setInputMode(true); };
-            myCenterBack.myLBClickDelegate = delegate { setInputMode(true); };
-            myRightBack.myLBClickDelegate = delegate { setInputMode(true); };
+            myLeftBack.myLBClickDelegate = delegate { if (!myIsReadOnly) setInputMode(true); };
+            myCenterBack.myLBClickDelegate = delegate { if (!myIsReadOnly) setInputMode(true); };
+            myRightBack.myLBClickDelegate = delegate { if (!myIsReadOnly) setInputMode(true); };
 
             myValueText = createObject<TextObjectTMP>();
             myValueText.name = "text";
@@ -173,6 +174,7 @@ namespace ni.game.based.ui
 
         public void setReadOnly(bool value = true)
         {
+            myIsReadOnly = value;
             if (value)
             {
                 if (myClickEventListener != null)
