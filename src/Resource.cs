@@ -144,6 +144,8 @@ namespace Resources
 		{
 			get {
 				LoadAllProps();
+				if (!IsFlagSet(PropertyType.Link))
+					LoadLinkProps();
 
 				return new LinkCollection(this);
 			}
@@ -722,13 +724,14 @@ namespace Resources
 				throw new DeletedResourceException();
 
 			if (Toolbox.Instance().IsDirectedLink(propId)) {
-				RemoveLinkEntry(this, -propId, targetResource);
+				RemoveLinkEntry(this, propId, targetResource);
 				if (!IsRemote)
 					RemoveLinkEntry(targetResource, -propId, this);
+			} else {
+				RemoveLinkEntry(this, propId, targetResource);
+				if (!IsRemote)
+					RemoveLinkEntry(targetResource, propId, this);
 			}
-			RemoveLinkEntry(this, propId, targetResource);
-			if (!IsRemote)
-				RemoveLinkEntry(targetResource, propId, this);
 
 			_displayName = null;
 			targetResource.DisplayName = null;
