@@ -1828,10 +1828,10 @@ namespace Gameplay
 
 		private void CreateCompositeAnimation (List <GameEntity> l, string q)
 		{
-			GameEntity sampleSpriteEntity = l[0];
-
 			ni.utils.EntityUtils.TransformPositionComparer comparer = new ni.utils.EntityUtils.TransformPositionComparer();
 			l.Sort(comparer);
+
+			GameEntity sampleSpriteEntity = l[0];
 
 			int firstUnselectableIndex = 0;
 			string sample_animator_name = sampleSpriteEntity.a<NameComponent>(NameComponent.TypeId).DisplayName() + "0";
@@ -1977,7 +1977,7 @@ namespace Gameplay
 				frame.myCommands.b(new VisibleCommand(false));
 			}
 
-			if (entity_info.MeshAnimator().getCurrentSequence().myFPS != 30f)
+			if (entity_info != null && entity_info.MeshAnimator().getCurrentSequence().myFPS != 30f)
 			{
 				frame.myCommands.b(new SetFPSCommand((int)entity_info.MeshAnimator().getCurrentSequence().myFPS));
 			}
