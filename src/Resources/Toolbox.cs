@@ -590,11 +590,24 @@ namespace Resources
             {
                 if (GetPropertyType(propId) == PropertyType.Link)
                 {
-                    foreach (IPropertyRow row in LoadLinksFrom(resource.Id))
+                    if (propId > 0)
                     {
-                        if (row.GetInt("PropType") == Math.Abs(propId))
+                        foreach (IPropertyRow row in LoadLinksFrom(resource.Id))
                         {
-                            row.Delete();
+                            if (row.GetInt("PropType") == Math.Abs(propId))
+                            {
+                                row.Delete();
+                            }
+                        }
+                    }
+                    if (propId < 0 || !IsDirectedLink(propId))
+                    {
+                        foreach (IPropertyRow row in LoadLinksTo(resource.Id))
+                        {
+                            if (row.GetInt("PropType") == Math.Abs(propId))
+                            {
+                                row.Delete();
+                            }
                         }
                     }
                 }
