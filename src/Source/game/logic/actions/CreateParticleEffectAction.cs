@@ -32,7 +32,7 @@ namespace ni.game.logic.actions
         {
             base.process(feature, entity, complete);
 
-            if (checkAllConditions(entity) == false) return;
+            if (checkAllConditions(entity) == false) { complete(); return; }
 
 			Vector3 dot = Gameplay.DotManager.GetDotPosition(entity, myDotName);
 
