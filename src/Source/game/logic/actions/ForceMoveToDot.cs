@@ -14,6 +14,7 @@ namespace ni.game.logic.actions
         float myTravelTime;
 
         int myDeltaLayer;
+        int myDotDeltaLayer;
 
         bool mySelfTarget;
         bool myChangeOrientation;
@@ -81,6 +82,7 @@ namespace ni.game.logic.actions
                 var entityPos = entity.GetComponent<Behaviours.TransformComponent>(Behaviours.TransformComponent.TransformComponentTypeId).GetPosition2D();
                 var destinationPosition = getDestinationPosition(entity);
                 forceMoveToPosition(feature, entity, complete, entityPos, destinationPosition);
+                return;
             }
 
 
@@ -90,6 +92,7 @@ namespace ni.game.logic.actions
         Vector2 getDestinationPosition(EditorEvents.GameEntity entity)
         {
             EditorEvents.GameEntity destinationEntity = null;
+            myDotDeltaLayer = 0;
 
             if (mySelfTarget)
             {
@@ -124,7 +127,7 @@ namespace ni.game.logic.actions
                 Dot dot = Gameplay.DotManager.GetDotByData(destinationEntity, myTargetDot);
                 if (dot != null)
                 {
-                    myDeltaLayer += (int)dot.myPosition.z;
+                    myDotDeltaLayer = (int)dot.myPosition.z;
                 }
 
                 target = Gameplay.DotManager.GetDotPosition(destinationEntity, myTargetDot);
@@ -142,7 +145,7 @@ namespace ni.game.logic.actions
             }
 
             Gameplay.LayerComponent m = entity.GetComponent<Gameplay.LayerComponent>(Gameplay.LayerComponent.LayerTypeId);
-            m.SetLayerNumber((int)(m.GetLayerNumber() + myDeltaLayer));
+            m.SetLayerNumber((int)(m.GetLayerNumber() + myDeltaLayer + myDotDeltaLayer));
 
             Application.ITween tween;
             if (myIsLinearMovement)
@@ -173,6 +176,10 @@ namespace ni.game.logic.actions
                 Application.TweenManager.Add(tween);
                 Behaviours.TweenManager tc = entity.GetComponent<Behaviours.TweenManager>(Behaviours.TweenManager.TweenManagerTypeId);
                 tc.AddTween(str_forceMoveTween, tween);
+            }
+            else
+            {
+                complete();
             }
 		}
     }
