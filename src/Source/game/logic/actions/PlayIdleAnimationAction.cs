@@ -87,6 +87,10 @@ namespace ni.game.logic.actions
                     complete();
                 }
             }
+            else
+            {
+                complete();
+            }
         }
     }
 }

@@ -58,8 +58,8 @@ namespace ni.game.logic.actions
                     newEntity.GetComponent<Gameplay.NameComponent>(Gameplay.NameComponent.TypeId).SetNameKey(myObjName);
                     Application.Game2.Descriptors.bindEntity(newEntity);
                 }
-                complete();
             }
+            complete();
         }
     }
 }
