@@ -34,6 +34,7 @@ namespace ni.game.logic.actions
                 entity.GetComponent<Gameplay.NameComponent>(Gameplay.NameComponent.TypeId).Release();
                 MeshAnimatorPool.pushMeshAnimator(meshAnimatorComponent.MeshAnimator().getName(), meshAnimatorComponent.MeshAnimator());
             }
+            complete();
         }
     }
 }
