@@ -186,7 +186,7 @@ namespace taltedex.ui {
             public void varListenerHolder(CalcVarBase calcVar, float oldValue, float newValue) {
                 if (myTextObject != null) {
                     var amount = Mathf.Clamp(TypeConvert.asInt(newValue), 0, 999);
-                    myTextObject.setTextAsIs(StringUtils.formatInt(amount));
+                    myTextObject.setTextAsIs(StringUtils.formatInt(amount) + (varName == Str.create("workers") ? myPanel.globalWorkers : string.Empty));
                 }
 
                 if (myIcon != null) {
