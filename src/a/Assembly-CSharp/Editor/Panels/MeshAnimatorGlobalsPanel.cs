@@ -74,7 +74,7 @@ namespace Editor.Panels
                 sequenceDropDown.setOnSelectItemDelegate(delegate
                 {
                     meshAnimator.setSequence(sequenceDropDown.getSelectedItemIndex());
-                    int fPSFromRegistry2 = AnimatorRegistry.getFPSFromRegistry(meshAnimator.getName().String, meshAnimator.getCurrentSequenceName(shortString: true).String);
+                    int fPSFromRegistry2 = AnimatorRegistry.getFPSFromRegistry(meshAnimator.getName().String, meshAnimator.getCurrentSequenceName(shortString: false).String);
                     if (fPSFromRegistry2 == -1)
                     {
                         fPSFromRegistry2 = (int)localMeshAnimator.getSequence(meshAnimator.getCurrentSequenceName(shortString: true)).myFPS;
