@@ -906,7 +906,7 @@ namespace ni.game.based
             {
                 myOnUpdateDelegate();
             }
-            if (myLBObjectPressed || myRBMousePressed) // do not call between 2 processMouseInput
+            if (myLBObjectPressed || myRBObjectPressed) // do not call between 2 processMouseInput
             {
                 _sys_mouse = WindowManager.getMousePoint();
                 _sys_diff = _sys_mouse - myDragMousesPosition;
@@ -2638,7 +2638,7 @@ namespace ni.game.based
                 return true;
             }
 
-            return false;
+            return minX1 <= maxX2 && maxX1 >= minX2 && minY1 <= maxY2 && maxY1 >= minY2;
         }
 
         public void initializeRendererHolder()
