@@ -190,9 +190,11 @@ namespace ni.ui {
 			for (int i = myLayers.Count - 1; i >= 0; i--) {
 				WindowsLayer windowsLayer = myLayers[i];
 				BaseObject windowOnTop = windowsLayer.getWindowOnTop();
-				if (windowOnTop != null && windowOnTop != myOnTopWindow) {
-					myOnTopWindow = windowOnTop;
-					myOnTopWindow.onWindowOnTopEvent();
+				if (windowOnTop != null) {
+					if (windowOnTop != myOnTopWindow) {
+						myOnTopWindow = windowOnTop;
+						myOnTopWindow.onWindowOnTopEvent();
+					}
 					return;
 				}
 			}
@@ -648,6 +650,14 @@ namespace ni.ui {
 				if (mouseButton0 || mouseButton1) {
 					myMouseLockedByUI = true;
 				}
+
+				myLBClicked = false;
+				myRBClicked = false;
+				myHoveredColliders.Clear();
+				myHoveredStack.clear();
+				myTopRaycastHit = new RaycastHit();
+				myTopBaseObject = null;
+				releaseKeys();
 				
 				return;
 			}
@@ -734,6 +744,17 @@ namespace ni.ui {
 			}
 
 			counter++;
+		}
+
+		private void releaseKeys() {
+			for (int i = 0; i < myAllKeyCodes.size(); i++) {
+				KeyCode keyCode = myAllKeyCodes.get(i);
+				int id = (int) keyCode;
+				if (myPressedKeys.get(id) && !Input.GetKey(keyCode)) {
+					myPressedKeys.set(id, false);
+					staticEventRouter.fireEvent(new KeyUpEvent(keyCode));
+				}
+			}
 		}
 
 		public void blockKeyPressed(bool block) {
