@@ -102,7 +102,7 @@ namespace ni.utils.math {
 
             if (shape < 1)
             {
-                return scale * this.gamma(1f + shape, 1) * Mathf.Pow(this.uniform(), -shape);
+                return scale * this.gamma(1f + shape, 1) * Mathf.Pow(this.uniform(), 1f / shape);
             }
 
             // shape >= 1
@@ -154,8 +154,8 @@ namespace ni.utils.math {
             var y = this.uniform(0f, 1f);
             var r = Mathf.Sqrt(-2 * Mathf.Log(x));
             var fi = (float)(2.0 * Math.PI) * y;
-            var out1 = r * Mathf.Cos(fi) % 1;
-            this.myNormalCache = r * Mathf.Sin(fi) % 1;
+            var out1 = r * Mathf.Cos(fi);
+            this.myNormalCache = r * Mathf.Sin(fi);
             this.myHasNormalCache = true;
 
             return (out1) * standard_deviation + mean;
