@@ -22,6 +22,17 @@ namespace ni.utils.math
         public Polygon2(List<Vector2> points)
         {
             myPoints = points;
+            if (points.Count > 0)
+            {
+                myBoundingBox_xMax = points[0].x;
+                myBoundingBox_xMin = points[0].x;
+                myBoundingBox_yMax = points[0].y;
+                myBoundingBox_yMin = points[0].y;
+            }
+            foreach (var point in points)
+            {
+                updateBoundingBox(point);
+            }
         }
 
         private void updateBoundingBox(Vector2 point)
@@ -142,7 +153,7 @@ namespace ni.utils.math
             {
 
                 Int32 size = myPoints.Count;
-                var deltaX = (myBoundingBox_xMax - myBoundingBox_xMin) / Mathf.Epsilon;
+                var deltaX = (myBoundingBox_xMax - myBoundingBox_xMin);
                 Vector2 maxPoint = new Vector2(myBoundingBox_xMin - deltaX, myBoundingBox_yMin);
                 Int32 wnum = 0;
                 Vector2 vecOld = myPoints[myPoints.Count - 1];
