@@ -175,7 +175,10 @@ namespace ni.utils.math
         public Vec3 normalize()
         {
             var sqr = length();
-            set(myX / sqr, myY / sqr, myZ / sqr);
+            if (sqr != 0)
+            {
+                set(myX / sqr, myY / sqr, myZ / sqr);
+            }
             myNormalised = true;
             return this;
         }
@@ -357,7 +360,7 @@ namespace ni.utils.math
 
         public static double angleRad(Vec3 a, Vec3 b)
         {
-            return Math.Acos(dot(a, b));
+            return Math.Acos(Math.Max(-1.0, Math.Min(1.0, dot(a, b) / (a.length() * b.length()))));
         }
 
         public static double angleDeg(Vec3 a, Vec3 b)
@@ -565,7 +568,7 @@ namespace ni.utils.math
 
         public static double angeRad(Vec2 a, Vec2 b)
         {
-            return Math.Acos(dot(a, b));
+            return Math.Acos(Math.Max(-1.0, Math.Min(1.0, dot(a, b) / (a.length() * b.length()))));
         }
 
         public static double angleDeg(Vec2 a, Vec2 b)
