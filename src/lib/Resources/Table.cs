@@ -163,6 +163,7 @@ namespace Resources
                 writer.Write(rowCount);
                 writer.Write(tree.Count);
                 tree.Walk(this);
+                bufferedStream.Flush();
             }
             catch (Exception ex)
             {
@@ -260,6 +261,8 @@ namespace Resources
             if (index < 0)
             {
                 index = ~index;
+            }
+            {
                 for (int count = GetCount(); index < count; index++)
                 {
                     Value entry = GetValueAt(index);
