@@ -133,7 +133,7 @@ namespace Editor.Panels
 					for (int s=0; s< rAlhaArray.Length; ++s)
 					{
 						float rCurrentLayerAlpha = rAlhaArray[s];
-						if (rColors32[s].a > rCurrentLayerAlpha)
+						if (rColors32[s].a > (byte) (rCurrentLayerAlpha*255))
 							rColors32[s].a= (byte) (rCurrentLayerAlpha*255);
 					}
 				}
@@ -225,7 +225,8 @@ namespace Editor.Panels
 
 		private void onShowFinalFOWChanged(NIButtonBase pBase)
 		{
-			GetHeight();
+			if (myEditorPlayerMeshAnimator!=null && myEditorPlayerMeshAnimator.getMode()==MeshAnimator.Mode.FOW)
+				GetHeight();
 		}
 
 		private void onSeeAllFOWChanged(NIButtonBase pBase)
@@ -469,7 +470,8 @@ namespace Editor.Panels
 			myEditorPlayerMeshAnimator.removeFOWLayer(pLayerIndex);
 			
 			myLayerSelectedIndex = 0;
-			GetHeight();
+			if (myColorsList.Count > 0)
+				GetHeight();
 		}
 		
 		public void SelectLayer(int pLayerIndex)
