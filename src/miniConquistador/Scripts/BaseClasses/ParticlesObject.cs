@@ -45,6 +45,9 @@ public class ParticlesObject:BaseObject
         var tex = myTextureRes.Asset();
         rendererHolder.setTexture(tex);
         
+        rendererHolder.SrcMode = srcMode;
+        rendererHolder.DstMode = dstMode;
+        
         rendererHolder.updateShader();
     }
     
