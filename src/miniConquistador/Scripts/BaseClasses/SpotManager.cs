@@ -55,6 +55,11 @@ namespace ni.game.based
 
                 for (int i = 0; i < spots.size(); ++i)
                 {
+                    if (spots.get(i).myEntity == null)
+                    {
+                        continue;
+                    }
+
                     if (Game2.IsPaused())
                     {
                         var node = spots.get(i);
