@@ -78,11 +78,11 @@ namespace Game {
             }
 
             if (splitHorizontally) {
-                int splitY = random.randomNormal(minRoomSize, (int)(area.width - minRoomSize));
+                int splitY = random.randomNormal(minRoomSize, (int)(area.height - minRoomSize));
                 left = new Partition(random, new Rect(area.x, area.y, area.width, splitY));
                 right = new Partition(random, new Rect(area.x, area.y + splitY, area.width, area.height - splitY));
             } else {
-                int splitX = random.randomNormal(minRoomSize, (int)(area.height - minRoomSize));
+                int splitX = random.randomNormal(minRoomSize, (int)(area.width - minRoomSize));
                 left = new Partition(random, new Rect(area.x, area.y, splitX, area.height));
                 right = new Partition(random, new Rect(area.x + splitX, area.y, area.width - splitX, area.height));
             }
@@ -133,7 +133,7 @@ namespace Game {
                     if (dy < 0) {
                         corridors.Add(new Rect(end.x, start.y, 1, Mathf.Abs(dy)));
                     } else {
-                        corridors.Add(new Rect(end.x, start.y, 1, -Mathf.Abs(dy)));
+                        corridors.Add(new Rect(end.x, end.y, 1, Mathf.Abs(dy)));
                     }
                 } else {
                     if (dy < 0) {
