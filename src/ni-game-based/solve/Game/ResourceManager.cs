@@ -17,9 +17,10 @@ namespace Game {
         }
 
         private void Register<T>(ResourceCache cache, Str name, App.Events.ResourceHandle<T> handle) where T : Object {
-            lookupKey.SetType(typeof(T));
-            lookupKey.SetName(name);
-            cache.cache[lookupKey] = handle;
+            App.Events.LookupKey key = new App.Events.LookupKey();
+            key.SetType(typeof(T));
+            key.SetName(name);
+            cache.cache[key] = handle;
             if (handle.Asset() is Texture2D && handle.Asset().name.Contains("levelback")) {
                 cache.loadedAssets.Add(handle.Asset());
             }
@@ -37,11 +38,14 @@ namespace Game {
         /// </summary>
         /// <param name="name"></param>
         public void UnloadSprite(Str name) {
+            App.Events.ResourceHandle<Sprite> handle = Lookup<Sprite>(Application.Game2.Platform.GetLocaleCache(), name) ?? Lookup<Sprite>(commonCache, name);
             lookupKey.SetType(typeof(Sprite));
             lookupKey.SetName(name);
             Application.Game2.Platform.GetLocaleCache().cache.Remove(lookupKey);
             commonCache.cache.Remove(lookupKey);
-            UnityEngine.Resources.UnloadAsset(Load<Sprite>(name).Asset());
+            if (handle != null) {
+                UnityEngine.Resources.UnloadAsset(handle.Asset());
+            }
         }
 
         private App.Events.ResourceHandle<T> Lookup<T>(ResourceCache cache, Str name) where T : Object {
