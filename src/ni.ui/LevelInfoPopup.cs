@@ -478,6 +478,12 @@ namespace ni.ui {
 			List<CalcVarBase> itemProductionList = new List<CalcVarBase>();
 			float itemProductionTimeInSeconds = productionFeature.getItemTimerTweenTimeInSeconds(myLastEntity);
 			getVariablesForProducedItem(Game2.Descriptors.getDescriptor(productionFeature.getItemProductionItemName()), itemProductionList);
+			if (NIMathUtils.notZero(autoProductionTimeInSeconds) && autoProductionList.Count == 0) {
+				autoProductionTimeInSeconds = 0;
+			}
+			if (itemProductionList.Count == 0) {
+				itemProductionTimeInSeconds = 0;
+			}
 
 			if (NIMathUtils.notZero(itemProductionTimeInSeconds) || NIMathUtils.notZero(autoProductionTimeInSeconds)) {
 				NITextContainer label = getLabel(lineIndex);
@@ -514,6 +520,12 @@ namespace ni.ui {
 			List<CalcVarBase> itemProductionList = new List<CalcVarBase>();
 			float itemProductionTimeInSeconds = myLastEntity.getTimerTweenTimeInSeconds(SystemStrings.str_itemProduction);
 			tryAddItemProductionValue(gameObjectDescriptor, itemProductionList);
+			if (autoProductionList.Count == 0) {
+				autoProductionTimeInSeconds = 0;
+			}
+			if (itemProductionList.Count == 0) {
+				itemProductionTimeInSeconds = 0;
+			}
 
 			if (NIMathUtils.notZero(itemProductionTimeInSeconds) || NIMathUtils.notZero(autoProductionTimeInSeconds)) {
 				NITextContainer label = getLabel(lineIndex);
@@ -565,6 +577,12 @@ namespace ni.ui {
 			}
 
 			getVariablesForProducedItem(Game2.Descriptors.getDescriptor(productionFeature.getItemProductionItemName()), itemProductionList);
+			if (NIMathUtils.notZero(autoProductionTimeInSeconds) && autoProductionList.Count == 0) {
+				autoProductionTimeInSeconds = 0;
+			}
+			if (itemProductionList.Count == 0) {
+				itemProductionTimeInSeconds = 0;
+			}
 
 			if (NIMathUtils.notZero(itemProductionTimeInSeconds) || NIMathUtils.notZero(autoProductionTimeInSeconds)) {
 				NITextContainer label = getLabel(lineIndex);
@@ -644,6 +662,12 @@ namespace ni.ui {
 				}
 			}
 			tryAddItemProductionValue(gameObjectDescriptor, itemProductionList);
+			if (autoProductionList.Count == 0) {
+				autoProductionTimeInSeconds = 0;
+			}
+			if (itemProductionList.Count == 0) {
+				itemProductionTimeInSeconds = 0;
+			}
 
 			if (NIMathUtils.notZero(itemProductionTimeInSeconds) || NIMathUtils.notZero(autoProductionTimeInSeconds)) {
 				NITextContainer label = getLabel(lineIndex);
