@@ -40,6 +40,7 @@ namespace Gameplay {
 			}
 			
 			startColor =  (target as Material).GetColor("_Color");
+			colorDelta = targetColor-startColor;
 			return this;
 		}
 		 public MaterialColorTween () {
@@ -286,6 +287,7 @@ namespace Application
 			}
 			try {
 				TextAsset asset = UnityEngine.Resources.Load<TextAsset>("Common/Config/loggerConfig");
+				if (asset == null) throw new System.IO.FileNotFoundException();
 				JsonSerializer json = new JsonSerializer();
 				json.unSerialize(asset.text);
 				SuppressionConfig config = new SuppressionConfig();
