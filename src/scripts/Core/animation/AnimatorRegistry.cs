@@ -509,7 +509,7 @@ namespace ni.animation
 					objectJson.add("format", json.getString("format", ""));
 					objectJson.add("category", "splineAnimator");
 
-					myObjects.Add(objectName, objectJson);
+					myObjects[objectName] = objectJson;
 					myDuplicateCheckMap.Add(objectName);
 				}
 			}
@@ -742,7 +742,7 @@ namespace ni.animation
 				if (cp == null)
 				{
 					cp = oldJson;
-					newObject.add("atlas", oldJson.getString(string.Empty, ""));
+					newObject.add("atlas", oldJson.getString("atlas", ""));
 				}
 				else
 				{
