@@ -92,7 +92,7 @@ namespace ni.game.logic.features {
 					ActorData actorData = ActorData.loadFromJson(child);
 
 					int actorRolesAmount = child.getInt("actorsAmount", 1);
-					actorData.myResult = json.getStr("result", Str.Empty);
+					actorData.myResult = child.getStr("result", json.getStr("result", Str.Empty));
 
 					if ( !myActorsData.ContainsKey(actorData.myActorRole) ) {
 						myActorsData.Add(actorData.myActorRole, new List<ActorData>());
