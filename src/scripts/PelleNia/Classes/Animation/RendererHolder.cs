@@ -325,6 +325,11 @@ namespace ni.animation
 
         public float getAlpha()
         {
+            if (myMaterialInfo.myShader == MaterialUtils.shaderComplexTint)
+            {
+                return getColor().a;
+            }
+
             return getHSBA().w;
         }
 
