@@ -56,7 +56,7 @@ namespace taltedex.logic.features {
                         if (splitPair[0] == myVar.ToString()) {
 
                             Game2.LateUpdateLoop.A(delayBetweenRepeat, () => {
-                                ActionBase.processAllActions(feature, myActions, entity, complete);
+                                ActionBase.processAllActions(feature, myActions, entity, () => { });
                             }, "RepeaterAction", true, NIMathUtils.ParseToInt(splitPair[1]));
                             break;
                         }
