@@ -63,6 +63,11 @@ namespace taltedex.ui
 					TweenManager.stopTween(myExtraUnlockingTween1);
 					myExtraUnlockingTween1.destroy(false);
 					myExtraUnlockingTween1 = null;
+					if (isShowingLockAnimation) {
+						isShowingLockAnimation = false;
+						fogScreen.destroy();
+						fogScreen = null;
+					}
 				}
 
 				setupExtraMapLock();
