@@ -143,12 +143,12 @@ namespace ni.game.logic.actions
 						}
 						else if (isScaleXChanged)
 						{
-							var newScaleX = myScaleX - deltaScaleX * v;
+							var newScaleX = oldScaleX + deltaScaleX * (1 - v);
 							tdc.SetScale(newScaleX, oldScaleY);
 						}
 						else if (isScaleYChanged)
 						{
-							var newScaleY = myScaleY - deltaScaleY * v;
+							var newScaleY = oldScaleY + deltaScaleY * (1 - v);
 							tdc.SetScale(oldScaleX, newScaleY);
 						}
 						else if (isScalePercentageChanged)
