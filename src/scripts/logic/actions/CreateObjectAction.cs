@@ -222,7 +222,7 @@ namespace ni.game.logic.actions
 			Vector3 startPos = tdcOld.GetPosition();
 			Vector3 startOffset = (smalSelectorDot == null ? startPos : startPos + smalSelectorDot.myPosition);
 			Vector3 targetOffset = DotManager.GetDotPosition(entity, myDot);
-			TransformUtils.SetZ(startOffset, targetOffset.z);
+			startOffset = TransformUtils.SetZ(startOffset, targetOffset.z);
 			var flightTween = Tweens.CreateFlightTween(newEntity, startOffset, targetOffset, true, 0.3f);
 			if (flightTween != null)
 			{
