@@ -118,9 +118,9 @@ namespace ni.ui
                 rendererHolder = new RendererHolder(renderer, TransformDataComponent, () => true);
                 rendererHolder.allocMaterial("Multiline: "+ name, MaterialUtils.shaderHSBA);
                 entity.get<RendererColorSettings>(RendererColorSettings.ID).Renderer = rendererHolder;
-                rendererHolder.setTexture(myTexture);
-                rendererHolder.updateShader();
             }
+            rendererHolder.setTexture(myTexture);
+            rendererHolder.updateShader();
         }
 
         public override void setWindowX(float x)
@@ -132,7 +132,7 @@ namespace ni.ui
         public override void setWindowY(float y)
         {
             transform.setWindowY(y);
-            TransformDataComponent.PosX = y;
+            TransformDataComponent.PosY = y;
         }
 
         public override float getWindowX()
