@@ -47,6 +47,7 @@ namespace taltedex.logic.features
 					complete();
 				}
 			});
+			blackboard.Vars.Set(str_waitEvent, listener);
 
 			MeshAnimatorComponent animatorComponent = entity.GetComponent<MeshAnimatorComponent>(MeshAnimatorComponent.TypeId);
 			animatorComponent.MeshAnimator().addDestroyHandler(new HookHandler(() =>
