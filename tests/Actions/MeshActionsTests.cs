@@ -61,6 +61,36 @@ namespace Tests.Actions
         }
 
         [Fact]
+        public void TheLampRelitAndPutOutFiresOneEntityClickAClick()
+        {
+            ActionsSession.StartLevelFour();
+            GameEntity lamp = PlaySession.Entity("lamp");
+            PlaySession.Click("lamp");
+            Assert.True(PlaySession.WaitUntil(() => bindingKey(lamp) == "lamp#idle1$lamplit", 1));
+            PlaySession.Click("lamp");
+            Assert.True(PlaySession.WaitUntil(() => bindingKey(lamp) == "lamp", 1));
+
+            int clicks = 0;
+            ni.events.IListenerHolder listener = Game2.Events.registerListener<ni.game.logic.features.EntityClickEvent>(evt =>
+            {
+                if (evt.myEntity == lamp)
+                {
+                    clicks++;
+                }
+            });
+            try
+            {
+                PlaySession.Click("lamp");
+            }
+            finally
+            {
+                listener.unlisten();
+            }
+            Assert.Equal(1, clicks);
+            Assert.Empty(BootedGame.TakeErrors());
+        }
+
+        [Fact]
         public void TheMillStopsHidesFliesItsFlagTurnsPulsesAndPlaysItsIdle()
         {
             ActionsSession.StartLevelFour();
