@@ -74,5 +74,21 @@ namespace Tests.Actions
             }
             Assert.Empty(BootedGame.TakeErrors());
         }
+
+        [Fact]
+        public void TheGongClickedTwiceWaitsOnceForTheStrikersEvents()
+        {
+            ActionsSession.StartLevelFour();
+            PlaySession.Click("gong");
+            PlaySession.Seconds(0.5f);
+            PlaySession.Click("gong");
+            PlaySession.Seconds(0.5f);
+
+            PlaySession.Click("striker");
+            Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("gongs") == 2, 1.5f));
+            PlaySession.Seconds(1);
+            Assert.Equal(2, PlaySession.Var("gongs"));
+            Assert.Empty(BootedGame.TakeErrors());
+        }
     }
 }
