@@ -164,6 +164,33 @@ namespace Tests.AnimationEditor
             }
         }
 
+        // Job: the sequences window's list of the worker's sequences, longer than its view (five rows), scrolled down by a
+        // row: the rows move up, the first one out of the view at the top, the sixth one shown at the bottom.
+        [Fact]
+        public void SequenceListScrolledDownShowsTheRowBelowTheView()
+        {
+            using (new AnimationEditorSession())
+            {
+                AnimationEditorSession.NewObject("worker");
+                AnimationEditorSession.ShowWindow<SequencesWindow>("SequencesButton");
+                SequencesWindow window = AnimationEditorSession.Shown<SequencesWindow>();
+                J list = window.getChildByName<J>("SequenceContainerScroll");
+                List<DetailPanels.e> rows = window.GetSequenceItems();
+                Assert.True(rows.Count > 5);
+                Assert.True(rows[0].isActive());
+                Assert.False(rows[5].isActive());
+
+                list.scroll(0.45f);
+                Assert.False(rows[0].isActive());
+                for (int i = 1; i < 6; i++)
+                {
+                    Assert.True(rows[i].isActive());
+                }
+                Assert.True(rows[1].transform.localPosition.y > rows[5].transform.localPosition.y);
+                Assert.Empty(BootedGame.TakeErrors());
+            }
+        }
+
         // a key frame at the frame, the part selected, its sequence chosen in the parts window
         private static void setSequenceAt(int frame, string sequence)
         {
