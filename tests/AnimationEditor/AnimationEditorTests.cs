@@ -191,6 +191,27 @@ namespace Tests.AnimationEditor
             }
         }
 
+        // Job: two parts selected in the layers window, Delete: both parts are gone, Main left.
+        [Fact]
+        public void DeleteRemovesEverySelectedPart()
+        {
+            using (new AnimationEditorSession())
+            {
+                AnimationEditorSession.NewObject("hutpair");
+                AnimationEditorSession.Choose("decor", "hut");
+                AnimationEditorSession.Choose("decor", "tree");
+                Assert.Equal(new[] { "Main", "tree", "hut" }, names(AnimationEditorSession.Editor.GetPartNames()));
+                AnimationEditorSession.Frame(0);
+                AnimationEditorSession.TimelineButton("Add Key");
+                AnimationEditorSession.SelectPart("hut");
+                AnimationEditorSession.SelectPart("tree");
+
+                AnimationEditorSession.Keys(KeyCode.Delete, 1);
+                Assert.Equal(new[] { "Main" }, names(AnimationEditorSession.Editor.GetPartNames()));
+                Assert.Empty(BootedGame.TakeErrors());
+            }
+        }
+
         // a key frame at the frame, the part selected, its sequence chosen in the parts window
         private static void setSequenceAt(int frame, string sequence)
         {
