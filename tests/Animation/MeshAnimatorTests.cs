@@ -167,5 +167,19 @@ namespace Tests.Animation
             Assert.False(Assert.IsType<VisibleCommand>(last.myCommands.get(0)).IsVisible);
             copy.destroy();
         }
+
+        [Fact]
+        public void EditorSaveOverAnObjectKeepsItsAtlas()
+        {
+            // the editor saves the walker under its own name: the registered object keeps the walker's atlas
+            MeshAnimationEditor editor = new MeshAnimationEditor(null);
+            editor.LoadAnimator(Str.create("walker"));
+            AnimatorObjectSerializer saved = editor.SaveAnimator(Str.create("walker"), null, false);
+            AnimatorRegistry.registerNewObject(JsonSerializer.createFromText(saved.Serializer.serialize()));
+            editor.ClearEditor();
+            editor.destroy();
+
+            Assert.Equal("Animation/test/walker", AnimatorRegistry.getJson(Str.create("walker")).getString("atlas", ""));
+        }
     }
 }
