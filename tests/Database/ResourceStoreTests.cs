@@ -238,6 +238,49 @@ namespace Tests.Database
         }
 
         [Fact]
+        public void RemovingADirectedLinkKeepsTheOppositeOne()
+        {
+            string dir = TestSetup.NewFolder("res");
+            open(dir);
+            IStorageRecord ann = create("Person", "Ann", 30);
+            IStorageRecord bob = create("Person", "Bob", 25);
+            ann.AddLink("Owner", bob);
+            bob.AddLink("Owner", ann);
+            ann.RemoveLink("Owner", bob);
+            Assert.False(ann.HasLink("Owner", bob));
+            Assert.True(bob.HasLink("Owner", ann));
+            int bobId = bob.Id;
+            store.Close();
+            store = null;
+
+            open(dir);
+            Assert.Equal("Ann", store.GetResourceFromID(bobId).GetLink("Owner").GetString("Name"));
+        }
+
+        [Fact]
+        public void RemovingTheIncomingSideOfALinkKeepsTheOutgoingOne()
+        {
+            string dir = TestSetup.NewFolder("res");
+            open(dir);
+            int ownerId = store.RegisterLinkType("Owner", LinkTypeFlags.Directed, ResourceFlags.None);
+            IStorageRecord ann = create("Person", "Ann", 30);
+            IStorageRecord rex = create("Pet", "Rex", 3);
+            IStorageRecord tom = create("Pet", "Tom", 2);
+            rex.AddLink("Owner", ann);
+            ann.AddLink("Owner", tom);
+            ann.RemoveProperty(-ownerId);
+            int annId = ann.Id, rexId = rex.Id;
+            store.Close();
+            store = null;
+
+            open(dir);
+            ann = store.GetResourceFromID(annId);
+            Assert.Equal("Tom", ann.GetLink("Owner").GetString("Name"));
+            Assert.Equal(0, ann.QueryIncomingLinks(null, "Owner").GetResourceCount());
+            Assert.False(store.GetResourceFromID(rexId).HasProperty("Owner"));
+        }
+
+        [Fact]
         public void RejectsBadTypesNamesAndValues()
         {
             Assert.Throws<ResourceException>(() => ResourceStore.GetResourceManager());
