@@ -56,5 +56,38 @@ namespace Tests.UI
                 Assert.True(thumb.isEnabled());
             }
         }
+
+        [Fact]
+        public void TheRightButtonHeldOffTheControlsStartsNoDrag()
+        {
+            using (UiScene scene = new UiScene())
+            {
+                NIScrollMesh scroll = scene.Child<NIScrollMesh>("Scroll");
+                NIButtonMesh thumb = scene.Child<NIButtonMesh>("Thumb");
+                scroll.setPercentage(0.5f);
+                Vector3 thumbAt = thumb.transform.position;
+
+                // held over the empty screen and moved along, over the scroll: no object was pressed, none is dragged
+                Vector3 from = scroll.transform.position + new Vector3(-2f, 3f, 0f);
+                PlayerHost.SetMousePosition(UiScene.ScreenPoint(from).x, UiScene.ScreenPoint(from).y);
+                UiScene.Frame();
+                try
+                {
+                    PlayerHost.SetMouseButton(1, true);
+                    UiScene.Frame();
+                    UiScene.MoveTo(UiScene.ScreenPoint(from + new Vector3(1f, -1f, 0f)));
+                    UiScene.MoveTo(UiScene.ScreenPoint(from + new Vector3(2f, -3f, 0f)));
+                    UiScene.MoveTo(UiScene.ScreenPoint(from + new Vector3(4f, -3f, 0f)));
+                    Assert.Null(ni.game.based.BaseObject.DraggedObject);
+                    Assert.False(scroll.isDragged());
+                }
+                finally
+                {
+                    PlayerHost.SetMouseButton(1, false);
+                    UiScene.Frame();
+                }
+                Assert.Equal(thumbAt.x, thumb.transform.position.x, 3);
+            }
+        }
     }
 }
