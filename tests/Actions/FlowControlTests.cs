@@ -1,7 +1,12 @@
 using System.Collections.Generic;
 using Application;
+using EditorEvents;
+using Gameplay;
 using ni.events;
 using ni.game.gameresources.events;
+using ni.game.logic.actions;
+using ni.game.logic.features;
+using ni.serialization;
 using Tests.Game;
 using Tests.Play;
 using Xunit;
@@ -88,6 +93,27 @@ namespace Tests.Actions
             Assert.True(PlaySession.WaitUntil(() => PlaySession.Var("gongs") == 2, 1.5f));
             PlaySession.Seconds(1);
             Assert.Equal(2, PlaySession.Var("gongs"));
+            Assert.Empty(BootedGame.TakeErrors());
+        }
+
+        // A chain as a descriptor writes it: the actions whose condition does not hold (the mill has no "lit" label)
+        // are passed over, and the rest of the chain runs.
+        [Fact]
+        public void ActionsWhoseConditionDoesNotHoldLetTheChainGoOn()
+        {
+            ActionsSession.StartLevelFour();
+            GameEntity mill = PlaySession.Entity("mill");
+            FeatureBase turn = mill.get<FeatureCallbackRegistry>(FeatureCallbackRegistry.TypeId).descriptor.getFeature(ni.utils.str.Str.create("turn"));
+            string unlit = ", \"conditions\": [ { \"type\": \"hasLabel\", \"label\": \"lit\" } ] }";
+            global::App.Trees.IndexedList<ActionBase> chain = new global::App.Trees.IndexedList<ActionBase>(4);
+            chain.Add(ActionFabric.loadFromJson(JsonSerializer.createFromText("{ \"action\": \"createParticleEffect\", \"name\": \"firework\"" + unlit)));
+            chain.Add(ActionFabric.loadFromJson(JsonSerializer.createFromText("{ \"action\": \"playIdleAnimation\", \"sequence\": \"idle1\"" + unlit)));
+            chain.Add(ActionFabric.loadFromJson(JsonSerializer.createFromText("{ \"action\": \"popCreateObject\", \"meshName\": \"bucket\", \"dot\": \"spawn\"" + unlit)));
+            chain.Add(ActionFabric.loadFromJson(JsonSerializer.createFromText("{ \"action\": \"changeVariables\", \"variables\": \"turns+1\" }")));
+            bool done = false;
+            ActionBase.processAllActions(turn, chain, mill, () => done = true);
+            Assert.True(PlaySession.WaitUntil(() => done, 0.5f));
+            Assert.Equal(1, PlaySession.Var("turns"));
             Assert.Empty(BootedGame.TakeErrors());
         }
     }
