@@ -3,6 +3,8 @@ using Behaviours;
 using EditorEvents;
 using Gameplay;
 using ni.animation.mesh;
+using ni.game.logic.actions;
+using ni.serialization;
 using ni.game.logic;
 using ni.utils;
 using ni.utils.str;
@@ -131,6 +133,24 @@ namespace Tests.Actions
             Assert.Null(view.getPart(Str.create("flag")));
             // the pulses end after their second
             Assert.True(PlaySession.WaitUntil(() => !running(mill, "pulseScale") && !running(mill, "pulseBrightness"), 1.5f));
+            Assert.Empty(BootedGame.TakeErrors());
+        }
+
+        // the mill mirrored, then grown over a third of a second keeping its flip ("keepFlip"): it stays mirrored
+        [Fact]
+        public void TheMirroredMillGrowsOverTimeAndStaysMirrored()
+        {
+            ActionsSession.StartLevelFour();
+            GameEntity mill = PlaySession.Entity("mill");
+            TransformComponent transform = mill.get<TransformComponent>(TransformComponent.TransformComponentTypeId);
+            ni.game.logic.features.FeatureBase turn = mill.get<FeatureCallbackRegistry>(FeatureCallbackRegistry.TypeId).descriptor.getFeature(Str.create("turn"));
+            global::App.Trees.IndexedList<ActionBase> chain = new global::App.Trees.IndexedList<ActionBase>(2);
+            chain.Add(ActionFabric.loadFromJson(JsonSerializer.createFromText("{ \"action\": \"changeDisplayParameters\", \"scaleX\": -1 }")));
+            chain.Add(ActionFabric.loadFromJson(JsonSerializer.createFromText("{ \"action\": \"changeDisplayParameters\", \"scaleX\": 1.2, \"keepFlip\": true, \"duration\": 300 }")));
+            bool done = false;
+            ActionBase.processAllActions(turn, chain, mill, () => done = true);
+            Assert.True(PlaySession.WaitUntil(() => done, 1));
+            Assert.Equal(-1.2f, transform.GetScaleX(), 3);
             Assert.Empty(BootedGame.TakeErrors());
         }
 
