@@ -30,5 +30,13 @@ namespace Tests.Entities
         {
             Run(0f);
         }
+
+        // A frame up to the next whole quarter second of the player's clock: from there, frames of quarter seconds add
+        // up exactly. The clock is a float, as in Unity, and a frame that crosses a power of two is rounded otherwise.
+        public static void SyncToQuarterSecond()
+        {
+            float now = Time.realtimeSinceStartup;
+            Run((float)System.Math.Ceiling(now * 4f) / 4f - now);
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace Tests.Entities
         {
             var log = new List<string>();
             FloatTween tween = logged("x", 1f, 0f, 10f, log);
-            GameFrame.Sync();
+            GameFrame.SyncToQuarterSecond();
             Application.TweenManager.Add(tween);
 
             for (int i = 0; i < 3; i++)
@@ -49,7 +49,7 @@ namespace Tests.Entities
             FloatTween silent = logged("silent", 1f, 0f, 10f, log);
             FloatTween told = logged("told", 1f, 0f, 10f, log);
             FloatTween stopped = logged("stopped", 1f, 0f, 10f, log);
-            GameFrame.Sync();
+            GameFrame.SyncToQuarterSecond();
             Application.TweenManager.Add(silent);
             Application.TweenManager.Add(told);
             Application.TweenManager.Add(stopped);
@@ -74,7 +74,7 @@ namespace Tests.Entities
             var log = new List<string>();
             FloatTween gameplay = logged("gameplay", 1f, 0f, 10f, log, true);
             FloatTween ui = logged("ui", 1f, 0f, 10f, log);
-            GameFrame.Sync();
+            GameFrame.SyncToQuarterSecond();
             Application.TweenManager.Add(gameplay);
             Application.TweenManager.Add(ui);
             try
@@ -105,7 +105,7 @@ namespace Tests.Entities
             var log = new List<string>();
             var sequence = new TweenSequence(new ITween[] { logged("a", 0.5f, 0f, 1f, log), logged("b", 0.5f, 5f, 6f, log) });
             sequence.SetOnCompleted(() => log.Add("sequence done"));
-            GameFrame.Sync();
+            GameFrame.SyncToQuarterSecond();
             Application.TweenManager.Add(sequence);
 
             for (int i = 0; i < 10 && !sequence.IsRunning(); i++)
@@ -140,7 +140,7 @@ namespace Tests.Entities
             var log = new List<string>();
             ITween blink = new TweenSequence(new ITween[] { logged("out", 0.5f, 1f, 0f, log), logged("in", 0.5f, 0f, 1f, log) }).ContinueWith(true);
             blink.SetOnCompleted(() => log.Add("blink done"));
-            GameFrame.Sync();
+            GameFrame.SyncToQuarterSecond();
             Application.TweenManager.Add(blink);
             try
             {
