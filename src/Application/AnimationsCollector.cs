@@ -205,7 +205,7 @@ namespace Application
       ObjectScaleAliveState state = new ObjectScaleAliveState();
       state.target = target;
       state.startScale = state.target.transform.localScale;
-      return new FloatTween(1.5f, 1f, 1f, W.B(1.2f, 0.5f), new TweenValueHandler(state.UpdateScale), false);
+      return new FloatTween(1.5f, 1f, 1f, WobbleEasing.create(1.2f, 0.5f), new TweenValueHandler(state.UpdateScale), false);
     }
 
     public static FloatTween CreateMoveTween(Transform target, Vector3 destination, bool start = false, float duration = 0.5f)

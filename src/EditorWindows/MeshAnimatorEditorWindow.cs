@@ -152,7 +152,7 @@ namespace EditorWindows
         /// <summary>the transform window follows the part moved with the keys</summary>
         public void updateTransformProperty()
         {
-            U.updateTransformProperties();
+            TransformComponentWindow.updateTransformProperties();
         }
 
         /// <summary>shows or hides the editor's windows (the toolbar's "+" button shows them again)</summary>

@@ -9,7 +9,7 @@ namespace EditorWindows
         private ni.game.based.ui.NIButtonMesh newSequenceButton;
 
         private Gameplay.MeshAnimationEditor editor;
-        private readonly System.Collections.Generic.List<DetailPanels.e> sequenceItems = new System.Collections.Generic.List<DetailPanels.e>();
+        private readonly System.Collections.Generic.List<DetailPanels.SequenceRow> sequenceItems = new System.Collections.Generic.List<DetailPanels.SequenceRow>();
         private Gameplay.J sequenceContainer;
 
         private ni.game.based.ui.NICheckbox selectAllCheckbox;
@@ -46,7 +46,7 @@ namespace EditorWindows
         private void OnNewSequencePressed(ni.game.based.ui.NIButtonBaseMesh h) { editor.AddSequence(newSequenceNameInput.getText(), true); }
         private void OnSequenceNameEdited() { newSequenceNameInput.setText(System.Text.RegularExpressions.Regex.Replace(newSequenceNameInput.getText().ToLower(), @"[^a-z0-9]", string.Empty)); }
 
-        public System.Collections.Generic.List<DetailPanels.e> GetSequenceItems() { return sequenceItems; }
+        public System.Collections.Generic.List<DetailPanels.SequenceRow> GetSequenceItems() { return sequenceItems; }
 
         private void OnSelectionCleared(EditorEvents.SelectionClearedEvent h) { RebuildSequences(); }
 
@@ -59,7 +59,7 @@ namespace EditorWindows
                 App.Trees.IndexedList<ni.utils.str.Str> sequences = meshAnimator.getSequences();
                 for (int i = 0; i < sequences.A(); i++)
                 {
-                    DetailPanels.e item = global::Application.Game2.Windows.createAsControl<DetailPanels.e>("SequenceListItem");
+                    DetailPanels.SequenceRow item = global::Application.Game2.Windows.createAsControl<DetailPanels.SequenceRow>("SequenceListItem");
                     item.loadFromFile(SequenceItemPath);
                     item.A(sequences.b(i));
                     item.C(true);
@@ -67,9 +67,9 @@ namespace EditorWindows
                     item.g().addListener((ni.game.based.ui.NIButtonBase h) =>
                     {
                         bool isChecked = item.F();
-                        System.Collections.Generic.List<t> children = item.e();
+                        System.Collections.Generic.List<TreeRow> children = item.e();
                         for (int k = 0; k < children.Count; k++)
-                            ((DetailPanels.e)children[k]).g().setChecked(isChecked);
+                            ((DetailPanels.SequenceRow)children[k]).g().setChecked(isChecked);
                     });
 
                     item.G().addListener((ni.game.based.ui.NIButtonBase h) =>
@@ -93,7 +93,7 @@ namespace EditorWindows
                         for (int j = 0; j < camList.A(); j++)
                         {
                             int camIndex = j;
-                            DetailPanels.e camera = global::Application.Game2.Windows.createAsControl<DetailPanels.e>("CameraListItem");
+                            DetailPanels.SequenceRow camera = global::Application.Game2.Windows.createAsControl<DetailPanels.SequenceRow>("CameraListItem");
                             camera.loadFromFile(CameraItemPath);
                             camera.A(ni.utils.str.Str.create(j.ToString()));
                             camera.C(true);
@@ -108,9 +108,9 @@ namespace EditorWindows
                                     return;
                                 }
 
-                                System.Collections.Generic.List<t> children = item.e();
+                                System.Collections.Generic.List<TreeRow> children = item.e();
                                 for (int k = 0; k < children.Count; k++)
-                                    isChecked = isChecked || ((DetailPanels.e)children[k]).F();
+                                    isChecked = isChecked || ((DetailPanels.SequenceRow)children[k]).F();
 
                                 item.C(isChecked);
                             });
@@ -127,7 +127,7 @@ namespace EditorWindows
                                 global::Application.Game2.Events.fireEvent(new EditorEvents.MeshAnimatorChangedEvent());
                             });
 
-                            item.A((t)camera);
+                            item.A((TreeRow)camera);
                         }
                     }
 
@@ -136,7 +136,7 @@ namespace EditorWindows
                         if (item.f())
                         {
                             int childrenCount = sequenceContainer.a(item) + 1;
-                            System.Collections.Generic.List<t> cameras = item.e();
+                            System.Collections.Generic.List<TreeRow> cameras = item.e();
                             for (int k = cameras.Count - 1; k >= 0; k--)
                             {
                                 sequenceContainer.A(childrenCount, cameras[k], 0.45f);
@@ -144,7 +144,7 @@ namespace EditorWindows
                         }
                         else
                         {
-                            System.Collections.Generic.List<t> cameras = item.e();
+                            System.Collections.Generic.List<TreeRow> cameras = item.e();
                             for (int k = 0; k < cameras.Count; k++) { sequenceContainer.A(cameras[k]); }
                         }
                     });
@@ -157,9 +157,9 @@ namespace EditorWindows
                     for (int i = 0; i < sequenceItems.Count; i++)
                     {
                         sequenceItems[i].C(isChecked);
-                        System.Collections.Generic.List<t> children = sequenceItems[i].e();
+                        System.Collections.Generic.List<TreeRow> children = sequenceItems[i].e();
                         for (int j = 0; j < children.Count; j++)
-                            ((DetailPanels.e)children[j]).C(isChecked);
+                            ((DetailPanels.SequenceRow)children[j]).C(isChecked);
                     }
                 });
             }
@@ -170,9 +170,9 @@ namespace EditorWindows
             for (int i = 0; i < sequenceItems.Count; i++)
             {
                 sequenceItems[i].b(false);
-                System.Collections.Generic.List<t> children = sequenceItems[i].e();
+                System.Collections.Generic.List<TreeRow> children = sequenceItems[i].e();
                 for (int j = 0; j < children.Count; j++)
-                    ((DetailPanels.e)children[j]).b(false);
+                    ((DetailPanels.SequenceRow)children[j]).b(false);
             }
         }
 
@@ -181,7 +181,7 @@ namespace EditorWindows
             sequenceContainer.d();
             for (int i = 0; i < sequenceItems.Count; i++)
             {
-                System.Collections.Generic.List<t> children = sequenceItems[i].e();
+                System.Collections.Generic.List<TreeRow> children = sequenceItems[i].e();
                 for (int j = 0; j < children.Count; j++) { children[j].destroy(); }
                 children.Clear();
                 sequenceItems[i].destroy();

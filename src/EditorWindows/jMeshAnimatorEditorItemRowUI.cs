@@ -5,7 +5,7 @@ using ni.ui;
 
 namespace EditorWindows
 {
-    public class SelectableItemRow : t
+    public class SelectableItemRow : TreeRow
     {
         private NICheckbox itemCheckbox;
         private NIButton buttonUp;

@@ -15,7 +15,7 @@ namespace EditorWindows
     {
         private LayersWindow layersWindow;
         private SequencesWindow sequencesWindow;
-        private U transformWindow;
+        private TransformComponentWindow transformWindow;
         private SequencePartsWindow sequencePartsWindow;
         private MeshAnimatorComponentWindow meshAnimatorWindow;
         private RendererComponentWindow rendererWindow;
@@ -56,7 +56,7 @@ namespace EditorWindows
             base.onCreated();
             layersWindow = Game2.Windows.openWindow<LayersWindow>(Str.create("Data/Windows/MAEditorComponents/MeshAnimatorEditorLayersWindow"), WindowType.SystemTopNoModal);
             sequencesWindow = Game2.Windows.openWindow<SequencesWindow>(Str.create("Data/Windows/MAEditorComponents/MeshAnimatorEditorSequenceWindow"), WindowType.SystemTopNoModal);
-            transformWindow = Game2.Windows.openWindow<U>(Str.create("Data/Windows/MAEditorComponents/MAEditorTransformComponentWindow"), WindowType.SystemTopNoModal);
+            transformWindow = Game2.Windows.openWindow<TransformComponentWindow>(Str.create("Data/Windows/MAEditorComponents/MAEditorTransformComponentWindow"), WindowType.SystemTopNoModal);
             sequencePartsWindow = Game2.Windows.openWindow<SequencePartsWindow>(Str.create("Data/Windows/MAEditorComponents/MAEditorMeshAnimatorSequencePartsWindow"), WindowType.SystemTopNoModal);
             meshAnimatorWindow = Game2.Windows.openWindow<MeshAnimatorComponentWindow>(Str.create("Data/Windows/MAEditorComponents/MAEditorMeshAnimatorComponentWindow"), WindowType.SystemTopNoModal);
             rendererWindow = Game2.Windows.openWindow<RendererComponentWindow>(Str.create("Data/Windows/MAEditorComponents/MAEditorRendererComponentWindow"), WindowType.SystemTopNoModal);

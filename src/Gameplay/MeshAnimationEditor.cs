@@ -126,7 +126,7 @@ namespace Gameplay {
             if(editorWindow == null) {
                 return;
             }
-            System.Collections.Generic.List<DetailPanels.e> allParts = editorWindow.GetPropertiesPanel().GetSequenceItems();
+            System.Collections.Generic.List<DetailPanels.SequenceRow> allParts = editorWindow.GetPropertiesPanel().GetSequenceItems();
             EntityHandle entity = partsByName.B(sequenceName);
             for(int i = 0; i < allParts.Count; i++) {
                 Sequence sequence = meshAnimator.getSequence(allParts[i].h());
@@ -140,7 +140,7 @@ namespace Gameplay {
                             }
                             KeyFrameHelper.AddKeyFrameToSequence(keyFrame, sequence.myCameras.b(j));
                             if(addMainFramePoint) {
-                                KeyFrameHelper.SetVisibleCommand(keyFrame, ((EditorWindows.t)allParts[i]).e()[j].F());
+                                KeyFrameHelper.SetVisibleCommand(keyFrame, ((EditorWindows.TreeRow)allParts[i]).e()[j].F());
                             }
                         }
                     }

@@ -226,7 +226,7 @@ namespace Resources
         /// </summary>
         public ILinkQuery GetAllResourcesLive(String type)
         {
-            return new TypeResourceList2(type, true);
+            return new TypeResourceList(type, true);
         }
 
         /// <summary>

@@ -175,7 +175,7 @@ namespace Tests.AnimationEditor
                 AnimationEditorSession.ShowWindow<SequencesWindow>("SequencesButton");
                 SequencesWindow window = AnimationEditorSession.Shown<SequencesWindow>();
                 J list = window.getChildByName<J>("SequenceContainerScroll");
-                List<DetailPanels.e> rows = window.GetSequenceItems();
+                List<DetailPanels.SequenceRow> rows = window.GetSequenceItems();
                 Assert.True(rows.Count > 5);
                 Assert.True(rows[0].isActive());
                 Assert.False(rows[5].isActive());

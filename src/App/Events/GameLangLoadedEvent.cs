@@ -4,7 +4,7 @@ using ni.events;
 namespace App.Events
 {
     /// <summary>
-    /// Fired when the current locale has been set (LocaleManager.SetLocale, through y.A()):
+    /// Fired when the current locale has been set (LocaleManager.SetLocale, through LocaleChangedSignal.fire()):
     /// texts that were localized earlier must be localized again.
     /// </summary>
     public class GameLangLoadedEvent : AbstractEvent

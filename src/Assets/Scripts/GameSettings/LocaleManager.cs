@@ -136,7 +136,7 @@ namespace App.Events
             currentLocale = locale;
             currentStrings = stringsByLocale[locale];
             Game2.GetCoreLogger(LogCategories.Core)?.A("blue", "LocaleChangedEvent (" + locale + ") fire");
-            y.A();
+            LocaleChangedSignal.fire();
         }
 
         public void ExportLocale()

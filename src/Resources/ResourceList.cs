@@ -830,19 +830,19 @@ namespace Resources
 			{
 				return this;
 			}
-			if (this is UnionResourceList2)
+			if (this is UnionResourceList)
 			{
-				((UnionResourceList2)this).AddList((ResourceList)that);
+				((UnionResourceList)this).AddList((ResourceList)that);
 				return this;
 			}
-			else if (that is UnionResourceList2)
+			else if (that is UnionResourceList)
 			{
-				((UnionResourceList2)that).AddList(this);
+				((UnionResourceList)that).AddList(this);
 				return that;
 			}
 			else
 			{
-				return new UnionResourceList2(this, (ResourceList)that);
+				return new UnionResourceList(this, (ResourceList)that);
 			}
 		}
 

@@ -10,11 +10,11 @@ namespace Behaviours
 	/// <summary>
 	/// ResourceList holding every resource of any of its member lists.
 	/// </summary>
-	internal class UnionResourceList2: ResourceList
+	internal class UnionResourceList: ResourceList
 	{
 		private ResourceList[] lists;
 
-		internal UnionResourceList2(ResourceList first, ResourceList second): base(first.IsMonitoring() || second.IsMonitoring())
+		internal UnionResourceList(ResourceList first, ResourceList second): base(first.IsMonitoring() || second.IsMonitoring())
 		{
 			lists = new ResourceList[] {first, second};
 			using (new OrderedLock(first, second))

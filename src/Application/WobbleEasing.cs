@@ -5,14 +5,14 @@ namespace Application
     /// <summary>
     /// Wobble easing factory.
     /// </summary>
-    public static class W
+    public static class WobbleEasing
     {
         /// <summary>
         /// An easing that goes linearly from start to start + change while swinging around that line:
         /// a sine of the given period (in the tween's time units) whose swing starts at amplitude - 1
         /// (1.2 = 20 % over and under) and dies out linearly by the end. Works when change is 0 (a wobble in place).
         /// </summary>
-        public static EasingFunction B(float amplitude, float period)
+        public static EasingFunction create(float amplitude, float period)
         {
             return delegate (float time, float start, float change, float duration)
             {

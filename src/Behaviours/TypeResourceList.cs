@@ -8,7 +8,7 @@ namespace Behaviours
 	/// <summary>
 	/// ResourceList for a type
 	/// </summary>
-	internal class TypeResourceList2: ResourceList
+	internal class TypeResourceList: ResourceList
 	{
 		private int typeID;
 
@@ -17,7 +17,7 @@ namespace Behaviours
 		/// </summary>
 		/// <param name="typeName"></param>
 		/// <param name="register"></param>
-		internal TypeResourceList2(string typeName, bool register): base(register)
+		internal TypeResourceList(string typeName, bool register): base(register)
 		{
 			this.typeID = ResourceStore.GetResourceManager().GetPropertyID(typeName);
 			IStorageCollection resources = ResourceStore.GetResourceManager().GetResourcesOfType(typeName);

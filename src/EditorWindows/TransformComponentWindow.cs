@@ -10,9 +10,9 @@ namespace EditorWindows
     /// position, scale, angles and flips of the selected part, edited by the level editor's transform panel
     /// (Editor.Panels.TransformDataPanel) shown in the window (at the child PanelPlaceHolder when the layout has one).
     /// </summary>
-    public class U : EditorWindowBase
+    public class TransformComponentWindow : EditorWindowBase
     {
-        private static readonly List<U> ourOpenWindows = new List<U>();
+        private static readonly List<TransformComponentWindow> ourOpenWindows = new List<TransformComponentWindow>();
 
         private Editor.Panels.TransformDataPanel myPanel;
 

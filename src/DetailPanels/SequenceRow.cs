@@ -10,7 +10,7 @@ namespace DetailPanels
     /// IncludeCheckbox (the sequence/camera takes the edited key frames), SelectCheckbox (show this one),
     /// ExpandCheckbox (show the camera rows; absent on camera rows).
     /// </summary>
-    public class e : EditorWindows.t
+    public class SequenceRow : EditorWindows.TreeRow
     {
         private Str myItemName = Str.Empty;
         private TextObjectTMP myItemText;

@@ -5,12 +5,12 @@ namespace App.Events
     /// <summary>
     /// The locale-changed signal.
     /// </summary>
-    public static class y
+    public static class LocaleChangedSignal
     {
         /// <summary>
         /// Fires GameLangLoadedEvent.
         /// </summary>
-        public static void A()
+        public static void fire()
         {
             Game2.Events.fireEvent(new GameLangLoadedEvent());
         }

@@ -7,19 +7,19 @@ namespace EditorWindows
     /// A row of a tree list in the mesh animation editor (part rows, sequence and camera rows): a control
     /// window loaded from its layout, with the rows under it (e() — e.g. the cameras of a sequence).
     /// </summary>
-    public class t : UIWindowBaseObject
+    public class TreeRow : UIWindowBaseObject
     {
-        private readonly List<t> myChildren = new List<t>();
-        private t myParentRow;
+        private readonly List<TreeRow> myChildren = new List<TreeRow>();
+        private TreeRow myParentRow;
 
         /// <summary>the rows under this one</summary>
-        public List<t> e()
+        public List<TreeRow> e()
         {
             return myChildren;
         }
 
         /// <summary>puts a row under this one</summary>
-        public void A(t child)
+        public void A(TreeRow child)
         {
             if (child == null || myChildren.Contains(child))
             {
