@@ -33,13 +33,13 @@ namespace Game
         private static MeshAnimationEditor animationEditor = null;
         private static readonly Str spotVisibilityShortcut = Str.create("spot.visibility.toggle");
         private static readonly Str addResourcesShortcut = Str.create("cheat.addResources");
-        // Entry to the level editor (the first commit has none): the level played, else the first level.
+        // Entry to the level editor (nothing else opens it): the level played, else the first level.
         private static readonly Str levelEditorShortcut = Str.create("editor.open");
-        // Entry to the mesh animation editor (the first commit registers its window fabric but opens it nowhere).
+        // Entry to the mesh animation editor (its window fabric is registered, nothing else opens it).
         private static readonly Str animationEditorShortcut = Str.create("editor.animation.open");
-        // Entry to the auto-play bot (the first commit keeps one but ticks it nowhere): LevelBot.Tick starts or stops it.
+        // Entry to the auto-play bot (nothing else ticks it): LevelBot.Tick starts or stops it.
         private static readonly Str levelBotShortcut = Str.create("cheat.bot");
-        // Entry to the debug settings window (the first commit opens it nowhere); a second press closes it.
+        // Entry to the debug settings window (nothing else opens it); a second press closes it.
         private static readonly Str debugWindowShortcut = Str.create("debug.window");
         private static readonly Str debugWindowPath = Str.create("Data/Windows/DebugWindow");
         private static DebugWindow debugWindow;
