@@ -32,7 +32,7 @@ namespace DetailPanels
         }
 
         /// <summary>sets the name of the row (sequence name or camera index)</summary>
-        public void A(Str itemName)
+        public void setItemName(Str itemName)
         {
             myItemName = itemName ?? Str.Empty;
             if (myItemText != null)
@@ -42,13 +42,13 @@ namespace DetailPanels
         }
 
         /// <summary>the name of the row</summary>
-        public Str h()
+        public Str getItemName()
         {
             return myItemName;
         }
 
         /// <summary>ticks or clears the include box</summary>
-        public void C(bool include)
+        public void setIncluded(bool include)
         {
             if (myIncludeCheckbox != null)
             {
@@ -57,25 +57,25 @@ namespace DetailPanels
         }
 
         /// <summary>whether the include box is ticked</summary>
-        public override bool F()
+        public override bool isIncluded()
         {
             return myIncludeCheckbox != null && myIncludeCheckbox.isChecked();
         }
 
         /// <summary>the include box</summary>
-        public NICheckbox g()
+        public NICheckbox getIncludeCheckbox()
         {
             return myIncludeCheckbox;
         }
 
         /// <summary>the select toggle</summary>
-        public NICheckbox G()
+        public NICheckbox getSelectCheckbox()
         {
             return mySelectCheckbox;
         }
 
         /// <summary>shows the row as the selected one (or not)</summary>
-        public void b(bool selected)
+        public void setSelected(bool selected)
         {
             if (mySelectCheckbox != null)
             {
@@ -84,13 +84,13 @@ namespace DetailPanels
         }
 
         /// <summary>the expand toggle</summary>
-        public NICheckbox H()
+        public NICheckbox getExpandCheckbox()
         {
             return myExpandCheckbox;
         }
 
         /// <summary>whether the camera rows are shown</summary>
-        public bool f()
+        public bool isExpanded()
         {
             return myExpandCheckbox != null && myExpandCheckbox.isChecked();
         }

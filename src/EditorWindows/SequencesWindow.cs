@@ -61,29 +61,29 @@ namespace EditorWindows
                 {
                     DetailPanels.SequenceRow item = global::Application.Game2.Windows.createAsControl<DetailPanels.SequenceRow>("SequenceListItem");
                     item.loadFromFile(SequenceItemPath);
-                    item.A(sequences.b(i));
-                    item.C(true);
+                    item.setItemName(sequences.b(i));
+                    item.setIncluded(true);
 
-                    item.g().addListener((ni.game.based.ui.NIButtonBase h) =>
+                    item.getIncludeCheckbox().addListener((ni.game.based.ui.NIButtonBase h) =>
                     {
-                        bool isChecked = item.F();
-                        System.Collections.Generic.List<TreeRow> children = item.e();
+                        bool isChecked = item.isIncluded();
+                        System.Collections.Generic.List<TreeRow> children = item.getChildRows();
                         for (int k = 0; k < children.Count; k++)
-                            ((DetailPanels.SequenceRow)children[k]).g().setChecked(isChecked);
+                            ((DetailPanels.SequenceRow)children[k]).getIncludeCheckbox().setChecked(isChecked);
                     });
 
-                    item.G().addListener((ni.game.based.ui.NIButtonBase h) =>
+                    item.getSelectCheckbox().addListener((ni.game.based.ui.NIButtonBase h) =>
                     {
                         editor.RefreshKeyFrames();
-                        meshAnimator.setSequence(item.h(), ni.animation.mesh.SequenceSwitchType.Force);
+                        meshAnimator.setSequence(item.getItemName(), ni.animation.mesh.SequenceSwitchType.Force);
                         isSequenceSelected = true;
                         editor.SetFrame(0);
                         DeselectAll();
-                        item.b(true);
+                        item.setSelected(true);
                         global::Application.Game2.Events.fireEvent(new EditorEvents.MeshAnimatorChangedEvent());
                     });
 
-                    if (meshAnimator.getCurrentSequenceName(false) == sequences.b(i)) { item.G().setChecked(true); isSequenceSelected = true; }
+                    if (meshAnimator.getCurrentSequenceName(false) == sequences.b(i)) { item.getSelectCheckbox().setChecked(true); isSequenceSelected = true; }
                     sequenceItems.Add(item);
                     sequenceContainer.A(item, 0.45f);
 
@@ -95,48 +95,48 @@ namespace EditorWindows
                             int camIndex = j;
                             DetailPanels.SequenceRow camera = global::Application.Game2.Windows.createAsControl<DetailPanels.SequenceRow>("CameraListItem");
                             camera.loadFromFile(CameraItemPath);
-                            camera.A(ni.utils.str.Str.create(j.ToString()));
-                            camera.C(true);
+                            camera.setItemName(ni.utils.str.Str.create(j.ToString()));
+                            camera.setIncluded(true);
                             camera.setActive(false);
 
-                            camera.g().addListener((ni.game.based.ui.NIButtonBase h) =>
+                            camera.getIncludeCheckbox().addListener((ni.game.based.ui.NIButtonBase h) =>
                             {
-                                bool isChecked = camera.F();
+                                bool isChecked = camera.isIncluded();
                                 if (isChecked)
                                 {
-                                    item.C(true);
+                                    item.setIncluded(true);
                                     return;
                                 }
 
-                                System.Collections.Generic.List<TreeRow> children = item.e();
+                                System.Collections.Generic.List<TreeRow> children = item.getChildRows();
                                 for (int k = 0; k < children.Count; k++)
-                                    isChecked = isChecked || ((DetailPanels.SequenceRow)children[k]).F();
+                                    isChecked = isChecked || ((DetailPanels.SequenceRow)children[k]).isIncluded();
 
-                                item.C(isChecked);
+                                item.setIncluded(isChecked);
                             });
 
-                            camera.G().addListener((ni.game.based.ui.NIButtonBase h) =>
+                            camera.getSelectCheckbox().addListener((ni.game.based.ui.NIButtonBase h) =>
                             {
                                 editor.RefreshKeyFrames();
-                                meshAnimator.setSequence(item.h(), ni.animation.mesh.SequenceSwitchType.Force);
+                                meshAnimator.setSequence(item.getItemName(), ni.animation.mesh.SequenceSwitchType.Force);
                                 meshAnimator.setCameraIndex(camIndex);
                                 isSequenceSelected = false;
                                 editor.SetFrame(0);
                                 DeselectAll();
-                                camera.b(true);
+                                camera.setSelected(true);
                                 global::Application.Game2.Events.fireEvent(new EditorEvents.MeshAnimatorChangedEvent());
                             });
 
-                            item.A((TreeRow)camera);
+                            item.addChildRow((TreeRow)camera);
                         }
                     }
 
-                    item.H().addListener((ni.game.based.ui.NIButtonBase h) =>
+                    item.getExpandCheckbox().addListener((ni.game.based.ui.NIButtonBase h) =>
                     {
-                        if (item.f())
+                        if (item.isExpanded())
                         {
                             int childrenCount = sequenceContainer.a(item) + 1;
-                            System.Collections.Generic.List<TreeRow> cameras = item.e();
+                            System.Collections.Generic.List<TreeRow> cameras = item.getChildRows();
                             for (int k = cameras.Count - 1; k >= 0; k--)
                             {
                                 sequenceContainer.A(childrenCount, cameras[k], 0.45f);
@@ -144,7 +144,7 @@ namespace EditorWindows
                         }
                         else
                         {
-                            System.Collections.Generic.List<TreeRow> cameras = item.e();
+                            System.Collections.Generic.List<TreeRow> cameras = item.getChildRows();
                             for (int k = 0; k < cameras.Count; k++) { sequenceContainer.A(cameras[k]); }
                         }
                     });
@@ -156,10 +156,10 @@ namespace EditorWindows
                     bool isChecked = selectAllCheckbox.isChecked();
                     for (int i = 0; i < sequenceItems.Count; i++)
                     {
-                        sequenceItems[i].C(isChecked);
-                        System.Collections.Generic.List<TreeRow> children = sequenceItems[i].e();
+                        sequenceItems[i].setIncluded(isChecked);
+                        System.Collections.Generic.List<TreeRow> children = sequenceItems[i].getChildRows();
                         for (int j = 0; j < children.Count; j++)
-                            ((DetailPanels.SequenceRow)children[j]).C(isChecked);
+                            ((DetailPanels.SequenceRow)children[j]).setIncluded(isChecked);
                     }
                 });
             }
@@ -169,10 +169,10 @@ namespace EditorWindows
         {
             for (int i = 0; i < sequenceItems.Count; i++)
             {
-                sequenceItems[i].b(false);
-                System.Collections.Generic.List<TreeRow> children = sequenceItems[i].e();
+                sequenceItems[i].setSelected(false);
+                System.Collections.Generic.List<TreeRow> children = sequenceItems[i].getChildRows();
                 for (int j = 0; j < children.Count; j++)
-                    ((DetailPanels.SequenceRow)children[j]).b(false);
+                    ((DetailPanels.SequenceRow)children[j]).setSelected(false);
             }
         }
 
@@ -181,7 +181,7 @@ namespace EditorWindows
             sequenceContainer.d();
             for (int i = 0; i < sequenceItems.Count; i++)
             {
-                System.Collections.Generic.List<TreeRow> children = sequenceItems[i].e();
+                System.Collections.Generic.List<TreeRow> children = sequenceItems[i].getChildRows();
                 for (int j = 0; j < children.Count; j++) { children[j].destroy(); }
                 children.Clear();
                 sequenceItems[i].destroy();

@@ -5,7 +5,7 @@ namespace EditorWindows
 {
     /// <summary>
     /// A row of a tree list in the mesh animation editor (part rows, sequence and camera rows): a control
-    /// window loaded from its layout, with the rows under it (e() — e.g. the cameras of a sequence).
+    /// window loaded from its layout, with the rows under it (getChildRows() — e.g. the cameras of a sequence).
     /// </summary>
     public class TreeRow : UIWindowBaseObject
     {
@@ -13,13 +13,13 @@ namespace EditorWindows
         private TreeRow myParentRow;
 
         /// <summary>the rows under this one</summary>
-        public List<TreeRow> e()
+        public List<TreeRow> getChildRows()
         {
             return myChildren;
         }
 
         /// <summary>puts a row under this one</summary>
-        public void A(TreeRow child)
+        public void addChildRow(TreeRow child)
         {
             if (child == null || myChildren.Contains(child))
             {
@@ -34,7 +34,7 @@ namespace EditorWindows
         }
 
         /// <summary>whether the row is ticked (taken into the edit); a plain row is not</summary>
-        public virtual bool F()
+        public virtual bool isIncluded()
         {
             return false;
         }

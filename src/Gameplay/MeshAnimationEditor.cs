@@ -129,18 +129,18 @@ namespace Gameplay {
             System.Collections.Generic.List<DetailPanels.SequenceRow> allParts = editorWindow.GetPropertiesPanel().GetSequenceItems();
             EntityHandle entity = partsByName.B(sequenceName);
             for(int i = 0; i < allParts.Count; i++) {
-                Sequence sequence = meshAnimator.getSequence(allParts[i].h());
+                Sequence sequence = meshAnimator.getSequence(allParts[i].getItemName());
                 if(sequence.myCameras != null) {
                     for(int j = 0; j < sequence.myCameras.A(); j++) {
                         if(sequence.myCameras.b(j) != null) {
                             KeyFrame keyFrame = KeyFrameHelper.CaptureNewKeyFrame(sequenceName, entity, frame);
                             if(addMainListIfNotLinked == true) {
-                                keyFrame.mySequence = allParts[i].h();
+                                keyFrame.mySequence = allParts[i].getItemName();
                                 keyFrame.myCamera = j;
                             }
                             KeyFrameHelper.AddKeyFrameToSequence(keyFrame, sequence.myCameras.b(j));
                             if(addMainFramePoint) {
-                                KeyFrameHelper.SetVisibleCommand(keyFrame, ((EditorWindows.TreeRow)allParts[i]).e()[j].F());
+                                KeyFrameHelper.SetVisibleCommand(keyFrame, ((EditorWindows.TreeRow)allParts[i]).getChildRows()[j].isIncluded());
                             }
                         }
                     }
@@ -149,7 +149,7 @@ namespace Gameplay {
                     KeyFrame keyFrame = KeyFrameHelper.CaptureNewKeyFrame(sequenceName, entity, frame);
                     KeyFrameHelper.AddKeyFrameToSequence(keyFrame, sequence);
                     if(addMainFramePoint) {
-                        KeyFrameHelper.SetVisibleCommand(keyFrame, allParts[i].F());
+                        KeyFrameHelper.SetVisibleCommand(keyFrame, allParts[i].isIncluded());
                     }
                 }
             }
