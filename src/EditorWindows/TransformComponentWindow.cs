@@ -45,7 +45,7 @@ namespace EditorWindows
         }
 
         /// <summary>shows the transform of the entity; false when it has none</summary>
-        public bool A(EntityHandle entity)
+        public bool loadFromEntity(EntityHandle entity)
         {
             if (entity == null || myPanel == null)
             {

@@ -97,7 +97,7 @@ namespace EditorWindows
                 sequencePartsWindow.BindSequenceData(entity);
             }
 
-            if (entity != null && transformWindow.A(entity))
+            if (entity != null && transformWindow.loadFromEntity(entity))
             {
                 transformButton.setEnabled(true);
                 transformWindow.SetVisibleState(true);
