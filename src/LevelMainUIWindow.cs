@@ -149,7 +149,7 @@ namespace taltedex.ui
             }
         }
 
-        protected override void onChangeScreenSize(ReservedEventOne evt)
+        protected override void onChangeScreenSize(ScreenResolutionAppliedEvent evt)
         {
             if ((isAlive() == true) && (isActiveDeeply() == true))
             {

@@ -56,7 +56,7 @@ namespace Callbacks {
     public delegate bool ChildPredicate(
       ni.game.based.BaseObject child);
 
-    public delegate void FloatDelegate2(
+    public delegate void FloatHandler(
       float value);
 
     public delegate void FrameDelegate(

@@ -203,7 +203,7 @@ namespace EditorWindows
                 moveToolbarButton.addListener(OnMoveToolbarPressed);
             }
 
-            listenEvents<global::App.Events.ReservedEventOne>(OnReservedEventOne);
+            listenEvents<global::App.Events.ScreenResolutionAppliedEvent>(OnReservedEventOne);
             AlignToScreenEdge();
         }
 
@@ -217,6 +217,6 @@ namespace EditorWindows
         }
 
         private void OnMoveToolbarPressed(ni.game.based.ui.NIButtonBase i) { UnityEngine.Vector3 UIWindowPosibeMirrored = transform.position; transform.position = global::Application.TransformUtils.A(UIWindowPosibeMirrored, -UIWindowPosibeMirrored.x); }
-        private void OnReservedEventOne(global::App.Events.ReservedEventOne i) { AlignToScreenEdge(); }
+        private void OnReservedEventOne(global::App.Events.ScreenResolutionAppliedEvent i) { AlignToScreenEdge(); }
     }
 }

@@ -9,15 +9,15 @@ namespace Game {
         private bool lastFullScreen;
 
         public ScreenManager() {
-            Application.Game2.Events.registerListener<App.Events.ReservedEventOne>(OnResolutionApplied);
-            Application.Game2.Events.registerListener<App.Events.ReservedEventTwo>(OnDisplaySizeChanged);
-            Application.Game2.Events.registerListener<App.Events.ReservedEventThree>(OnFullScreenChanged);
+            Application.Game2.Events.registerListener<App.Events.ScreenResolutionAppliedEvent>(OnResolutionApplied);
+            Application.Game2.Events.registerListener<App.Events.DisplaySizeChangedEvent>(OnDisplaySizeChanged);
+            Application.Game2.Events.registerListener<App.Events.FullScreenChangedEvent>(OnFullScreenChanged);
         }
 
         private void SetScreenSize(int framesLeft, bool fullScreen, int width, int height) {
             if (framesLeft == 0) {
                 Screen.SetResolution(width, height, fullScreen);
-                Application.Game2.Events.fireEvent<App.Events.ReservedEventOne>(new App.Events.ReservedEventOne());
+                Application.Game2.Events.fireEvent<App.Events.ScreenResolutionAppliedEvent>(new App.Events.ScreenResolutionAppliedEvent());
             } else {
                 Application.Game2.UpdateLoop.Schedule(0, () => { SetScreenSize(framesLeft - 1, fullScreen, width, height); }, "_setScreenSize", false, 0);
             }
@@ -27,13 +27,13 @@ namespace Game {
             int width = activeDisplay.systemWidth;
             int height = activeDisplay.systemHeight;
             if (width != lastWidth || height != lastHeight) {
-                Application.Game2.Events.fireEvent<App.Events.ReservedEventTwo>(new App.Events.ReservedEventTwo());
+                Application.Game2.Events.fireEvent<App.Events.DisplaySizeChangedEvent>(new App.Events.DisplaySizeChangedEvent());
                 lastWidth = width;
                 lastHeight = height;
             }
             bool fullScreen = Screen.fullScreen;
             if (fullScreen != lastFullScreen) {
-                Application.Game2.Events.fireEvent<App.Events.ReservedEventThree>(new App.Events.ReservedEventThree());
+                Application.Game2.Events.fireEvent<App.Events.FullScreenChangedEvent>(new App.Events.FullScreenChangedEvent());
                 lastFullScreen = fullScreen;
             }
         }
@@ -60,7 +60,7 @@ namespace Game {
             if (Screen.height == height && Screen.width == width && Screen.fullScreen == fullScreen) {
                 AdjustCamera();
                 if (notify) {
-                    Application.Game2.Events.fireEvent<App.Events.ReservedEventOne>(new App.Events.ReservedEventOne());
+                    Application.Game2.Events.fireEvent<App.Events.ScreenResolutionAppliedEvent>(new App.Events.ScreenResolutionAppliedEvent());
                 }
             } else {
                 if (Application.Game2.GetBootManager() != null) {
@@ -75,15 +75,15 @@ namespace Game {
             }
         }
 
-        private void OnResolutionApplied(App.Events.ReservedEventOne e) {
+        private void OnResolutionApplied(App.Events.ScreenResolutionAppliedEvent e) {
             AdjustCamera();
         }
 
-        private void OnDisplaySizeChanged(App.Events.ReservedEventTwo e) {
+        private void OnDisplaySizeChanged(App.Events.DisplaySizeChangedEvent e) {
             ApplyDisplayMode(Screen.fullScreen);
         }
 
-        private void OnFullScreenChanged(App.Events.ReservedEventThree e) {
+        private void OnFullScreenChanged(App.Events.FullScreenChangedEvent e) {
             ApplyDisplayMode(Screen.fullScreen);
         }
 

@@ -23,7 +23,7 @@ namespace Tests.Tools
             OptionsWindow options = BootedGame.Find<OptionsWindow>();
             NICheckboxMesh fullScreen = options.getChildByName<NICheckboxMesh>("fullscreenCheckbox");
             int resolutionEvents = 0;
-            ni.events.IListenerHolder listener = Game2.Events.registerListener<global::App.Events.ReservedEventOne>(delegate { resolutionEvents++; });
+            ni.events.IListenerHolder listener = Game2.Events.registerListener<global::App.Events.ScreenResolutionAppliedEvent>(delegate { resolutionEvents++; });
             try
             {
                 BootedGame.Click(fullScreen.transform.position);

@@ -411,7 +411,7 @@ namespace taltedex.ui {
          * Выполняется при изменении размера окна.
          * @param evt Событие
          */
-        protected override void onChangeScreenSize(ReservedEventOne evt) {
+        protected override void onChangeScreenSize(ScreenResolutionAppliedEvent evt) {
             base.onChangeScreenSize(evt);
 
             myFaithInGodsPanel.setPosition();

@@ -33,7 +33,7 @@ namespace ni.ui
 			resizeSprite();
 		}
 
-		protected override void onChangeScreenSize(ReservedEventOne evt)
+		protected override void onChangeScreenSize(ScreenResolutionAppliedEvent evt)
 		{
 			resizeSprite();
 		}

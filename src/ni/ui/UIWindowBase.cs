@@ -79,7 +79,7 @@ namespace ni.ui
 			}
 		}
 		
-		protected override void onChangeScreenSize(App.Events.ReservedEventOne evt)
+		protected override void onChangeScreenSize(App.Events.ScreenResolutionAppliedEvent evt)
 		{
 			base.onChangeScreenSize(evt);
 			setLogoPosition();

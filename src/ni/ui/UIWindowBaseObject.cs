@@ -155,7 +155,7 @@ namespace ni.ui
 			}
 		}
 
-		protected override void onChangeScreenSize(App.Events.ReservedEventOne evt)
+		protected override void onChangeScreenSize(App.Events.ScreenResolutionAppliedEvent evt)
 		{
 			base.onChangeScreenSize(evt);
 			BaseObject screen = getChildByName("createBlurScreen");

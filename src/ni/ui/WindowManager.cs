@@ -82,7 +82,7 @@ namespace ni.ui {
 
 			WindowEvent.listen(dispatchEvent);
 
-			staticEventRouter.registerListener<ReservedEventThree>(_ => { setFullscreen(Screen.fullScreen); });
+			staticEventRouter.registerListener<FullScreenChangedEvent>(_ => { setFullscreen(Screen.fullScreen); });
 
 			foreach (KeyCode enumValue in Enum.GetValues(typeof(KeyCode))) {
 				myAllKeyCodes.push(enumValue);
@@ -91,9 +91,9 @@ namespace ni.ui {
 		}
 
 		public void initialize() {
-			Game2.Events.registerListener<ReservedEventOne>(_ => { setupMainVisibleAppWindow(); });
-			Game2.Events.registerListener<ReservedEventTwo>(_ => { setupMainVisibleAppWindow(); });
-			Game2.Events.registerListener<ReservedEventThree>(_ => { setupMainVisibleAppWindow(); });
+			Game2.Events.registerListener<ScreenResolutionAppliedEvent>(_ => { setupMainVisibleAppWindow(); });
+			Game2.Events.registerListener<DisplaySizeChangedEvent>(_ => { setupMainVisibleAppWindow(); });
+			Game2.Events.registerListener<FullScreenChangedEvent>(_ => { setupMainVisibleAppWindow(); });
 		}
 
 		public NIContainer MainAppWindow {

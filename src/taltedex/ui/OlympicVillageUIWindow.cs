@@ -94,7 +94,7 @@ public class OlympicVillageUIWindow : LevelUIBase
         TaltedexUIHelper.setLogoPosition(getLogo());
     }
 
-    protected override void onChangeScreenSize(ReservedEventOne evt)
+    protected override void onChangeScreenSize(ScreenResolutionAppliedEvent evt)
     {
         base.onChangeScreenSize(evt);
 

@@ -169,7 +169,7 @@ namespace taltedex.ui
             myTextBox.setActive(isActive);
         }
 
-        protected override void onChangeScreenSize(ReservedEventOne evt)
+        protected override void onChangeScreenSize(ScreenResolutionAppliedEvent evt)
         {
             base.onChangeScreenSize(evt);
 

@@ -186,7 +186,7 @@ namespace taltedex.ui {
             }
         }
 
-        protected override void onChangeScreenSize(ReservedEventOne evt) {
+        protected override void onChangeScreenSize(ScreenResolutionAppliedEvent evt) {
             base.onChangeScreenSize(evt);
             setPanelPositionAndSize();
             updateTasks();

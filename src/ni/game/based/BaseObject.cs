@@ -54,7 +54,7 @@ namespace ni.game.based
         private Callback myOnRaycastEnterDelegate = null;
         private Callback myOnRaycastLeaveDelegate = null;
         private Callback myOnUpdateDelegate = null;
-        private FloatDelegate2 myOnMouseWheelDelegate = null;
+        private FloatHandler myOnMouseWheelDelegate = null;
         // will destroyer when this object will destroy
         private List<IListenerHolder> myEventCallbacks;
         protected bool myNeedRepack = true;
@@ -537,7 +537,7 @@ namespace ni.game.based
             myOnUpdateDelegate = onUpdateDelegate;
         }
 
-        public void setOnMouseWheelDelegate(FloatDelegate2 onMouseWheelDelegate)
+        public void setOnMouseWheelDelegate(FloatHandler onMouseWheelDelegate)
         {
             myOnMouseWheelDelegate = onMouseWheelDelegate;
         }

@@ -54,7 +54,7 @@ namespace ni.game.based
 
             registerForUpdates();
 
-            listenEvents<ReservedEventOne>(onChangeScreenSize);
+            listenEvents<ScreenResolutionAppliedEvent>(onChangeScreenSize);
         }
 
         public DisplayObject GridgroundLayer
@@ -200,7 +200,7 @@ namespace ni.game.based
             return myPropertyValues.getVariablesList();
         }
         
-        protected virtual void onChangeScreenSize(ReservedEventOne evt)
+        protected virtual void onChangeScreenSize(ScreenResolutionAppliedEvent evt)
         {
             if (isScrollInitialized())
             {

@@ -172,7 +172,7 @@ namespace ni.ui.borders {
             if (isRealBorder) {
                 if (isEnabled) {
                     if (myScreenResizeListener == null) {
-                        myScreenResizeListener = Game2.Events.registerListener<ReservedEventOne>((evt) => {
+                        myScreenResizeListener = Game2.Events.registerListener<ScreenResolutionAppliedEvent>((evt) => {
                             if (isActiveDeeply()) {
                                 setSizeAndPosition();
                             }

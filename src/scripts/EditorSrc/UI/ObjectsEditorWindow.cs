@@ -309,7 +309,7 @@ namespace EditorWindows
             levelNumberInputField.setActive(false);
             levelNumberInputField.setActive(true);
 
-            listenEvents<ReservedEventOne>(delegate (ReservedEventOne z)
+            listenEvents<ScreenResolutionAppliedEvent>(delegate (ScreenResolutionAppliedEvent z)
             {
                 KeepWindowOnScreen();
             });

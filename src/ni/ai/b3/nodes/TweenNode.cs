@@ -5,7 +5,7 @@ namespace ni.ai.b3.nodes {
 
     private readonly float myDelay;
     
-    public TweenNode(int millisecs, global::Callbacks.FloatDelegate2 operation) : base("TweenNode") {
+    public TweenNode(int millisecs, global::Callbacks.FloatHandler operation) : base("TweenNode") {
 
       myDelay = millisecs / 1000f;
     }

@@ -83,7 +83,7 @@ namespace ni.ui {
 				}
 			}
 
-			protected override void onChangeScreenSize(ReservedEventOne evt)
+			protected override void onChangeScreenSize(ScreenResolutionAppliedEvent evt)
 			{
 				if (myFullscreenCheckbox != null) {
 					myFullscreenCheckbox.setChecked(Screen.fullScreen);

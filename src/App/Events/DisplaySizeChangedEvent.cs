@@ -1,0 +1,7 @@
+namespace App.Events
+{
+
+public class DisplaySizeChangedEvent : ni.events.AbstractEvent
+{
+}
+}

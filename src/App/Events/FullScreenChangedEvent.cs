@@ -1,0 +1,7 @@
+namespace App.Events
+{
+
+public class FullScreenChangedEvent : ni.events.AbstractEvent
+{
+}
+}

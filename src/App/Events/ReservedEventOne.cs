@@ -1,7 +1,0 @@
-namespace App.Events
-{
-
-public class ReservedEventOne : ni.events.AbstractEvent
-{
-}
-}

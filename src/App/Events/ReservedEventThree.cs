@@ -1,7 +1,0 @@
-namespace App.Events
-{
-
-public class ReservedEventThree : ni.events.AbstractEvent
-{
-}
-}

@@ -1,7 +1,0 @@
-namespace App.Events
-{
-
-public class ReservedEventTwo : ni.events.AbstractEvent
-{
-}
-}
