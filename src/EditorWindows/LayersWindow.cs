@@ -21,7 +21,7 @@ namespace EditorWindows
             base.onCreated();
             editor = global::Game.DebugTools.GetKeyboardEditor();
             partContainer = getChildByName<Gameplay.J>("LayerPartContainerScroll");
-            partContainer.d();
+            partContainer.clearRows();
             listenEvents<EditorEvents.SceneResetEvent>(OnSceneReset);
             listenEvents<EditorEvents.EditorRefreshEvent>(OnEditorRefresh);
         }
@@ -96,7 +96,7 @@ namespace EditorWindows
                 }
 
                 items.Add(item);
-                partContainer.A(item, 0.45f);
+                partContainer.addRow(item, 0.45f);
             }
 
             SetComponentsEnabled(!editor.HasCurrentFrame());
@@ -104,16 +104,16 @@ namespace EditorWindows
 
         private void RelayoutItems()
         {
-            partContainer.d();
+            partContainer.clearRows();
             for (int i = 0; i < items.Count; i++)
-                partContainer.A(items[i], 0.45f);
+                partContainer.addRow(items[i], 0.45f);
         }
 
         public void updateItemOrder() { RebuildItems(); }
 
         public void ClearItems()
         {
-            partContainer.d();
+            partContainer.clearRows();
             for (int i = 0; i < items.Count; i++)
                 items[i].destroy();
             items.Clear();

@@ -38,7 +38,7 @@ namespace EditorWindows
             newSequenceNameInput.setActive(false);
             newSequenceNameInput.setActive(true);
 
-            sequenceContainer.d();
+            sequenceContainer.clearRows();
 
             listenEvents<EditorEvents.SelectionClearedEvent>(OnSelectionCleared);
         }
@@ -85,7 +85,7 @@ namespace EditorWindows
 
                     if (meshAnimator.getCurrentSequenceName(false) == sequences.b(i)) { item.getSelectCheckbox().setChecked(true); isSequenceSelected = true; }
                     sequenceItems.Add(item);
-                    sequenceContainer.A(item, 0.45f);
+                    sequenceContainer.addRow(item, 0.45f);
 
                     App.Trees.IndexedList<ni.animation.mesh.Sequence> camList = meshAnimator.getSequence(sequences.b(i)).myCameras;
                     if (camList != null)
@@ -127,7 +127,7 @@ namespace EditorWindows
                                 global::Application.Game2.Events.fireEvent(new EditorEvents.MeshAnimatorChangedEvent());
                             });
 
-                            item.addChildRow((TreeRow)camera);
+                            item.addChildRow(camera);
                         }
                     }
 
@@ -135,17 +135,17 @@ namespace EditorWindows
                     {
                         if (item.isExpanded())
                         {
-                            int childrenCount = sequenceContainer.a(item) + 1;
+                            int childrenCount = sequenceContainer.indexOfRow(item) + 1;
                             System.Collections.Generic.List<TreeRow> cameras = item.getChildRows();
                             for (int k = cameras.Count - 1; k >= 0; k--)
                             {
-                                sequenceContainer.A(childrenCount, cameras[k], 0.45f);
+                                sequenceContainer.insertRow(childrenCount, cameras[k], 0.45f);
                             }
                         }
                         else
                         {
                             System.Collections.Generic.List<TreeRow> cameras = item.getChildRows();
-                            for (int k = 0; k < cameras.Count; k++) { sequenceContainer.A(cameras[k]); }
+                            for (int k = 0; k < cameras.Count; k++) { sequenceContainer.removeRow(cameras[k]); }
                         }
                     });
                 }
@@ -178,7 +178,7 @@ namespace EditorWindows
 
         public void ClearSequences()
         {
-            sequenceContainer.d();
+            sequenceContainer.clearRows();
             for (int i = 0; i < sequenceItems.Count; i++)
             {
                 System.Collections.Generic.List<TreeRow> children = sequenceItems[i].getChildRows();

@@ -21,7 +21,7 @@ namespace Gameplay
         private float myScroll;
 
         /// <summary>takes all rows out of the list (they are not destroyed)</summary>
-        public void d()
+        public void clearRows()
         {
             for (int i = 0; i < myRows.Count; i++)
             {
@@ -33,19 +33,19 @@ namespace Gameplay
         }
 
         /// <summary>adds a row at the bottom</summary>
-        public void A(BaseObject item, float rowHeight)
+        public void addRow(BaseObject item, float rowHeight)
         {
-            A(myRows.Count, item, rowHeight);
+            insertRow(myRows.Count, item, rowHeight);
         }
 
         /// <summary>the place of a row in the list (-1 when not in it)</summary>
-        public int a(BaseObject item)
+        public int indexOfRow(BaseObject item)
         {
             return myRows.IndexOf(item);
         }
 
         /// <summary>puts a row at that place of the list</summary>
-        public void A(int index, BaseObject item, float rowHeight)
+        public void insertRow(int index, BaseObject item, float rowHeight)
         {
             if (item == null)
             {
@@ -80,7 +80,7 @@ namespace Gameplay
         }
 
         /// <summary>takes a row out of the list (it is not destroyed)</summary>
-        public void A(BaseObject item)
+        public void removeRow(BaseObject item)
         {
             int index = myRows.IndexOf(item);
             if (index < 0)
