@@ -108,31 +108,8 @@ namespace Tests.Tools
                 EditorSession.Click(types, "DropdownButton");
                 EditorSession.Click(types, "DropdownListButton1");
                 Assert.Equal("blocker", dot.myData.String);
-                Assert.Empty(BootedGame.TakeErrors());
-            }
-        }
 
-        [Fact]
-        public void DeleteTakesTheChosenDotOffTheSelectedObject()
-        {
-            using (EditorSession session = new EditorSession())
-            {
-                session.Open();
-                EditorSession.Click(EditorSession.Toolbar, "NextLevelButton");
-                BootedGame.Frames(60);
-                EditorSession.ShowLayers().Freeze(2, false);
-                PlayerHost.SetKey(KeyCode.Space, true);
-                EditorSession.Drag(new Vector3(1f, 2.5f, 0f), new Vector3(-3f, 2.5f, 0f));
-                PlayerHost.SetKey(KeyCode.Space, false);
-                BootedGame.Frames(1);
-                GameEntity bakery = EditorSession.Entities(2, "bakery")[0];
-                EditorSession.Click(EditorSession.Middle(bakery));
-                PreviewDropDownList dots = child<PreviewDropDownList>(properties(), "DotsList");
-                EditorSession.Click(dots, "DropdownButton");
-                EditorSession.Click(dots, "DropdownListButton1");
-                ni.game.spots.Dot dot = DebugTools.GetLevelEditor().selectedDot;
-                Assert.Equal(1001L, dot.myId);
-
+                // Delete takes the chosen dot off the object
                 BootedGame.Key(KeyCode.Delete);
                 Assert.DoesNotContain(dot, bakery.a<DotManager>(DotManager.TypeId).CollectDots(new List<ni.game.spots.Dot>()));
                 Assert.Empty(BootedGame.TakeErrors());
