@@ -960,7 +960,7 @@ namespace Gameplay
 						}
 						else
 						{
-							SelectionManager.DeselectAll(this, true);
+							SelectionManager.Deselect(l, this, true);
 						}
 					}
 					else if (SelectionManager.CanSelect(l))

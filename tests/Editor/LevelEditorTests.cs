@@ -96,6 +96,15 @@ namespace Tests.Editor
                 EditorSession.Click(EditorSession.Middle(bush));
                 Assert.Same(bush, SelectionManager.GetSingle());
 
+                // Shift-click adds an object to the selection, and a second Shift-click takes only that one out
+                GameEntity other = EditorSession.Entities(2, "berrybush")[0];
+                PlayerHost.SetKey(KeyCode.LeftShift, true);
+                EditorSession.Click(EditorSession.Middle(other));
+                Assert.Equal(2, SelectionManager.GetCount());
+                EditorSession.Click(EditorSession.Middle(other));
+                PlayerHost.SetKey(KeyCode.LeftShift, false);
+                Assert.Same(bush, SelectionManager.GetSingle());
+
                 EditorSession.Drag(EditorSession.Middle(bush), EditorSession.Middle(bush) + new Vector3(1.5f, 0f, 0f));
                 Assert.True(EditorSession.Transform(bush).PosX > x + 0.5f);
                 Assert.Equal(y, EditorSession.Transform(bush).PosY, 2);
@@ -104,11 +113,18 @@ namespace Tests.Editor
                 Assert.DoesNotContain(bush, EditorSession.Level.getEntities(2));
                 Assert.Equal(0, SelectionManager.GetCount());
 
-                GameEntity other = EditorSession.Entities(2, "berrybush")[0];
                 Vector3 middle = EditorSession.Middle(other);
                 layers.Freeze(2, true);
                 EditorSession.Click(middle);
                 Assert.True(SelectionManager.GetCount() == 0, "selected " + (SelectionManager.GetCount() > 0 ? SelectionManager.GetFirst().a<NameComponent>(NameComponent.TypeId).TypeName().String + " layer " + SelectionManager.GetFirst().a<LayerComponent>(LayerComponent.LayerTypeId).GetLayerNumber() + " same=" + (SelectionManager.GetFirst() == other) : ""));
+
+                // a spot selected a second time keeps one selector mark, and Deselect takes it away
+                GameEntity spot = EditorSession.Level.getEntities(0).Find(e => e.a<SpotComponent>(SpotComponent.SpotComponentTypeId) != null);
+                SelectionManager.Select(spot, DebugTools.GetLevelEditor(), true, false);
+                SelectionManager.Select(spot, DebugTools.GetLevelEditor(), true, false);
+                SelectionManager.Deselect(spot, DebugTools.GetLevelEditor(), true);
+                BootedGame.Frames(1);
+                Assert.Null(spot.a<SpotComponent>(SpotComponent.SpotComponentTypeId).Spot.getChildByName<Spot>("selector"));
                 Assert.Empty(BootedGame.TakeErrors());
             }
         }

@@ -100,9 +100,9 @@ namespace Game
           SelectionManager.mySelectedEntities.Add(entity);
           SelectionManager.setHoverHighlight(entity, true);
           flag = true;
+          ObjectInteractionHelper.SetSelectorVisible(entity, true, selector);
+          ObjectInteractionHelper.SetHotzoneVisible(entity, true);
         }
-        ObjectInteractionHelper.SetSelectorVisible(entity, true, selector);
-        ObjectInteractionHelper.SetHotzoneVisible(entity, true);
       }
       if (flag && fireEvent && !SelectionManager.silent_mode)
         Game2.Events.fireEvent<SelectionChangedEvent>(new SelectionChangedEvent(true));
