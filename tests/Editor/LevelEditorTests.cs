@@ -178,6 +178,27 @@ namespace Tests.Editor
         }
 
         [Fact]
+        public void CtrlPageUpPutsTheSelectedDecorOnTopOfItsLayerAndCtrlPageDownAtTheBottom()
+        {
+            using (EditorSession session = new EditorSession())
+            {
+                session.Open();
+                List<GameEntity> decors = EditorSession.Level.getDecors(1);
+                GameEntity first = decors[0];
+                SelectionManager.Select(first, DebugTools.GetLevelEditor(), true, true);
+                PlayerHost.SetKey(KeyCode.LeftControl, true);
+                BootedGame.Frames(1);
+                BootedGame.Key(KeyCode.PageUp);
+                // the last decor of a layer has the highest sort order: it is drawn over the others, as PageUp moves it
+                Assert.Same(first, decors[decors.Count - 1]);
+                BootedGame.Key(KeyCode.PageDown);
+                PlayerHost.SetKey(KeyCode.LeftControl, false);
+                Assert.Same(first, decors[0]);
+                Assert.Empty(BootedGame.TakeErrors());
+            }
+        }
+
+        [Fact]
         public void SaveWritesTheLevelFileAndTheReloadedLevelKeepsThePlacedObject()
         {
             using (EditorSession session = new EditorSession())

@@ -246,7 +246,7 @@ namespace ni.game.based
             }
         }
 
-        public void moveEntityTopOnLayer(List<GameEntity> entities)
+        public void moveEntityBottomOnLayer(List<GameEntity> entities)
         {
             entities.Sort(TransformComponent.DepthSorter);
 
@@ -274,7 +274,7 @@ namespace ni.game.based
             }
         }
 
-        public void moveEntityBottomOnLayer(List<GameEntity> entities)
+        public void moveEntityTopOnLayer(List<GameEntity> entities)
         {
             entities.Sort(TransformComponent.DepthSorter);
 
