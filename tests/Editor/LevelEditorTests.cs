@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using Application;
 using Behaviours;
 using Editor.Panels;
@@ -220,6 +221,14 @@ namespace Tests.Editor
                 Assert.Equal(huts + 1, reloaded.Count);
                 Assert.Equal(FreeGround.x, EditorSession.Transform(reloaded[reloaded.Count - 1]).PosX, 2);
                 Assert.True(Game2.IsPaused());
+
+                // an object of a kind that is neither an animator nor a spot is passed over when the level is read
+                string saved = File.ReadAllText(EditorSession.SavedLevel1);
+                File.WriteAllText(EditorSession.SavedLevel1, new Regex("\"objects\"\\s*:\\s*\\[").Replace(saved, "$0 { \"type\": \"note\" },", 1), System.Text.Encoding.Unicode);
+                DebugTools.GetLevelEditor().ReloadCurrentLevel();
+                BootedGame.Frames(30);
+                Assert.Equal(huts + 1, EditorSession.Entities(1, "hut").Count);
+                Assert.Empty(BootedGame.TakeErrors());
 
                 // "save.level" (F5): saved, the editor left, the level played
                 File.Delete(EditorSession.SavedLevel1);

@@ -669,6 +669,8 @@ namespace ni.game.based
                         else
                         {
                             entity = createEntity(objSerializer, i);
+                            if (entity == null)
+                                continue;
                             
                             if (entity.query<NameComponent>(NameComponent.TypeId).IsDecor())
                             {
