@@ -181,5 +181,18 @@ namespace Tests.Animation
 
             Assert.Equal("Animation/test/walker", AnimatorRegistry.getJson(Str.create("walker")).getString("atlas", ""));
         }
+
+        [Fact]
+        public void PlacedObjectSavedWithFogOfWarLoadsItsFogGrid()
+        {
+            // a placed object reads its own data before the resource gives it a mesh and sequences
+            MeshAnimator fog = BaseObject.createObject<MeshAnimator>();
+            fog.unSerialize(JsonSerializer.createFromText(
+                "{\"class\":\"ni.animation.mesh.MeshAnimator\",\"resName\":\"walker\",\"sequenceName\":\"walk\",\"isFOW\":true}"));
+            Assert.Equal(MeshAnimator.Mode.FOW, fog.getMode());
+            // the fog grid: 250 cells a side
+            Assert.Equal(251 * 251, fog.getMesh().vertices.Length);
+            fog.destroy();
+        }
     }
 }

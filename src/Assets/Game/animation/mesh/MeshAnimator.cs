@@ -2810,6 +2810,11 @@ namespace ni.animation.mesh
 				applyModifications();
 			}
 
+			if (myMode == Mode.FOW)
+			{
+				_sys_setFOWInfo();
+			}
+
 			playAnimation(isPlayAnimation, myFps);
 
 			setCameraIndex(cameraIndex);
@@ -2948,7 +2953,6 @@ namespace ni.animation.mesh
 
 			if (serializer.getBool("isFOW", false))
 			{
-				_sys_setFOWInfo();
 				_sys_setMode(Mode.FOW);
 			}
 
