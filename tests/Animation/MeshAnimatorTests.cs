@@ -194,5 +194,24 @@ namespace Tests.Animation
             Assert.Equal(251 * 251, fog.getMesh().vertices.Length);
             fog.destroy();
         }
+
+        [Fact]
+        public void HidingTweenFadesTheShadowInAnOutSequenceWithoutKeyFrames()
+        {
+            // rollOut: 5 frames and no key frames of its own
+            MeshAnimator cart = create("shadedcart");
+            cart.setSequence(Str.create("roll"));
+            cart.addHidingTweenForShadow();
+
+            cart.setSequence(Str.create("rollOut"));
+            MeshAnimator shade = (MeshAnimator)cart.getPart(Str.create("shade"));
+            for (int step = 0; step < 4; step++)
+            {
+                cart.Animation.update(0.034f, 0.034f);
+            }
+            Assert.Equal(4, cart.getCurrentSequenceFrame());
+            Assert.Equal(0f, shade.rendererHolder.getHSBA().w, 4);
+            cart.destroy();
+        }
     }
 }

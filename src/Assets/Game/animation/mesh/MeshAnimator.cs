@@ -1136,7 +1136,7 @@ namespace ni.animation.mesh
 
 				IndexedList<KeyFrame> keyFrames = sequenceOut.myKeyFrames;
 				if (keyFrames == null)
-					keyFrames = new IndexedList<KeyFrame>(8);
+					keyFrames = sequenceOut.myKeyFrames = new IndexedList<KeyFrame>(8);
 
 				keyFrames.add(beginFrame);
 				keyFrames.add(endFrame);
