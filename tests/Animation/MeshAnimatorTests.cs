@@ -213,5 +213,16 @@ namespace Tests.Animation
             Assert.Equal(0f, shade.rendererHolder.getHSBA().w, 4);
             cart.destroy();
         }
+
+        [Fact]
+        public void RemovingAPartSkipsTheEmptyCameraSlots()
+        {
+            // roll/6: the part's key frames live in camera 6 only, slots 0-5 stay empty
+            MeshAnimator cart = create("sidecart");
+            cart.removePart(cart.getPart(Str.create("wheel")));
+            Assert.Null(cart.getPart(Str.create("wheel")));
+            Assert.Equal(0, cart.getSequence(Str.create("roll")).myCameras.get(6).myKeyFrames.getSize());
+            cart.destroy();
+        }
     }
 }

@@ -1433,7 +1433,7 @@ namespace ni.animation.mesh
 						for (int k = 0; k < sequence.myCameras.getSize(); k++)
 						{
 							Sequence s = sequence.myCameras.get(k);
-							if (s.myKeyFrames != null)
+							if (s != null && s.myKeyFrames != null)
 							{
 								for (int j = s.myKeyFrames.getSize()-1; j >= 0; j--)
 								{
