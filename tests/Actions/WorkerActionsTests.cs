@@ -73,6 +73,11 @@ namespace Tests.Actions
             Vector2 cratePlace = at(crate);
             Assert.True(PlaySession.WaitUntil(() => System.Array.Exists(Object.FindObjectsOfType<ni.game.based.ParticlesObject>(), particles =>
                 particles.ParticleSystem.isPlaying && ((Vector2)particles.transform.position - cratePlace).magnitude < 0.01f), 0.5f));
+
+            // back at the base, two workers taken away at once: one is left
+            Assert.True(PlaySession.WaitUntil(() => UnitWorkQueue.getWorkersAtBaseCount(PlaySession.Worker) == 3, 8));
+            UnitWorkQueue.unRegisterWorkersAmount(PlaySession.Worker, 2);
+            Assert.Equal(1, UnitWorkQueue.getWorkersAtBaseCount(PlaySession.Worker));
             Assert.Empty(BootedGame.TakeErrors());
         }
 

@@ -345,13 +345,17 @@ namespace ni.game.logic.workqueue
                     break;
                 }
 
+                if (count > 1)
+                {
+                    unRegisterWorkersAmount(role, count - 1);
+                }
                 return;
             }
 
             KeyValueMap<ni.utils.str.Str, int> map = myWorkersRemove;
             ni.utils.str.Str key = role;
             int count2 = map.B(key);
-            map.A(key, count2 + 1);
+            map.A(key, count2 + count);
         }
         
         public static void removeWorker(GameEntity entity)
