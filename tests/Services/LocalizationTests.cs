@@ -1,6 +1,9 @@
 using App.Events;
 using Application;
 using ni.events;
+using ni.game.based;
+using ni.game.based.text;
+using ni.serialization;
 using ni.utils.str;
 using Xunit;
 
@@ -29,6 +32,33 @@ namespace Tests.Services
             finally
             {
                 listener.unlisten();
+            }
+        }
+
+        [Fact]
+        public void ATextSetByItsKeyIsSavedWithTheKeyAndReadBackInTheLocale()
+        {
+            Game2.Platform.setLocale(Str.create("en"));
+            TextObjectTMP text = BaseObject.createObject<TextObjectTMP>(null, true);
+            TextObjectTMP copy = BaseObject.createObject<TextObjectTMP>(null, true);
+            try
+            {
+                text.setFontStyle(Str.create("MyriadProSemiboldNormalBlack24"));
+                text.setText("%YES_BTN%");
+                Assert.Equal("Yes", text.getText());
+                JsonSerializer saved = new JsonSerializer();
+                text.serialize(saved);
+                Assert.Equal("%YES_BTN%", saved.getString("text", ""));
+
+                Game2.Platform.setLocale(Str.create("ru"));
+                copy.unSerialize(saved);
+                Assert.Equal("Да", copy.getText());
+            }
+            finally
+            {
+                Game2.Platform.setLocale(Str.create("en"));
+                text.destroy();
+                copy.destroy();
             }
         }
 

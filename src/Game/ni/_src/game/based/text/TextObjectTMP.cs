@@ -208,7 +208,7 @@ namespace ni.game.based.text
 		public override void serialize(JsonSerializer serializer)
 		{
 			base.serialize(serializer);
-			serializer.add("text", myText);
+			serializer.add("text", myOldText);
 			serializer.add("fontStyle", getFontStyle().String);
 			serializer.add("alignment", AlignmentList.Value);
 			if(myFitToWidth > 0)
