@@ -4,6 +4,7 @@ using ni.events;
 using ni.game.based;
 using ni.game.based.text;
 using ni.serialization;
+using ni.ui;
 using ni.utils.str;
 using Xunit;
 
@@ -41,6 +42,7 @@ namespace Tests.Services
             Game2.Platform.setLocale(Str.create("en"));
             TextObjectTMP text = BaseObject.createObject<TextObjectTMP>(null, true);
             TextObjectTMP copy = BaseObject.createObject<TextObjectTMP>(null, true);
+            NITextContainer box = BaseObject.createObject<NITextContainer>(null, true);
             try
             {
                 text.setFontStyle(Str.create("MyriadProSemiboldNormalBlack24"));
@@ -49,6 +51,13 @@ namespace Tests.Services
                 JsonSerializer saved = new JsonSerializer();
                 text.serialize(saved);
                 Assert.Equal("%YES_BTN%", saved.getString("text", ""));
+
+                // a text container saves its text object's text the same way
+                box.Text.setFontStyle(Str.create("MyriadProSemiboldNormalBlack24"));
+                box.Text.setText("%YES_BTN%");
+                JsonSerializer boxSaved = new JsonSerializer();
+                box.serialize(boxSaved);
+                Assert.Equal("%YES_BTN%", boxSaved.getString("text", ""));
 
                 Game2.Platform.setLocale(Str.create("ru"));
                 copy.unSerialize(saved);
@@ -59,6 +68,7 @@ namespace Tests.Services
                 Game2.Platform.setLocale(Str.create("en"));
                 text.destroy();
                 copy.destroy();
+                box.destroy();
             }
         }
 

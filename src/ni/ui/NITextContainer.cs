@@ -73,7 +73,7 @@ namespace ni.ui
 			if (Text.myFitToWidth > 0) {
 				serializer.add("fitToWidth", Text.myFitToWidth);
 			}
-			serializer.add("text", Text.getText());
+			serializer.add("text", Text.myOldText);
 		}
 
 		protected override void _unSerializeImpl(JsonSerializer serializer, bool callOnCreate)
